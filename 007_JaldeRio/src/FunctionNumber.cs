@@ -1,0 +1,9 @@
+namespace JaldeRio
+{
+	/// <summary>
+	/// Has no members.
+	/// </summary>
+	internal class FunctionNumber
+	{
+	}
+}
