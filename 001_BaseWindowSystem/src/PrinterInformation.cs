@@ -160,7 +160,7 @@ namespace BaseWindowSystem
 
             // Only Ethernet, Serial or other are told apart here. WindowsDriver, and anything
             // else, uses the Windows transfer.
-            TransferType TransferType = (this.Interface == PrinterInterface.Ethernet) ? TransferType.Tcp : ((this.Interface == PrinterInterface.Serial) ? TransferType.Com : TransferType.Windows);
+            TransferType TransferType = (this.Interface == PrinterInterface.Ethernet) ? TransferType.EthernetTcp : ((this.Interface == PrinterInterface.Serial) ? TransferType.SerialAll : TransferType.WindowsDriverForOneTime);
             byte[] PrinterTypeResult = new byte[1];
             // This needs an exact 0 from init, while other paths accept any result of 0 or more. A
             // failed init leaves the byte at 0, which maps to UnknownPrinter.
@@ -197,7 +197,7 @@ namespace BaseWindowSystem
                 {
                     if (this.Interface == PrinterInterface.WindowsDriver)
                     {
-                        Length = ZaldefenIf.Transfer(TransferType.WindowsStatusConvenient, new byte[] { 0x1D, 0x49, 0x40, 0x23 }, 4, ref UsbSerialNumberResult, 500);
+                        Length = ZaldefenIf.Transfer(TransferType.WindowsDriverForManual, new byte[] { 0x1D, 0x49, 0x40, 0x23 }, 4, ref UsbSerialNumberResult, 500);
                     }
                     else if (this.Interface == PrinterInterface.Serial)
                     {

@@ -37,17 +37,17 @@ namespace ValviRia
         private InterfaceList       mCurrentInterface;
 
         /// <summary>
-        /// Every backend is built with no log folder, a zero file count and Level.All.
+        /// Every backend is built with no log folder, a zero file count and Level.AllEnable.
         /// </summary>
         public ZALDEFENInterface()
         {
             mCurrentInterface = InterfaceList.None;
-            mIfUsb = new ZALDEFENInterfaceUsb(null, 0, Level.All);
-            mIfSerial = new ZALDEFENInterfaceSerial(null, 0, Level.All);
-            mIfEthernet = new ZALDEFENInterfaceEthernet(null, 0, Level.All);
-            mIfFile = new ZALDEFENInterfaceFile(null, 0, Level.All);
-            mIfWpd = new ZALDEFENInterfaceWindowsDriver(null, 0, Level.All);
-            mIfHttp = new ZALDEFENInterfaceHttp(null, 0, Level.All);
+            mIfUsb = new ZALDEFENInterfaceUsb(null, 0, Level.AllEnable);
+            mIfSerial = new ZALDEFENInterfaceSerial(null, 0, Level.AllEnable);
+            mIfEthernet = new ZALDEFENInterfaceEthernet(null, 0, Level.AllEnable);
+            mIfFile = new ZALDEFENInterfaceFile(null, 0, Level.AllEnable);
+            mIfWpd = new ZALDEFENInterfaceWindowsDriver(null, 0, Level.AllEnable);
+            mIfHttp = new ZALDEFENInterfaceHttp(null, 0, Level.AllEnable);
         }
 
         /// <summary>

@@ -93,7 +93,7 @@ namespace ValviRia
         public List<EthernetDeviceInformation> GetEthernetDeviceListUsingBroadCast(uint WaitTime)
         {
 
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_GetEthernetDeviceList, Sign.StartProcess, "Start: " + WaitTime);
+            mLog.Trace((uint)FuncNo.GetEthernetDeviceList, Sign.ExtFuncStart, "Start: " + WaitTime);
 
             // Entries from an earlier discovery are dropped here, so the result holds only devices
             // that answer this run.
@@ -152,7 +152,7 @@ namespace ValviRia
                 }
                 // This count is broadcast addresses (one per matching local address), not devices.
                 // Devices are counted at the end of the method.
-                mLog.Info((uint)ThisSource.ZALDEFENInterface_GetEthernetDeviceList, Sign.Completion, "Found Network Device: " + BroadcastAddress.Count);
+                mLog.Info((uint)FuncNo.GetEthernetDeviceList, Sign.Other, "Found Network Device: " + BroadcastAddress.Count);
 
                 foreach (string lBroadcastAddress in BroadcastAddress)
                 {
@@ -182,9 +182,9 @@ namespace ValviRia
             }
             catch (Exception Exc)
             {
-                mLog.CrtErr((uint)ThisSource.ZALDEFENInterface_GetEthernetDevice, Sign.Exception, string.Format("GetEthernetDevice Error: {0}", Exc.Message));
+                mLog.CrtErr((uint)FuncNo.GetEthernetDevice, Sign.SignCrtError, string.Format("GetEthernetDevice Error: {0}", Exc.Message));
             }
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_GetEthernetDeviceList, Sign.EndProcess, "Found Count: " + mEthernetDeviceList.Count);
+            mLog.Trace((uint)FuncNo.GetEthernetDeviceList, Sign.ExtFuncEnd, "Found Count: " + mEthernetDeviceList.Count);
             // Returns the shared member list. It is filled from callback threads while the sleeps
             // above run.
             return mEthernetDeviceList;
@@ -201,7 +201,7 @@ namespace ValviRia
             lEthernetDeviceInformation.IPAddress = IpAddress;
             lEthernetDeviceInformation.SystemObjectId = "";
             lEthernetDeviceInformation.SystemDescription = "";
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_GetEthernetDevice, Sign.StartProcess, string.Format("IP={0}", IpAddress));
+            mLog.Trace((uint)FuncNo.GetEthernetDevice, Sign.ExtFuncStart, string.Format("IP={0}", IpAddress));
 
 
             Socket lSocketMacAddress = null;
@@ -248,7 +248,7 @@ namespace ValviRia
                             lSouceInt = ((lSouceInt << 7) | (lRecvData[i] & 0x7F));
                         }
                     }
-                    mLog.Info((uint)ThisSource.ZALDEFENInterface_GetEthernetDevice, Sign.Completion, $"SystemObjectId[{IpAddress}]={lEthernetDeviceInformation.SystemObjectId}");
+                    mLog.Info((uint)FuncNo.GetEthernetDevice, Sign.Other, $"SystemObjectId[{IpAddress}]={lEthernetDeviceInformation.SystemObjectId}");
                 }
 
                 lSocketMacAddress.SendTimeout = 20;
@@ -266,13 +266,13 @@ namespace ValviRia
                     int lDescriptionLength = Math.Min((int)lRecvData2[39], lRecv2 - 40);
                     lEthernetDeviceInformation.SystemDescription =
                         Encoding.ASCII.GetString(lRecvData2, 40, lDescriptionLength);
-                    mLog.Info((uint)ThisSource.ZALDEFENInterface_GetEthernetDevice, Sign.Completion, $"SystemDescription[{IpAddress}]={lEthernetDeviceInformation.SystemDescription}");
+                    mLog.Info((uint)FuncNo.GetEthernetDevice, Sign.Other, $"SystemDescription[{IpAddress}]={lEthernetDeviceInformation.SystemDescription}");
                 }
 
             }
             catch (Exception Exc)
             {
-                mLog.CrtErr((uint)ThisSource.ZALDEFENInterface_GetEthernetDevice, Sign.Exception, $"GetEthernetDevice Error: {Exc.Message}");
+                mLog.CrtErr((uint)FuncNo.GetEthernetDevice, Sign.SignCrtError, $"GetEthernetDevice Error: {Exc.Message}");
             }
             finally
             {
@@ -325,13 +325,13 @@ namespace ValviRia
         public int InitAsEthernet(string IpAddress, int UDPNumber, int TCPNumber)
         {
 
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_InitAsEthernet, Sign.StartProcess, string.Format("IP={0}, TCP={1}, UDP={2}", IpAddress, UDPNumber, TCPNumber));
+            mLog.Trace((uint)FuncNo.InitAsEthernet, Sign.ExtFuncStart, string.Format("IP={0}, TCP={1}, UDP={2}", IpAddress, UDPNumber, TCPNumber));
 
             mIpAddress = IpAddress;
             mTCP = UDPNumber;
             mUDP = TCPNumber;
 
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_InitAsEthernet, Sign.EndProcess, string.Format("Ret={0}", ZaldefenIfRet.NoError));
+            mLog.Trace((uint)FuncNo.InitAsEthernet, Sign.ExtFuncEnd, string.Format("Ret={0}", ZaldefenIfRet.NoError));
             return (int)ZaldefenIfRet.NoError;
         }
 
@@ -358,13 +358,13 @@ namespace ValviRia
         public int OpenPort(uint Timeout)
         {
 
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_OpenPort, Sign.StartProcess, string.Format("Timeout={0}[msec]", Timeout));
+            mLog.Trace((uint)FuncNo.Open, Sign.ExtFuncStart, string.Format("Timeout={0}[msec]", Timeout));
 
             // Opening while either socket exists is refused, so an open pair must be closed with
             // ClosePort first.
             if ((mTCPSocket != null) || (mUDPSocket != null))
             {
-                mLog.GenErr((uint)ThisSource.ZALDEFENInterface_OpenPort, Sign.Abnormal, string.Format("Ret={0}, Already Opened", ZaldefenIfRet.AlreadyOpenPort));
+                mLog.GenErr((uint)FuncNo.Open, Sign.SignGenError, string.Format("Ret={0}, Already Opened", ZaldefenIfRet.AlreadyOpenPort));
                 return (int)ZaldefenIfRet.AlreadyOpenPort;
             }
 
@@ -386,7 +386,7 @@ namespace ValviRia
                 }
                 else
                 { // else
-                    mLog.Info((uint)ThisSource.ZALDEFENInterface_OpenPort, Sign.Completion, "Skip to Create the TCP Socket");
+                    mLog.Info((uint)FuncNo.Open, Sign.Other, "Skip to Create the TCP Socket");
                 }
 
                 if (0 <= mUDP)
@@ -399,21 +399,21 @@ namespace ValviRia
                 }
                 else
                 { // else
-                    mLog.Info((uint)ThisSource.ZALDEFENInterface_OpenPort, Sign.Completion, "Skip to Create the UDP Socket");
+                    mLog.Info((uint)FuncNo.Open, Sign.Other, "Skip to Create the UDP Socket");
                 }
 
 
 
-                mLog.Trace((uint)ThisSource.ZALDEFENInterface_OpenPort, Sign.EndProcess, string.Format("Ret={0}", ZaldefenIfRet.NoError));
+                mLog.Trace((uint)FuncNo.Open, Sign.ExtFuncEnd, string.Format("Ret={0}", ZaldefenIfRet.NoError));
                 return (int)ZaldefenIfRet.NoError;
             }
             catch (Exception Exc)
             {
-                mLog.CrtErr((uint)ThisSource.ZALDEFENInterface_OpenPort, Sign.Exception, string.Format("OpenPort Error: {0}", Exc.Message));
+                mLog.CrtErr((uint)FuncNo.Open, Sign.SignCrtError, string.Format("OpenPort Error: {0}", Exc.Message));
                 // Closes whichever socket was already created, so a failed open leaves nothing
                 // behind and OpenPort can be retried.
                 ClosePort();
-                return (int)ZaldefenIfRet.InvalidHandle;
+                return (int)ZaldefenIfRet.InternalError;
             }
 
         }
@@ -436,7 +436,7 @@ namespace ValviRia
                 mTCPSocket.Close();
                 mTCPSocket = null;
 
-                mLog.Trace((uint)ThisSource.ZALDEFENInterface_ClosePort, Sign.Completion, "Close TCP Socket Port");
+                mLog.Trace((uint)FuncNo.Close, Sign.Other, "Close TCP Socket Port");
             }
 
             if (mUDPSocket != null)
@@ -444,7 +444,7 @@ namespace ValviRia
                 mUDPSocket.Close();
                 mUDPSocket = null;
 
-                mLog.Trace((uint)ThisSource.ZALDEFENInterface_ClosePort, Sign.Completion, "Close UDP Socket Port");
+                mLog.Trace((uint)FuncNo.Close, Sign.Other, "Close UDP Socket Port");
             }
 
         }
@@ -460,16 +460,16 @@ namespace ValviRia
         public int SendPort(byte[] SendData, uint SendSize, uint Timeout)
         {
 
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_SendPort, Sign.StartProcess, string.Format("SendSize={0}, Timeout={1}[msec]", SendSize, Timeout));
+            mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncStart, string.Format("SendSize={0}, Timeout={1}[msec]", SendSize, Timeout));
 
             if (mTCPSocket == null)
             {
-                mLog.GenErr((uint)ThisSource.ZALDEFENInterface_SendPort, Sign.Abnormal, string.Format("Ret={0}, TCP Socket Not Opened Yet", ZaldefenIfRet.NotOpenPort));
+                mLog.GenErr((uint)FuncNo.Send, Sign.SignGenError, string.Format("Ret={0}, TCP Socket Not Opened Yet", ZaldefenIfRet.NotOpenPort));
                 return (int)ZaldefenIfRet.NotOpenPort;
             }
             if (SendData == null || SendSize == 0)
             {
-                mLog.Trace((uint)ThisSource.ZALDEFENInterface_SendPort, Sign.EndProcess, string.Format("Ret={0}, SentDataSize=0", ZaldefenIfRet.NoError));
+                mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncEnd, string.Format("Ret={0}, SentDataSize=0", ZaldefenIfRet.NoError));
                 return (int)ZaldefenIfRet.NoError;
             }
 
@@ -480,13 +480,13 @@ namespace ValviRia
                 mTCPSocket.SendTimeout = (int)Timeout;
                 int lWrittenSize = mTCPSocket.Send(SendData, 0, (int)SendSize, SocketFlags.None);
 
-                mLog.Trace((uint)ThisSource.ZALDEFENInterface_SendPort, Sign.EndProcess, string.Format("Ret={0}", lWrittenSize));
+                mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncEnd, string.Format("Ret={0}", lWrittenSize));
                 return lWrittenSize;
             }
             catch (Exception Exc)
             {
-                mLog.CrtErr((uint)ThisSource.ZALDEFENInterface_SendPort, Sign.Exception, $"SendPort Error: {Exc.Message}");
-                return (int)ZaldefenIfRet.InvalidHandle;
+                mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, $"SendPort Error: {Exc.Message}");
+                return (int)ZaldefenIfRet.InternalError;
             }
 
         }
@@ -498,16 +498,16 @@ namespace ValviRia
         public int SendPort(byte[] SendData, uint SendIndex, uint SendSize, uint Timeout)
         {
 
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_SendPort, Sign.StartProcess, string.Format("SendIndex={0}, SendSize={1}, Timeout={2}[msec]", SendIndex, SendSize, Timeout));
+            mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncStart, string.Format("SendIndex={0}, SendSize={1}, Timeout={2}[msec]", SendIndex, SendSize, Timeout));
 
             if (mTCPSocket == null)
             {
-                mLog.GenErr((uint)ThisSource.ZALDEFENInterface_SendPort, Sign.Abnormal, string.Format("Ret={0}, TCP Socket Not Opened Yet", ZaldefenIfRet.NotOpenPort));
+                mLog.GenErr((uint)FuncNo.Send, Sign.SignGenError, string.Format("Ret={0}, TCP Socket Not Opened Yet", ZaldefenIfRet.NotOpenPort));
                 return (int)ZaldefenIfRet.NotOpenPort;
             }
             if (SendData == null || SendSize == 0)
             {
-                mLog.Trace((uint)ThisSource.ZALDEFENInterface_SendPort, Sign.EndProcess, string.Format("Ret={0}, SentDataSize=0", ZaldefenIfRet.NoError));
+                mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncEnd, string.Format("Ret={0}, SentDataSize=0", ZaldefenIfRet.NoError));
                 return (int)ZaldefenIfRet.NoError;
             }
 
@@ -516,13 +516,13 @@ namespace ValviRia
                 mTCPSocket.SendTimeout = (int)Timeout;
                 int lWrittenSize = mTCPSocket.Send(SendData, (int)SendIndex, (int)SendSize, SocketFlags.None);
 
-                mLog.Trace((uint)ThisSource.ZALDEFENInterface_SendPort, Sign.EndProcess, string.Format("Ret={0}", lWrittenSize));
+                mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncEnd, string.Format("Ret={0}", lWrittenSize));
                 return lWrittenSize;
             }
             catch (Exception Exc)
             {
-                mLog.CrtErr((uint)ThisSource.ZALDEFENInterface_SendPort, Sign.Exception, $"SendPort Error: {Exc.Message}");
-                return (int)ZaldefenIfRet.InvalidHandle;
+                mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, $"SendPort Error: {Exc.Message}");
+                return (int)ZaldefenIfRet.InternalError;
             }
 
         }
@@ -542,16 +542,16 @@ namespace ValviRia
             // after the open-port check.
             int lReceiveSize = (ReceiveData == null) ? 0 : ReceiveData.Length;
 
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_ReceivePort, Sign.StartProcess, string.Format("ReceiveSize={0}, Timeout={1}[msec]", lReceiveSize, Timeout));
+            mLog.Trace((uint)FuncNo.Receive, Sign.ExtFuncStart, string.Format("ReceiveSize={0}, Timeout={1}[msec]", lReceiveSize, Timeout));
 
             if (mTCPSocket == null)
             {
-                mLog.GenErr((uint)ThisSource.ZALDEFENInterface_ReceivePort, Sign.Abnormal, string.Format("Ret={0}, TCP Socket Not Opened Yet", ZaldefenIfRet.NotOpenPort));
+                mLog.GenErr((uint)FuncNo.Receive, Sign.SignGenError, string.Format("Ret={0}, TCP Socket Not Opened Yet", ZaldefenIfRet.NotOpenPort));
                 return (int)ZaldefenIfRet.NotOpenPort;
             }
             if (lReceiveSize == 0)
             {
-                mLog.Trace((uint)ThisSource.ZALDEFENInterface_ReceivePort, Sign.EndProcess, string.Format("Ret={0}, ReceivedDataSize=0", ZaldefenIfRet.NoError));
+                mLog.Trace((uint)FuncNo.Receive, Sign.ExtFuncEnd, string.Format("Ret={0}, ReceivedDataSize=0", ZaldefenIfRet.NoError));
                 return (int)ZaldefenIfRet.NoError;
             }
 
@@ -560,13 +560,13 @@ namespace ValviRia
                 mTCPSocket.ReceiveTimeout = (int)Timeout;
                 int lReadSize = mTCPSocket.Receive(ReceiveData);
 
-                mLog.Trace((uint)ThisSource.ZALDEFENInterface_ReceivePort, Sign.EndProcess, string.Format("Ret={0}", lReadSize));
+                mLog.Trace((uint)FuncNo.Receive, Sign.ExtFuncEnd, string.Format("Ret={0}", lReadSize));
                 return lReadSize;
             }
             catch (Exception Exc)
             {
-                mLog.CrtErr((uint)ThisSource.ZALDEFENInterface_ReceivePort, Sign.Exception, $"ReadPort Error: {Exc.Message}");
-                return (int)ZaldefenIfRet.InvalidHandle;
+                mLog.CrtErr((uint)FuncNo.Receive, Sign.SignCrtError, $"ReadPort Error: {Exc.Message}");
+                return (int)ZaldefenIfRet.InternalError;
             }
 
         }
@@ -586,16 +586,16 @@ namespace ValviRia
 
             int lReturnSize = (ReturnData == null) ? 0 : ReturnData.Length;
 
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_RealTimeCommandPort, Sign.StartProcess, string.Format("RequestSize={0}, ReturnSize={1}, Timeout={2}[msec]", RequestSize, lReturnSize, Timeout));
+            mLog.Trace((uint)FuncNo.RealTimeCommand, Sign.ExtFuncStart, string.Format("RequestSize={0}, ReturnSize={1}, Timeout={2}[msec]", RequestSize, lReturnSize, Timeout));
 
             if (mUDPSocket == null)
             {
-                mLog.GenErr((uint)ThisSource.ZALDEFENInterface_RealTimeCommandPort, Sign.Abnormal, string.Format("Ret={0}, UDP Socket Not Opened Yet", ZaldefenIfRet.NotOpenPort));
+                mLog.GenErr((uint)FuncNo.RealTimeCommand, Sign.SignGenError, string.Format("Ret={0}, UDP Socket Not Opened Yet", ZaldefenIfRet.NotOpenPort));
                 return (int)ZaldefenIfRet.NotOpenPort;
             }
             if (RequestData == null || RequestSize == 0)
             {
-                mLog.Trace((uint)ThisSource.ZALDEFENInterface_RealTimeCommandPort, Sign.EndProcess, string.Format("Ret={0}, SentDataSize=0", ZaldefenIfRet.NoError));
+                mLog.Trace((uint)FuncNo.RealTimeCommand, Sign.ExtFuncEnd, string.Format("Ret={0}, SentDataSize=0", ZaldefenIfRet.NoError));
                 return (int)ZaldefenIfRet.NoError;
             }
 
@@ -611,7 +611,7 @@ namespace ValviRia
                     RequestDataWithSequence[i] = (byte)lRandom.Next(255);
                 }
 
-                mLog.Debug((uint)ThisSource.ZALDEFENInterface_RealTimeCommandPort, Sign.Completion, string.Format("SequenceNo=[{0:X2}][{1:X2}][{2:X2}][{3:X2}]", RequestDataWithSequence[0], RequestDataWithSequence[1], RequestDataWithSequence[2], RequestDataWithSequence[3]));
+                mLog.Debug((uint)FuncNo.RealTimeCommand, Sign.Other, string.Format("SequenceNo=[{0:X2}][{1:X2}][{2:X2}][{3:X2}]", RequestDataWithSequence[0], RequestDataWithSequence[1], RequestDataWithSequence[2], RequestDataWithSequence[3]));
 
                 for (int i = 0; i < RequestSize; i++)
                 {
@@ -639,7 +639,7 @@ namespace ValviRia
                      || RequestDataWithSequence[3] != lReceivedDataWithSequence[3]
                     )
                     { // if (シーケンス番号が一致しないなら)
-                        mLog.Warning((uint)ThisSource.ZALDEFENInterface_RealTimeCommandPort, Sign.Completion, string.Format("Incorrect Sequence Number. IN[{0:X2}{1:X2}{2:X2}{3:X2}], OUT[{4:X2}{5:X2}{6:X2}{7:X2}]", RequestDataWithSequence[0], RequestDataWithSequence[1], RequestDataWithSequence[2], RequestDataWithSequence[3], lReceivedDataWithSequence[0], lReceivedDataWithSequence[1], lReceivedDataWithSequence[2], lReceivedDataWithSequence[3]));
+                        mLog.Warning((uint)FuncNo.RealTimeCommand, Sign.Other, string.Format("Incorrect Sequence Number. IN[{0:X2}{1:X2}{2:X2}{3:X2}], OUT[{4:X2}{5:X2}{6:X2}{7:X2}]", RequestDataWithSequence[0], RequestDataWithSequence[1], RequestDataWithSequence[2], RequestDataWithSequence[3], lReceivedDataWithSequence[0], lReceivedDataWithSequence[1], lReceivedDataWithSequence[2], lReceivedDataWithSequence[3]));
                     }
 
                     // Copies received minus 4 bytes, limited to 0..ReturnData.Length. For example,
@@ -648,15 +648,15 @@ namespace ValviRia
                     Array.Copy(lReceivedDataWithSequence, 4, ReturnData, 0, lCopySize);
                 }
 
-                mLog.Trace((uint)ThisSource.ZALDEFENInterface_RealTimeCommandPort, Sign.EndProcess, string.Format("RequestedSize={0}, ReturnedSize={1}", lWrittenSize, lReceiveSize));
+                mLog.Trace((uint)FuncNo.RealTimeCommand, Sign.ExtFuncEnd, string.Format("RequestedSize={0}, ReturnedSize={1}", lWrittenSize, lReceiveSize));
                 // With a reply buffer, the return is the raw datagram size including the 4 prefix
                 // bytes. Without one, it is the bytes written.
                 return (ReturnData != null) ? lReceiveSize : lWrittenSize;
             }
             catch (Exception Exc)
             {
-                mLog.CrtErr((uint)ThisSource.ZALDEFENInterface_RealTimeCommandPort, Sign.Exception, $"RealTimeCommandPort Error: {Exc.Message}");
-                return (int)ZaldefenIfRet.InvalidHandle;
+                mLog.CrtErr((uint)FuncNo.RealTimeCommand, Sign.SignCrtError, $"RealTimeCommandPort Error: {Exc.Message}");
+                return (int)ZaldefenIfRet.InternalError;
             }
 
 
@@ -677,11 +677,11 @@ namespace ValviRia
 
             int lReceiveSize = (ReceiveData == null) ? 0 : ReceiveData.Length;
 
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_Transfer, Sign.StartProcess, string.Format("TransferType={0}, SendSize={1}, ReceiveSize={2}, Timeout={3}[msec]", Transfer, SendSize, lReceiveSize, Timeout));
+            mLog.Trace((uint)FuncNo.Transfer, Sign.ExtFuncStart, string.Format("TransferType={0}, SendSize={1}, ReceiveSize={2}, Timeout={3}[msec]", Transfer, SendSize, lReceiveSize, Timeout));
 
             if (Transfer != TransferType.EthernetTcp && Transfer != TransferType.EthernetUdp)
             {
-                mLog.GenErr((uint)ThisSource.ZALDEFENInterface_Transfer, Sign.Abnormal, string.Format("Ret={0}, Invalid TransferType={1}", ZaldefenIfRet.UnsupportMethod, Transfer));
+                mLog.GenErr((uint)FuncNo.Transfer, Sign.SignGenError, string.Format("Ret={0}, Invalid TransferType={1}", ZaldefenIfRet.UnsupportMethod, Transfer));
                 return (int)ZaldefenIfRet.UnsupportMethod;
             }
 
@@ -716,7 +716,7 @@ namespace ValviRia
             string lResult = (Transfer == TransferType.EthernetTcp)
                 ? string.Format("Ret={0}, SentSize={1}, ReceivedSize={2}", lRet, lSentSize, lReceivedSize)
                 : string.Format("Ret={0}", lRet);
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_Transfer, Sign.EndProcess, lResult);
+            mLog.Trace((uint)FuncNo.Transfer, Sign.ExtFuncEnd, lResult);
 
             // When either TCP count is nonzero, the TCP receive count is returned even if it is a
             // negative error code. UDP results come back through lRet.
@@ -751,7 +751,7 @@ namespace ValviRia
             string BroadcastAddress =
                 string.Format("{0}.{1}.{2}.{3}", ipAddressArray[0], ipAddressArray[1], ipAddressArray[2], ipAddressArray[3]);
 
-            mLog.Verbose((uint)ThisSource.ZALDEFENInterface_GetEthernetDeviceList, Sign.Completion,
+            mLog.Verbose((uint)FuncNo.GetEthernetDeviceList, Sign.Other,
                 $"Address Found: {Localhost} + {SubnetMask} -> {BroadcastAddress}");
 
             return BroadcastAddress;
@@ -774,7 +774,7 @@ namespace ValviRia
 
                 socket.BeginReceive(new AsyncCallback(OnReceiveBroadcastResponse), socket);
 
-                mLog.Trace((uint)ThisSource.ZALDEFENInterface_GetEthernetDeviceList, Sign.Completion, ("Returned: " + point.Address.ToString()));
+                mLog.Trace((uint)FuncNo.GetEthernetDeviceList, Sign.Other, ("Returned: " + point.Address.ToString()));
                 // GetEthernetDevice blocks for up to about 300 ms per device and adds to the
                 // shared list from this callback thread.
                 mEthernetDeviceList.Add(GetEthernetDevice(point.Address.ToString()));

@@ -62,12 +62,12 @@ namespace ValviRia
         public int InitAsFile(string FilePath, FileFormat Format)
         {
 
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_InitAsFile, Sign.StartProcess, string.Format("FilePath={0}, Format={1}", FilePath, Format));
+            mLog.Trace((uint)FuncNo.InitAsFile, Sign.ExtFuncStart, string.Format("FilePath={0}, Format={1}", FilePath, Format));
 
             mFilePath = FilePath;
             mFileFormat = Format;
 
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_InitAsFile, Sign.EndProcess, string.Format("Ret={0}", ZaldefenIfRet.NoError));
+            mLog.Trace((uint)FuncNo.InitAsFile, Sign.ExtFuncEnd, string.Format("Ret={0}", ZaldefenIfRet.NoError));
             return (int)ZaldefenIfRet.NoError;
 
         }
@@ -92,13 +92,13 @@ namespace ValviRia
         ///          TECIF_RET_INVALID_HANDLE(-9)  :通信ポートが正常にオープンが出来なかったとき</returns>
         public int OpenPort(UInt32 Timeout)
         {
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_OpenPort, Sign.StartProcess, string.Format("Timeout={0}[msec]", Timeout));
+            mLog.Trace((uint)FuncNo.Open, Sign.ExtFuncStart, string.Format("Timeout={0}[msec]", Timeout));
 
 
             // One stream at a time: a second open without ClosePort returns AlreadyOpenPort.
             if (mFileStream != null)
             {
-                mLog.GenErr((uint)ThisSource.ZALDEFENInterface_OpenPort, Sign.Abnormal, string.Format("Ret={0}, Already Opened", ZaldefenIfRet.AlreadyOpenPort));
+                mLog.GenErr((uint)FuncNo.Open, Sign.SignGenError, string.Format("Ret={0}, Already Opened", ZaldefenIfRet.AlreadyOpenPort));
                 return (int)ZaldefenIfRet.AlreadyOpenPort;
             }
 
@@ -109,16 +109,16 @@ namespace ValviRia
                 // Transfer accumulates after earlier content.
                 mFileStream = new FileStream(mFilePath, FileMode.Append, FileAccess.Write);
 
-                mLog.Trace((uint)ThisSource.ZALDEFENInterface_OpenPort, Sign.EndProcess, string.Format("Ret={0}", ZaldefenIfRet.NoError));
+                mLog.Trace((uint)FuncNo.Open, Sign.ExtFuncEnd, string.Format("Ret={0}", ZaldefenIfRet.NoError));
                 return (int)ZaldefenIfRet.NoError;
             }
             catch ( Exception Exc )
             {
-                mLog.CrtErr((uint)ThisSource.ZALDEFENInterface_OpenPort, Sign.Exception, string.Format("FileStream: {0}", Exc.Message));
+                mLog.CrtErr((uint)FuncNo.Open, Sign.SignCrtError, string.Format("FileStream: {0}", Exc.Message));
                 // The constructor threw, so no stream exists; the field is reset so the next
                 // OpenPort is not refused as already open.
                 mFileStream = null;
-                return (int)ZaldefenIfRet.InvalidHandle;
+                return (int)ZaldefenIfRet.InternalError;
             }
 
 
@@ -135,7 +135,7 @@ namespace ValviRia
                 mFileStream.Close();
                 mFileStream = null;
 
-                mLog.Trace((uint)ThisSource.ZALDEFENInterface_ClosePort, Sign.Completion, "Close Port");
+                mLog.Trace((uint)FuncNo.Close, Sign.Other, "Close Port");
             }
 
         }
@@ -152,16 +152,16 @@ namespace ValviRia
         public int SendPort(byte[] SendData, uint SendSize, uint Timeout)
         {
 
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_SendPort, Sign.StartProcess, string.Format("SendSize={0}, Timeout={1}[msec]", SendSize, Timeout));
+            mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncStart, string.Format("SendSize={0}, Timeout={1}[msec]", SendSize, Timeout));
 
             if (mFileStream == null)
             {
-                mLog.GenErr((uint)ThisSource.ZALDEFENInterface_SendPort, Sign.Abnormal, string.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
+                mLog.GenErr((uint)FuncNo.Send, Sign.SignGenError, string.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
                 return (int)ZaldefenIfRet.NotOpenPort;
             }
             if (SendData == null || SendSize == 0)
             {
-                mLog.Trace((uint)ThisSource.ZALDEFENInterface_SendPort, Sign.EndProcess, string.Format("Ret={0}, SentDataSize=0", ZaldefenIfRet.NoError));
+                mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncEnd, string.Format("Ret={0}, SentDataSize=0", ZaldefenIfRet.NoError));
                 return (int)ZaldefenIfRet.NoError;
             }
 
@@ -203,15 +203,15 @@ namespace ValviRia
             }
             catch (Exception Exc)
             {
-                mLog.CrtErr((uint)ThisSource.ZALDEFENInterface_SendPort, Sign.Exception, string.Format("WriteFile: {0}", Exc.Message));
-                return (int)ZaldefenIfRet.InvalidHandle;
+                mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, string.Format("WriteFile: {0}", Exc.Message));
+                return (int)ZaldefenIfRet.InternalError;
             }
 
             // Flushes the stream so the data reaches the file even when the caller keeps the port
             // open.
             mFileStream.Flush();
 
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_SendPort, Sign.EndProcess, string.Format("Ret={0}", SendSize));
+            mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncEnd, string.Format("Ret={0}", SendSize));
             return (int)SendSize;
 
         }
@@ -223,16 +223,16 @@ namespace ValviRia
         public int SendPort(byte[] SendData, uint SendIndex, uint SendSize, uint Timeout)
         {
 
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_SendPort, Sign.StartProcess, string.Format("SendIndex={0}, SendSize={1}, Timeout={2}[msec]", SendIndex, SendSize, Timeout));
+            mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncStart, string.Format("SendIndex={0}, SendSize={1}, Timeout={2}[msec]", SendIndex, SendSize, Timeout));
 
             if (mFileStream == null)
             {
-                mLog.GenErr((uint)ThisSource.ZALDEFENInterface_SendPort, Sign.Abnormal, string.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
+                mLog.GenErr((uint)FuncNo.Send, Sign.SignGenError, string.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
                 return (int)ZaldefenIfRet.NotOpenPort;
             }
             if (SendData == null || SendSize == 0)
             {
-                mLog.Trace((uint)ThisSource.ZALDEFENInterface_SendPort, Sign.EndProcess, string.Format("Ret={0}, SentDataSize=0", ZaldefenIfRet.NoError));
+                mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncEnd, string.Format("Ret={0}, SentDataSize=0", ZaldefenIfRet.NoError));
                 return (int)ZaldefenIfRet.NoError;
             }
 
@@ -270,13 +270,13 @@ namespace ValviRia
             }
             catch (Exception Exc)
             {
-                mLog.CrtErr((uint)ThisSource.ZALDEFENInterface_SendPort, Sign.Exception, string.Format("WriteFile: {0}", Exc.Message));
-                return (int)ZaldefenIfRet.InvalidHandle;
+                mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, string.Format("WriteFile: {0}", Exc.Message));
+                return (int)ZaldefenIfRet.InternalError;
             }
 
             mFileStream.Flush();
 
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_SendPort, Sign.EndProcess, string.Format("Ret={0}", SendSize));
+            mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncEnd, string.Format("Ret={0}", SendSize));
             return (int)SendSize;
 
         }
@@ -293,7 +293,7 @@ namespace ValviRia
 
             if (mFileStream == null)
             {
-                mLog.GenErr((uint)ThisSource.ZALDEFENInterface_ReceivePort, Sign.Abnormal, string.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
+                mLog.GenErr((uint)FuncNo.Receive, Sign.SignGenError, string.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
                 return (int)ZaldefenIfRet.NotOpenPort;
             }
 
@@ -307,7 +307,7 @@ namespace ValviRia
 
             if (mFileStream == null)
             {
-                mLog.GenErr((uint)ThisSource.ZALDEFENInterface_RealTimeCommandPort, Sign.Abnormal, string.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
+                mLog.GenErr((uint)FuncNo.RealTimeCommand, Sign.SignGenError, string.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
                 return (int)ZaldefenIfRet.NotOpenPort;
             }
 
@@ -329,13 +329,13 @@ namespace ValviRia
 
             int lReceiveSize = (ReceiveData == null) ? 0 : ReceiveData.Length;
 
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_Transfer, Sign.StartProcess, string.Format("TransferType={0}, SendSize={1}, ReceiveSize={2}, Timeout={3}[msec]", Transfer, SendSize, lReceiveSize, Timeout));
+            mLog.Trace((uint)FuncNo.Transfer, Sign.ExtFuncStart, string.Format("TransferType={0}, SendSize={1}, ReceiveSize={2}, Timeout={3}[msec]", Transfer, SendSize, lReceiveSize, Timeout));
 
             // Only the whole-file transfer type is accepted. It writes SendData once and ignores
             // ReceiveData.
             if (Transfer != TransferType.FileAll)
             {
-                mLog.GenErr((uint)ThisSource.ZALDEFENInterface_Transfer, Sign.Abnormal, string.Format("Ret={0}, Invalid TransferType={1}", ZaldefenIfRet.UnsupportMethod, Transfer));
+                mLog.GenErr((uint)FuncNo.Transfer, Sign.SignGenError, string.Format("Ret={0}, Invalid TransferType={1}", ZaldefenIfRet.UnsupportMethod, Transfer));
                 return (int)ZaldefenIfRet.UnsupportMethod;
             }
 
@@ -350,7 +350,7 @@ namespace ValviRia
             // Always closes after the send, so each Transfer opens, appends and releases the file.
             ClosePort();
 
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_Transfer, Sign.EndProcess, string.Format("SentSize={0}, ReceivedSize={1}", lRet, 0));
+            mLog.Trace((uint)FuncNo.Transfer, Sign.ExtFuncEnd, string.Format("SentSize={0}, ReceivedSize={1}", lRet, 0));
             // Returns the bytes written, or the negative code from OpenPort or SendPort.
             return lRet;
 

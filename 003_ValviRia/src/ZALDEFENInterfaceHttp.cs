@@ -64,7 +64,7 @@ namespace ValviRia
 
         async private Task<bool> IsHttpBasicAuthentication()
         {
-            mLog.Trace((uint)ThisSource.ZALDEFENInterface_ConfirmHttpBasicAuthentication, Sign.StartProcess, $"Start: Url:{mUrlAddress}");
+            mLog.Trace((uint)FuncNo.ConfirmHttpBasicAuthentication, Sign.ExtFuncStart, $"Start: Url:{mUrlAddress}");
 
             HttpRequestMessage lMsg = new HttpRequestMessage(HttpMethod.Get, mUrlAddress);
             // Basic credentials are user:password encoded as ASCII, then Base64. Characters
@@ -79,7 +79,7 @@ namespace ValviRia
                 // catch turns into false.
                 lHttpClient.Timeout = TimeSpan.FromMilliseconds(mTimeout);
                 HttpResponseMessage lResult = await lHttpClient.SendAsync(lMsg);
-                mLog.Trace((uint)ThisSource.ZALDEFENInterface_ConfirmHttpBasicAuthentication, Sign.StartProcess, $"End: {lResult.IsSuccessStatusCode}");
+                mLog.Trace((uint)FuncNo.ConfirmHttpBasicAuthentication, Sign.ExtFuncStart, $"End: {lResult.IsSuccessStatusCode}");
 
                 // Any 2xx status counts as success. Redirects that end on a 2xx page also pass,
                 // since HttpClient follows them.
@@ -87,7 +87,7 @@ namespace ValviRia
             }
             catch (Exception Exc)
             {
-                mLog.CrtErr((uint)ThisSource.ZALDEFENInterface_ConfirmHttpBasicAuthentication, Sign.Exception, Exc.Message);
+                mLog.CrtErr((uint)FuncNo.ConfirmHttpBasicAuthentication, Sign.SignCrtError, Exc.Message);
                 return false;
             }
         }

@@ -78,17 +78,17 @@ namespace ValviRia
         /// </summary>
         public List<string> GetExistingSerialPortList()
         {
-            this.mLog.Trace(906, Sign.Start, "Start");
+            this.mLog.Trace(906, Sign.ExtFuncStart, "Start");
 
             string[] PortNames = System.IO.Ports.SerialPort.GetPortNames();
             if (PortNames == null || PortNames.Length == 0)
             {
-                this.mLog.Trace(906, Sign.OK, string.Format("Found: 0"));
+                this.mLog.Trace(906, Sign.ExtFuncEnd, string.Format("Found: 0"));
                 return (new List<string>());
             }
             else
             {
-                this.mLog.Trace(906, Sign.Start, string.Format("Fount: {0}", PortNames.Length));
+                this.mLog.Trace(906, Sign.ExtFuncStart, string.Format("Fount: {0}", PortNames.Length));
 
                 List<string> Ports = new List<string>();
 
@@ -118,7 +118,7 @@ namespace ValviRia
         /// </summary>
         public int InitAsSerial(string PortNumber, BaudRate BaudRate, DataBits DataBits, System.IO.Ports.Parity Parity, System.IO.Ports.StopBits StopBits, System.IO.Ports.Handshake FlowControl)
         {
-            this.mLog.Trace(911, Sign.Start, string.Format("Port({0} - {1}bps), DataBit={2}, Parity={3}, StopBit={4}, Flow={5}", PortNumber, BaudRate, DataBits, Parity, StopBits, FlowControl));
+            this.mLog.Trace(911, Sign.ExtFuncStart, string.Format("Port({0} - {1}bps), DataBit={2}, Parity={3}, StopBit={4}, Flow={5}", PortNumber, BaudRate, DataBits, Parity, StopBits, FlowControl));
 
             this.mPortNumber = PortNumber;
             this.mBaudRate = BaudRate;
@@ -127,7 +127,7 @@ namespace ValviRia
             this.mStopBits = StopBits;
             this.mFlowControl = FlowControl;
 
-            this.mLog.Trace(911, Sign.OK, string.Format("Ret={0}", ZaldefenIfRet.NoError));
+            this.mLog.Trace(911, Sign.ExtFuncEnd, string.Format("Ret={0}", ZaldefenIfRet.NoError));
             return 0;
         }
 
@@ -151,11 +151,11 @@ namespace ValviRia
         /// </summary>
         public int OpenPort(uint Timeout)
         {
-            this.mLog.Trace(916, Sign.Start, string.Format("Timeout={0}[msec]", Timeout));
+            this.mLog.Trace(916, Sign.ExtFuncStart, string.Format("Timeout={0}[msec]", Timeout));
 
             if (this.mSerialPort != null)
             {
-                this.mLog.GenErr(916, Sign.Error, string.Format("Ret={0}, Already Opened", ZaldefenIfRet.AlreadyOpenPort));
+                this.mLog.GenErr(916, Sign.SignGenError, string.Format("Ret={0}, Already Opened", ZaldefenIfRet.AlreadyOpenPort));
                 return (int)ZaldefenIfRet.AlreadyOpenPort;
             }
 
@@ -170,16 +170,16 @@ namespace ValviRia
 
                 this.mSerialPort.Open();
 
-                this.mLog.Trace(916, Sign.OK, string.Format("Ret={0}", ZaldefenIfRet.NoError));
+                this.mLog.Trace(916, Sign.ExtFuncEnd, string.Format("Ret={0}", ZaldefenIfRet.NoError));
                 return 0;
             }
             catch (Exception e)
             {
-                this.mLog.CrtErr(916, Sign.NG, string.Format("OpenPort Error: {0}", e.Message));
+                this.mLog.CrtErr(916, Sign.SignCrtError, string.Format("OpenPort Error: {0}", e.Message));
                 // Clears the half-built port object so a later OpenPort is not refused as already
                 // opened.
                 this.ClosePort();
-                return (int)ZaldefenIfRet.ConnectExceptionError;
+                return (int)ZaldefenIfRet.InternalError;
             }
         }
 
@@ -190,7 +190,7 @@ namespace ValviRia
                 this.mSerialPort.Close();
                 this.mSerialPort = null;
 
-                this.mLog.Trace(917, Sign.Info, "Close Port");
+                this.mLog.Trace(917, Sign.Other, "Close Port");
             }
         }
 
@@ -204,17 +204,17 @@ namespace ValviRia
         /// </summary>
         public int SendPort(byte[] SendData, uint SendSize, uint Timeout)
         {
-            this.mLog.Trace(918, Sign.Start, string.Format("SendSize={0}, Timeout={1}[msec]", SendSize, Timeout));
+            this.mLog.Trace(918, Sign.ExtFuncStart, string.Format("SendSize={0}, Timeout={1}[msec]", SendSize, Timeout));
 
             if (this.mSerialPort == null)
             {
-                this.mLog.GenErr(918, Sign.Error, string.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
+                this.mLog.GenErr(918, Sign.SignGenError, string.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
                 return (int)ZaldefenIfRet.NotOpenPort;
             }
 
             if (SendData == null || SendSize == 0)
             {
-                this.mLog.Trace(918, Sign.OK, string.Format("Ret={0}, SentDataSize=0", ZaldefenIfRet.NoError));
+                this.mLog.Trace(918, Sign.ExtFuncEnd, string.Format("Ret={0}, SentDataSize=0", ZaldefenIfRet.NoError));
                 return 0;
             }
 
@@ -230,7 +230,7 @@ namespace ValviRia
                     // Each block is full size except the last. With 10000 bytes the sizes are
                     // 4096, 4096 and 1808.
                     uint wSize = ((SendSize - (wLoopCnt * wUnitSize)) > wUnitSize) ? wUnitSize : (SendSize - (wLoopCnt * wUnitSize));
-                    this.mLog.Info(918, Sign.Info, string.Format("<{0:D4}>: Sending {1} / {2}", wLoopCnt, (wLoopCnt * wUnitSize) + wSize, SendSize));
+                    this.mLog.Info(918, Sign.Other, string.Format("<{0:D4}>: Sending {1} / {2}", wLoopCnt, (wLoopCnt * wUnitSize) + wSize, SendSize));
                     // SendSize must not exceed SendData.Length. Otherwise Write throws on the last
                     // block and the call reports ConnectExceptionError after the earlier blocks
                     // have already gone out.
@@ -239,15 +239,15 @@ namespace ValviRia
                 // Drops any bytes still queued in the output buffer after the last Write.
                 this.mSerialPort.DiscardOutBuffer();
 
-                this.mLog.Trace(918, Sign.OK, string.Format("Ret={0}", SendSize));
+                this.mLog.Trace(918, Sign.ExtFuncEnd, string.Format("Ret={0}", SendSize));
                 // A SendSize above int.MaxValue would be cast to a negative value here and read as
                 // a failure by callers that test for 0 or more.
                 return (int)SendSize;
             }
             catch (Exception e)
             {
-                this.mLog.CrtErr(918, Sign.NG, string.Format("SendPort Error: {0}", e.Message));
-                return (int)ZaldefenIfRet.ConnectExceptionError;
+                this.mLog.CrtErr(918, Sign.SignCrtError, string.Format("SendPort Error: {0}", e.Message));
+                return (int)ZaldefenIfRet.InternalError;
             }
         }
 
@@ -257,17 +257,17 @@ namespace ValviRia
         /// </summary>
         public int SendPort(byte[] SendData, uint SendIndex, uint SendSize, uint Timeout)
         {
-            this.mLog.Trace(918, Sign.Start, string.Format("SendIndex={0}, SendSize={1}, Timeout={2}[msec]", SendIndex, SendSize, Timeout));
+            this.mLog.Trace(918, Sign.ExtFuncStart, string.Format("SendIndex={0}, SendSize={1}, Timeout={2}[msec]", SendIndex, SendSize, Timeout));
 
             if (this.mSerialPort == null)
             {
-                this.mLog.GenErr(918, Sign.Error, string.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
+                this.mLog.GenErr(918, Sign.SignGenError, string.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
                 return (int)ZaldefenIfRet.NotOpenPort;
             }
 
             if (SendData == null || SendSize == 0)
             {
-                this.mLog.Trace(918, Sign.OK, string.Format("Ret={0}, SentDataSize=0", ZaldefenIfRet.NoError));
+                this.mLog.Trace(918, Sign.ExtFuncEnd, string.Format("Ret={0}, SentDataSize=0", ZaldefenIfRet.NoError));
                 return 0;
             }
 
@@ -279,18 +279,18 @@ namespace ValviRia
                 for (uint wLoopCnt = 0; wLoopCnt < wLoopCntMax; wLoopCnt++)
                 {
                     uint wSize = ((SendSize - (wLoopCnt * wUnitSize)) > wUnitSize) ? wUnitSize : (SendSize - (wLoopCnt * wUnitSize));
-                    this.mLog.Info(918, Sign.Info, string.Format("<{0:D4}>: Sending {1} / {2}", wLoopCnt, (wLoopCnt * wUnitSize) + wSize, SendSize));
+                    this.mLog.Info(918, Sign.Other, string.Format("<{0:D4}>: Sending {1} / {2}", wLoopCnt, (wLoopCnt * wUnitSize) + wSize, SendSize));
                     this.mSerialPort.Write(SendData, (int)(SendIndex + (wLoopCnt * wUnitSize)), (int)wSize);
                 }
                 this.mSerialPort.DiscardOutBuffer();
 
-                this.mLog.Trace(918, Sign.OK, string.Format("Ret={0}", SendSize));
+                this.mLog.Trace(918, Sign.ExtFuncEnd, string.Format("Ret={0}", SendSize));
                 return (int)SendSize;
             }
             catch (Exception e)
             {
-                this.mLog.CrtErr(918, Sign.NG, string.Format("SendPort Error: {0}", e.Message));
-                return (int)ZaldefenIfRet.ConnectExceptionError;
+                this.mLog.CrtErr(918, Sign.SignCrtError, string.Format("SendPort Error: {0}", e.Message));
+                return (int)ZaldefenIfRet.InternalError;
             }
         }
 
@@ -301,17 +301,17 @@ namespace ValviRia
         public int ReceivePort(ref byte[] ReceiveData, uint Timeout)
         {
             int wReceiveSize = (ReceiveData == null) ? 0 : ReceiveData.Length;
-            this.mLog.Trace(919, Sign.Start, string.Format("ReceiveSize={0}, Timeout={1}[msec]", wReceiveSize, Timeout));
+            this.mLog.Trace(919, Sign.ExtFuncStart, string.Format("ReceiveSize={0}, Timeout={1}[msec]", wReceiveSize, Timeout));
 
             if (this.mSerialPort == null)
             {
-                this.mLog.GenErr(919, Sign.Error, string.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
+                this.mLog.GenErr(919, Sign.SignGenError, string.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
                 return (int)ZaldefenIfRet.NotOpenPort;
             }
 
             if (wReceiveSize == 0)
             {
-                this.mLog.Trace(919, Sign.OK, string.Format("Ret={0}, ReceivedDataSize=0", ZaldefenIfRet.NoError));
+                this.mLog.Trace(919, Sign.ExtFuncEnd, string.Format("Ret={0}, ReceivedDataSize=0", ZaldefenIfRet.NoError));
                 return 0;
             }
 
@@ -322,14 +322,14 @@ namespace ValviRia
                 // with no data raises an exception, so it comes back as ConnectExceptionError, not
                 // 0.
                 int wReadSize = this.mSerialPort.Read(ReceiveData, 0, wReceiveSize);
-                this.mLog.Trace(919, Sign.OK, string.Format("Ret={0}", wReadSize));
+                this.mLog.Trace(919, Sign.ExtFuncEnd, string.Format("Ret={0}", wReadSize));
 
                 return wReadSize;
             }
             catch (Exception e)
             {
-                this.mLog.CrtErr(919, Sign.NG, string.Format("ReadPort Error: {0}", e.Message));
-                return (int)ZaldefenIfRet.ConnectExceptionError;
+                this.mLog.CrtErr(919, Sign.SignCrtError, string.Format("ReadPort Error: {0}", e.Message));
+                return (int)ZaldefenIfRet.InternalError;
             }
         }
 
@@ -341,7 +341,7 @@ namespace ValviRia
         public int RealTimeCommandPort(byte[] RequestData, uint RequestSize, ref byte[] ReturnData, uint Timeout)
         {
             int wReturnSize = (ReturnData == null) ? 0 : ReturnData.Length;
-            this.mLog.Trace(920, Sign.Start, string.Format("RequestSize={0}, ReturnSize={1}, Timeout={2}[msec]", RequestSize, wReturnSize, Timeout));
+            this.mLog.Trace(920, Sign.ExtFuncStart, string.Format("RequestSize={0}, ReturnSize={1}, Timeout={2}[msec]", RequestSize, wReturnSize, Timeout));
 
             int wRet = 0;
 
@@ -351,7 +351,7 @@ namespace ValviRia
                 wRet = this.ReceivePort(ref ReturnData, Timeout);
             }
 
-            this.mLog.Trace(920, Sign.OK, string.Format("Ret={0}", wRet));
+            this.mLog.Trace(920, Sign.ExtFuncEnd, string.Format("Ret={0}", wRet));
 
             return wRet;
         }
@@ -372,11 +372,11 @@ namespace ValviRia
         public int Transfer(TransferType Transfer, byte[] SendData, uint SendSize, ref byte[] ReceiveData, uint Timeout)
         {
             int wReceiveSize = (ReceiveData == null) ? 0 : ReceiveData.Length;
-            this.mLog.Trace(915, Sign.Start, string.Format("TransferType={0}, SendSize={1}, ReceiveSize={2}, Timeout={3}[msec]", Transfer, SendSize, wReceiveSize, Timeout));
+            this.mLog.Trace(915, Sign.ExtFuncStart, string.Format("TransferType={0}, SendSize={1}, ReceiveSize={2}, Timeout={3}[msec]", Transfer, SendSize, wReceiveSize, Timeout));
 
             if (Transfer != TransferType.SerialAll)
             {
-                this.mLog.GenErr(915, Sign.Error, string.Format("Ret={0}, Invalid TransferType={1}", ZaldefenIfRet.UnsupportMethod, Transfer));
+                this.mLog.GenErr(915, Sign.SignGenError, string.Format("Ret={0}, Invalid TransferType={1}", ZaldefenIfRet.UnsupportMethod, Transfer));
                 return (int)ZaldefenIfRet.UnsupportMethod;
             }
 
@@ -395,7 +395,7 @@ namespace ValviRia
             }
             this.ClosePort();
 
-            this.mLog.Trace(915, Sign.OK, string.Format("SentSize={0}, ReceivedSize={1}", wSentSize, wReceivedSize));
+            this.mLog.Trace(915, Sign.ExtFuncEnd, string.Format("SentSize={0}, ReceivedSize={1}", wSentSize, wReceivedSize));
             return wReceivedSize;
         }
         #endregion

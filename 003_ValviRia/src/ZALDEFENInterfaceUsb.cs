@@ -205,7 +205,7 @@ namespace ValviRia
             // SetupAPI device paths carry vid_/pid_ in lowercase, and IndexOf is case-sensitive,
             // hence ToLower. Example: VendorId 0x1234 gives "vid_1234&pid_".
             string DevicePartName = String.Format("vid_{0:x4}&pid_", VendorId).ToLower();
-            mLog.Verbose((uint)ZaldefenIfFaultNo.USB_GetUsbDeviceList, Sign.OtherFunction, String.Format("DevicePartName: {0}", DevicePartName));
+            mLog.Verbose((uint)FuncNo.GetUsbDeviceList, Sign.Other, String.Format("DevicePartName: {0}", DevicePartName));
 
             // Runs once, for the printer interface class GUID only.
             for (int ClassId = 0; ClassId < 1; ClassId++)
@@ -247,7 +247,7 @@ namespace ValviRia
                             // gives ProductId 0x0E15.
                             BufUsbInfo.ProductId = int.Parse(ddd.DevicePath.Substring(ddd.DevicePath.IndexOf("pid_") + 4, 4), System.Globalization.NumberStyles.HexNumber);
                             BufUsbInfo.FullAddress = ddd.DevicePath;
-                            mLog.Info((uint)ZaldefenIfFaultNo.USB_GetUsbDeviceList, Sign.OtherFunction, String.Format("Found. VID=0x{0:X4}, PID={1:X4}, FullPath={2}", BufUsbInfo.VendorId, BufUsbInfo.ProductId, BufUsbInfo.FullAddress));
+                            mLog.Info((uint)FuncNo.GetUsbDeviceList, Sign.Other, String.Format("Found. VID=0x{0:X4}, PID={1:X4}, FullPath={2}", BufUsbInfo.VendorId, BufUsbInfo.ProductId, BufUsbInfo.FullAddress));
                             Ret.Add(BufUsbInfo);
                         }
                     }
@@ -256,7 +256,7 @@ namespace ValviRia
                 SetupDiDestroyDeviceInfoList(DevInfo);
             }
 
-            mLog.Trace((uint)ZaldefenIfFaultNo.USB_GetUsbDeviceList, Sign.FuncOut, String.Format("Ret={0}", Ret.Count));
+            mLog.Trace((uint)FuncNo.GetUsbDeviceList, Sign.ExtFuncEnd, String.Format("Ret={0}", Ret.Count));
             return Ret;
         }
 
@@ -285,7 +285,7 @@ namespace ValviRia
                 // Serial numbers are lowercased as well, so the match ignores the caller's case.
                 DevicePartName = String.Format("vid_{0:x4}&pid_{1:x4}&{2}#", VendorId, ProductId, SerialNumber).ToLower();
             }
-            mLog.Verbose((uint)ZaldefenIfFaultNo.USB_GetUsbDevice, Sign.OtherFunction, String.Format("DevicePartName: {0}", DevicePartName));
+            mLog.Verbose((uint)FuncNo.GetUsbDevice, Sign.Other, String.Format("DevicePartName: {0}", DevicePartName));
 
             foreach (UsbDeviceInformation usbDevice in UsbDeviceList)
             {
@@ -298,13 +298,13 @@ namespace ValviRia
                     // or not the device matched.
                     if( PrinterSerialNumber == null || PrinterSerialNumber == "" || GetSerialNumber(usbDevice.FullAddress).Equals(PrinterSerialNumber))
                     {
-                        mLog.Trace((uint)ZaldefenIfFaultNo.USB_GetUsbDevice, Sign.OtherFunction, String.Format("Found. VID=0x{0:X4}, PID={1:X4}, FullPath={2}", usbDevice.VendorId, usbDevice.ProductId, usbDevice.FullAddress));
+                        mLog.Trace((uint)FuncNo.GetUsbDevice, Sign.Other, String.Format("Found. VID=0x{0:X4}, PID={1:X4}, FullPath={2}", usbDevice.VendorId, usbDevice.ProductId, usbDevice.FullAddress));
                         return usbDevice;
                     }
                 }
             }
 
-            mLog.Trace((uint)ZaldefenIfFaultNo.USB_GetUsbDevice, Sign.OtherFunction, "Not Found");
+            mLog.Trace((uint)FuncNo.GetUsbDevice, Sign.Other, "Not Found");
             // When nothing matches, FullAddress is "" rather than null, and the requested IDs are
             // returned unchanged.
             return new UsbDeviceInformation { VendorId = VendorId, ProductId = ProductId, FullAddress = "" };
@@ -319,9 +319,9 @@ namespace ValviRia
         /// <returns>0x00000000：正常終了, 0x80000000以下：終了(戻りが負数の場合)、0x80000001以上：警告(戻りが正数の場合)　　</returns>
         public int InitAsUsb(int VendorId, int ProductId, string SerialNumber)
         {
-            mLog.Trace((uint)ZaldefenIfFaultNo.USB_InitAsUsb, Sign.FuncIn, String.Format("VID=0x{0:X4}, PID=0x{1:D4}, SerialNumber={2}", VendorId, ProductId, SerialNumber));
+            mLog.Trace((uint)FuncNo.InitAsUsb, Sign.ExtFuncStart, String.Format("VID=0x{0:X4}, PID=0x{1:D4}, SerialNumber={2}", VendorId, ProductId, SerialNumber));
             int Ret = GetUsbDeviceInformation(VendorId, ProductId, SerialNumber);
-            mLog.Trace((uint)ZaldefenIfFaultNo.USB_InitAsUsb, Sign.FuncOut, String.Format("Ret={0}", Ret));
+            mLog.Trace((uint)FuncNo.InitAsUsb, Sign.ExtFuncEnd, String.Format("Ret={0}", Ret));
             return Ret;
         }
         /// <summary>
@@ -331,7 +331,7 @@ namespace ValviRia
         /// <returns>0x00000000：正常終了, 0x80000000以下：終了(戻りが負数の場合)、0x80000001以上：警告(戻りが正数の場合)　　</returns>
         public int InitAsUsb(string PortAddress)
         {
-            mLog.Trace((uint)ZaldefenIfFaultNo.USB_InitAsUsb, Sign.FuncIn, String.Format("FullPath={0}", PortAddress));
+            mLog.Trace((uint)FuncNo.InitAsUsb, Sign.ExtFuncStart, String.Format("FullPath={0}", PortAddress));
             // The path is stored before the search. If no device matches, it still holds
             // PortAddress rather than "".
             mUsbFullPath = PortAddress;
@@ -342,7 +342,7 @@ namespace ValviRia
             // ProductId 0 does not matter here, because a non-null FullPath becomes the search
             // pattern as it stands.
             int Ret = GetUsbDeviceInformation(VendorId, 0, null, PortAddress);
-            mLog.Trace((uint)ZaldefenIfFaultNo.USB_InitAsUsb, Sign.FuncOut, String.Format("Ret={0}", Ret));
+            mLog.Trace((uint)FuncNo.InitAsUsb, Sign.ExtFuncEnd, String.Format("Ret={0}", Ret));
             return Ret;
         }
         /// <summary>
@@ -367,11 +367,11 @@ namespace ValviRia
         /// <returns>0x00000000：正常終了, 0x80000000以下：終了(戻りが負数の場合)、0x80000001以上：警告(戻りが正数の場合)　　</returns>
         public int OpenPort(uint Timeout)
         {
-            mLog.Trace((uint)ZaldefenIfFaultNo.USB_OpenPort, Sign.FuncIn, String.Format("Timeout={0}[msec]", Timeout));
+            mLog.Trace((uint)FuncNo.Open, Sign.ExtFuncStart, String.Format("Timeout={0}[msec]", Timeout));
             //すでにオープンしている、オープンしている姿勢でオープンしようとした時 
             if (mUsbPort != IntPtr.Zero)
             {
-                mLog.GenErr((uint)ZaldefenIfFaultNo.USB_OpenPort, Sign.SystemFault, String.Format("Ret={0}, Already Opened", ZaldefenIfRet.AlreadyOpenPort));
+                mLog.GenErr((uint)FuncNo.Open, Sign.SignGenError, String.Format("Ret={0}, Already Opened", ZaldefenIfRet.AlreadyOpenPort));
                 return (int)ZaldefenIfRet.AlreadyOpenPort;
             }
 
@@ -388,8 +388,8 @@ namespace ValviRia
             // the comparison is done through ToInt64.
             if (mUsbPort.ToInt64() == INVALID_HANDLE_VALUE)
             {
-                mLog.CrtErr((uint)ZaldefenIfFaultNo.USB_OpenPort, Sign.SystemFaultEx, String.Format("Ret=0x{0:X8}, CreateFile Error", Marshal.GetLastWin32Error()));
-                return (int)ZaldefenIfRet.FailedConnect;
+                mLog.CrtErr((uint)FuncNo.Open, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, CreateFile Error", Marshal.GetLastWin32Error()));
+                return (int)ZaldefenIfRet.InternalError;
             }
 
             // For the printer class, the 1284 ID and LPT status queries are made right after
@@ -401,19 +401,19 @@ namespace ValviRia
                 UInt32 BytesReturned = 0;
                 if (!DeviceIoControl(mUsbPort, IOCTL_USBPRINT_GET_1284_ID, IntPtr.Zero, 0, Bufdata, 256, ref BytesReturned, IntPtr.Zero))
                 {
-                    mLog.CrtErr((uint)ZaldefenIfFaultNo.USB_OpenPort, Sign.SystemFaultEx, String.Format("Ret=0x{0:X8}, ioctl(1284ID) Error", Marshal.GetLastWin32Error()));
+                    mLog.CrtErr((uint)FuncNo.Open, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, ioctl(1284ID) Error", Marshal.GetLastWin32Error()));
                     ClosePort();
-                    return (int)ZaldefenIfRet.FailedConnect;
+                    return (int)ZaldefenIfRet.InternalError;
                 }
                 byte[] Buflpt = new byte[1];
                 if (!DeviceIoControl(mUsbPort, IOCTL_USBPRINT_GET_LPT_STATUS, IntPtr.Zero, 0, Buflpt, 1, ref BytesReturned, IntPtr.Zero))
                 {
-                    mLog.CrtErr((uint)ZaldefenIfFaultNo.USB_OpenPort, Sign.SystemFaultEx, String.Format("Ret=0x{0:X8}, ioctl(LPTStatus) Error", Marshal.GetLastWin32Error()));
+                    mLog.CrtErr((uint)FuncNo.Open, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, ioctl(LPTStatus) Error", Marshal.GetLastWin32Error()));
                     ClosePort();
-                    return (int)ZaldefenIfRet.FailedConnect;
+                    return (int)ZaldefenIfRet.InternalError;
                 }
             }
-            mLog.Trace((uint)ZaldefenIfFaultNo.USB_OpenPort, Sign.FuncOut, String.Format("Ret={0}", ZaldefenIfRet.NoError));
+            mLog.Trace((uint)FuncNo.Open, Sign.ExtFuncEnd, String.Format("Ret={0}", ZaldefenIfRet.NoError));
             return (int)ZaldefenIfRet.NoError;
         }
 
@@ -429,7 +429,7 @@ namespace ValviRia
                 // Reset to zero so the open checks in OpenPort, SendPort and ReceivePort see the
                 // port as closed.
                 mUsbPort = IntPtr.Zero;
-                mLog.Trace((uint)ZaldefenIfFaultNo.USB_ClosePort, Sign.OtherFunction, "Close Port");
+                mLog.Trace((uint)FuncNo.Close, Sign.Other, "Close Port");
             }
         }
 
@@ -446,17 +446,17 @@ namespace ValviRia
         /// </returns>
         public int SendPort(byte[] SendData, uint SendSize, uint Timeout)
         {
-            mLog.Trace((uint)ZaldefenIfFaultNo.USB_SendPort, Sign.FuncIn, String.Format("SendSize={0}, Timeout={1}[msec]", SendSize, Timeout));
+            mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncStart, String.Format("SendSize={0}, Timeout={1}[msec]", SendSize, Timeout));
             //オープンしていないとき
             if (mUsbPort == IntPtr.Zero)
             {
-                mLog.GenErr((uint)ZaldefenIfFaultNo.USB_SendPort, Sign.SystemFault, String.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
+                mLog.GenErr((uint)FuncNo.Send, Sign.SignGenError, String.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
                 return (int)ZaldefenIfRet.NotOpenPort;
             }
             //データが無かったり,サイズが無かったりした時
             if (SendData == null || SendSize == 0)
             {
-                mLog.Trace((uint)ZaldefenIfFaultNo.USB_SendPort, Sign.FuncOut, String.Format("Ret={0}, SentDataSize=0", ZaldefenIfRet.NoError));
+                mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncEnd, String.Format("Ret={0}, SentDataSize=0", ZaldefenIfRet.NoError));
                 return 0;
             }
             if( mUsbType == UsbType.Printer )
@@ -476,8 +476,8 @@ namespace ValviRia
                 int ResultCode = Marshal.GetLastWin32Error();
                 if (ResultCode != ERROR_IO_PENDING && ResultCode != ERROR_SUCCESS)
                 {
-                    mLog.CrtErr((uint)ZaldefenIfFaultNo.USB_SendPort, Sign.SystemFaultEx, String.Format("Ret=0x{0:X8}, WriteFile Error", ResultCode));
-                    return (int)ZaldefenIfRet.FailedConnect;
+                    mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, WriteFile Error", ResultCode));
+                    return (int)ZaldefenIfRet.InternalError;
                 }
                 // Timeout is in milliseconds. 0xFFFFFFFF (INFINITE) waits with no limit.
                 UInt32 r = WaitForSingleObject(wOverlapped.EventHandle, Timeout);
@@ -485,25 +485,25 @@ namespace ValviRia
                 //通信が終わらなく指定した時間が経過した時
                 if (r == WAIT_TIMEOUT)
                 {
-                    mLog.GenErr((uint)ZaldefenIfFaultNo.USB_SendPort, Sign.SystemFault, "WriteFile Timeout");
-                    return (int)ZaldefenIfRet.CommunicationTimeoutErr;
+                    mLog.GenErr((uint)FuncNo.Send, Sign.SignGenError, "WriteFile Timeout");
+                    return (int)ZaldefenIfRet.TimeoutError;
                 }
                 // bWait is false because the wait above has already returned. The call only
                 // fetches the completion status and the transferred byte count.
                 if (GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, false) == false)
                 {
                     ResultCode = Marshal.GetLastWin32Error();
-                    mLog.CrtErr((uint)ZaldefenIfFaultNo.USB_SendPort, Sign.SystemFaultEx, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
-                    return (int)ZaldefenIfRet.FailedConnect;
+                    mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
+                    return (int)ZaldefenIfRet.InternalError;
                 }
-                mLog.Trace((uint)ZaldefenIfFaultNo.USB_SendPort, Sign.FuncOut, String.Format("Ret={0}", wBytesTransffered));
+                mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncEnd, String.Format("Ret={0}", wBytesTransffered));
                 // Returns the number of bytes actually written, which can be less than SendSize.
                 return (int)wBytesTransffered;
             }
 
             // Reached for every mUsbType except Printer. Only the printer class has a transfer
             // path here.
-            mLog.Warning((uint)ZaldefenIfFaultNo.USB_SendPort, Sign.OtherFunction, "Currently, Printer Class supported");
+            mLog.Warning((uint)FuncNo.Send, Sign.Other, "Currently, Printer Class supported");
             return (int)ZaldefenIfRet.UnsupportMethod;
         }
 
@@ -521,17 +521,17 @@ namespace ValviRia
         /// </returns>
         public int SendPort(byte[] SendData, uint SendIndex, uint SendSize, uint Timeout)
         {
-            mLog.Trace((uint)ZaldefenIfFaultNo.USB_SendPort, Sign.FuncIn, String.Format("SendIndex={0}, SendSize={1}, Timeout={2}[msec]", SendIndex, SendSize, Timeout));
+            mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncStart, String.Format("SendIndex={0}, SendSize={1}, Timeout={2}[msec]", SendIndex, SendSize, Timeout));
             //オープンしていないとき
             if (mUsbPort == IntPtr.Zero)
             {
-                mLog.GenErr((uint)ZaldefenIfFaultNo.USB_SendPort, Sign.SystemFault, String.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
+                mLog.GenErr((uint)FuncNo.Send, Sign.SignGenError, String.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
                 return (int)ZaldefenIfRet.NotOpenPort;
             }
             //データが無かったり,サイズが無かったりした時
             if (SendData == null || SendSize == 0)
             {
-                mLog.Trace((uint)ZaldefenIfFaultNo.USB_SendPort, Sign.FuncOut, String.Format("Ret={0}, SentDataSize=0", ZaldefenIfRet.NoError));
+                mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncEnd, String.Format("Ret={0}, SentDataSize=0", ZaldefenIfRet.NoError));
                 return 0;
             }
 
@@ -545,8 +545,8 @@ namespace ValviRia
             }
             catch (Exception ex)
             {
-                mLog.CrtErr((uint)ZaldefenIfFaultNo.USB_SendPort, Sign.SystemFaultEx, String.Format("Array Exception: {0}(0x{1:X8}" , ex.Message, ex.HResult));
-                return (int)ZaldefenIfRet.FailedConnect;
+                mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, String.Format("Array Exception: {0}(0x{1:X8}" , ex.Message, ex.HResult));
+                return (int)ZaldefenIfRet.InternalError;
             }
 
             if( mUsbType == UsbType.Printer )
@@ -565,28 +565,28 @@ namespace ValviRia
                 int ResultCode = Marshal.GetLastWin32Error();
                 if (ResultCode != ERROR_IO_PENDING && ResultCode != ERROR_SUCCESS)
                 {
-                    mLog.CrtErr((uint)ZaldefenIfFaultNo.USB_SendPort, Sign.SystemFaultEx, String.Format("Ret=0x{0:X8}, WriteFile Error", ResultCode));
-                    return (int)ZaldefenIfRet.FailedConnect;
+                    mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, WriteFile Error", ResultCode));
+                    return (int)ZaldefenIfRet.InternalError;
                 }
                 UInt32 r = WaitForSingleObject(wOverlapped.EventHandle, Timeout);
 
                 //通信が終わらなく指定した時間が経過した時
                 if (r == WAIT_TIMEOUT)
                 {
-                    mLog.GenErr((uint)ZaldefenIfFaultNo.USB_SendPort, Sign.SystemFault, "WriteFile Timeout");
-                    return (int)ZaldefenIfRet.CommunicationTimeoutErr;
+                    mLog.GenErr((uint)FuncNo.Send, Sign.SignGenError, "WriteFile Timeout");
+                    return (int)ZaldefenIfRet.TimeoutError;
                 }
                 if (GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, false) == false)
                 {
                     ResultCode = Marshal.GetLastWin32Error();
-                    mLog.CrtErr((uint)ZaldefenIfFaultNo.USB_SendPort, Sign.SystemFaultEx, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
-                    return (int)ZaldefenIfRet.FailedConnect;
+                    mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
+                    return (int)ZaldefenIfRet.InternalError;
                 }
-                mLog.Trace((uint)ZaldefenIfFaultNo.USB_SendPort, Sign.FuncOut, String.Format("Ret={0}", wBytesTransffered));
+                mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncEnd, String.Format("Ret={0}", wBytesTransffered));
                 return (int)wBytesTransffered;
             }
 
-            mLog.Warning((uint)ZaldefenIfFaultNo.USB_SendPort, Sign.OtherFunction, "Currently, Printer Class supported");
+            mLog.Warning((uint)FuncNo.Send, Sign.Other, "Currently, Printer Class supported");
             return (int)ZaldefenIfRet.UnsupportMethod;
         }
         
@@ -604,17 +604,17 @@ namespace ValviRia
         {
             // A null buffer is treated as length 0, and length 0 returns 0 without issuing a read.
             int ReceiveSize = (ReceiveData == null ) ? 0 : ReceiveData.Length;
-            mLog.Trace((uint)ZaldefenIfFaultNo.USB_ReceivePort, Sign.FuncIn, String.Format("ReceiveSize={0}, Timeout={1}[msec]", ReceiveSize, Timeout));
+            mLog.Trace((uint)FuncNo.Receive, Sign.ExtFuncStart, String.Format("ReceiveSize={0}, Timeout={1}[msec]", ReceiveSize, Timeout));
             //オープンしていないとき
             if (mUsbPort == IntPtr.Zero)
             {
-                mLog.GenErr((uint)ZaldefenIfFaultNo.USB_ReceivePort, Sign.SystemFault, String.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
+                mLog.GenErr((uint)FuncNo.Receive, Sign.SignGenError, String.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
                 return (int)ZaldefenIfRet.NotOpenPort;
             }
             //データが無かったり,サイズが無かったりした時
             if (ReceiveSize == 0)
             {
-                mLog.Trace((uint)ZaldefenIfFaultNo.USB_ReceivePort, Sign.FuncOut, String.Format("Ret={0}, ReceivedDataSize=0", ZaldefenIfRet.NoError));
+                mLog.Trace((uint)FuncNo.Receive, Sign.ExtFuncEnd, String.Format("Ret={0}, ReceivedDataSize=0", ZaldefenIfRet.NoError));
                 return 0;
             }
             if( mUsbType == UsbType.Printer )
@@ -633,30 +633,30 @@ namespace ValviRia
                 int ResultCode = Marshal.GetLastWin32Error();
                 if (ResultCode != ERROR_IO_PENDING && ResultCode != ERROR_SUCCESS)
                 {
-                    mLog.CrtErr((uint)ZaldefenIfFaultNo.USB_ReceivePort, Sign.SystemFaultEx, String.Format("Ret=0x{0:X8}, ReadFile Error", ResultCode));
-                    return (int)ZaldefenIfRet.FailedConnect;
+                    mLog.CrtErr((uint)FuncNo.Receive, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, ReadFile Error", ResultCode));
+                    return (int)ZaldefenIfRet.InternalError;
                 }
                 UInt32 r = WaitForSingleObject(wOverlapped.EventHandle, Timeout);
 
                 //通信が終わらなく指定した時間が経過した時
                 if (r == WAIT_TIMEOUT)
                 {
-                    mLog.GenErr((uint)ZaldefenIfFaultNo.USB_ReceivePort, Sign.SystemFault, "ReadFile Timeout");
-                    return (int)ZaldefenIfRet.CommunicationTimeoutErr;
+                    mLog.GenErr((uint)FuncNo.Receive, Sign.SignGenError, "ReadFile Timeout");
+                    return (int)ZaldefenIfRet.TimeoutError;
                 }
                 if (GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, false) == false)
                 {
                     ResultCode = Marshal.GetLastWin32Error();
-                    mLog.CrtErr((uint)ZaldefenIfFaultNo.USB_ReceivePort, Sign.SystemFaultEx, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
-                    return (int)ZaldefenIfRet.FailedConnect;
+                    mLog.CrtErr((uint)FuncNo.Receive, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
+                    return (int)ZaldefenIfRet.InternalError;
                 }
-                mLog.Trace((uint)ZaldefenIfFaultNo.USB_ReceivePort, Sign.FuncOut, String.Format("Ret={0}", wBytesTransffered));
+                mLog.Trace((uint)FuncNo.Receive, Sign.ExtFuncEnd, String.Format("Ret={0}", wBytesTransffered));
                 // The return value can be less than the buffer length. Bytes past it are left as
                 // they were.
                 return (int)wBytesTransffered;
             }
             
-            mLog.Warning((uint)ZaldefenIfFaultNo.USB_ReceivePort, Sign.OtherFunction, "Currently, Printer Class supported");
+            mLog.Warning((uint)FuncNo.Receive, Sign.Other, "Currently, Printer Class supported");
             return (int)ZaldefenIfRet.UnsupportMethod;
         }
 
@@ -672,17 +672,17 @@ namespace ValviRia
         {
             // A null ReturnData counts as length 0, which picks the SET command below.
             int ReturnSize = (ReturnData == null ) ? 0 : ReturnData.Length;
-            mLog.Trace((uint)ZaldefenIfFaultNo.USB_RealTimeCommandPort, Sign.FuncIn, String.Format("RequestSize={0}, ReturnSize={1}, Timeout={2}[msec]", RequestSize, ReturnSize, Timeout));
+            mLog.Trace((uint)FuncNo.RealTimeCommand, Sign.ExtFuncStart, String.Format("RequestSize={0}, ReturnSize={1}, Timeout={2}[msec]", RequestSize, ReturnSize, Timeout));
             //オープンしていないとき
             if (mUsbPort == IntPtr.Zero)
             {
-                mLog.GenErr((uint)ZaldefenIfFaultNo.USB_RealTimeCommandPort, Sign.SystemFault, String.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
+                mLog.GenErr((uint)FuncNo.RealTimeCommand, Sign.SignGenError, String.Format("Ret={0}, Not Opened Yet", ZaldefenIfRet.NotOpenPort));
                 return (int)ZaldefenIfRet.NotOpenPort;
             }
             //データが無かったり,サイズが無かったりした時
             if (RequestData == null || RequestSize == 0)
             {
-                mLog.Trace((uint)ZaldefenIfFaultNo.USB_RealTimeCommandPort, Sign.FuncOut, String.Format("Ret={0}, SentDataSize=0", ZaldefenIfRet.NoError));
+                mLog.Trace((uint)FuncNo.RealTimeCommand, Sign.ExtFuncEnd, String.Format("Ret={0}, SentDataSize=0", ZaldefenIfRet.NoError));
                 return 0;
             }
             if( mUsbType == UsbType.Printer )
@@ -709,28 +709,28 @@ namespace ValviRia
                 int ResultCode = Marshal.GetLastWin32Error();
                 if (ResultCode != ERROR_IO_PENDING && ResultCode != ERROR_SUCCESS)
                 {
-                    mLog.CrtErr((uint)ZaldefenIfFaultNo.USB_RealTimeCommandPort, Sign.SystemFaultEx, String.Format("Ret=0x{0:X8}, DeviceIoControl Error", ResultCode));
-                    return (int)ZaldefenIfRet.FailedConnect;
+                    mLog.CrtErr((uint)FuncNo.RealTimeCommand, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, DeviceIoControl Error", ResultCode));
+                    return (int)ZaldefenIfRet.InternalError;
                 }
                 UInt32 r = WaitForSingleObject(wOverlapped.EventHandle, Timeout);
 
                 //通信が終わらなく指定した時間が経過した時
                 if (r == WAIT_TIMEOUT)
                 {
-                    mLog.GenErr((uint)ZaldefenIfFaultNo.USB_RealTimeCommandPort, Sign.SystemFault, "DeviceIoControl Timeout");
-                    return (int)ZaldefenIfRet.CommunicationTimeoutErr;
+                    mLog.GenErr((uint)FuncNo.RealTimeCommand, Sign.SignGenError, "DeviceIoControl Timeout");
+                    return (int)ZaldefenIfRet.TimeoutError;
                 }
                 if (GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, false) == false)
                 {
                     ResultCode = Marshal.GetLastWin32Error();
-                    mLog.CrtErr((uint)ZaldefenIfFaultNo.USB_RealTimeCommandPort, Sign.SystemFaultEx, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
-                    return (int)ZaldefenIfRet.FailedConnect;
+                    mLog.CrtErr((uint)FuncNo.RealTimeCommand, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
+                    return (int)ZaldefenIfRet.InternalError;
                 }
-                mLog.Trace((uint)ZaldefenIfFaultNo.USB_RealTimeCommandPort, Sign.FuncOut, String.Format("Ret={0}", wBytesTransffered));
+                mLog.Trace((uint)FuncNo.RealTimeCommand, Sign.ExtFuncEnd, String.Format("Ret={0}", wBytesTransffered));
                 return (int)wBytesTransffered;
             }
 
-            mLog.Warning((uint)ZaldefenIfFaultNo.USB_RealTimeCommandPort, Sign.OtherFunction, "Currently, Printer Class supported");
+            mLog.Warning((uint)FuncNo.RealTimeCommand, Sign.Other, "Currently, Printer Class supported");
             return (int)ZaldefenIfRet.UnsupportMethod;
         }
 
@@ -750,11 +750,11 @@ namespace ValviRia
         public int Transfer(TransferType Transfer, byte[] SendData, uint SendSize, ref byte[] ReceiveData, uint Timeout)
         {
             int ReceiveSize = (ReceiveData == null ) ? 0 : ReceiveData.Length;
-            mLog.Trace((uint)ZaldefenIfFaultNo.USB_Transfer, Sign.FuncIn, String.Format("TransferType={0}, SendSize={1}, ReceiveSize={2}, Timeout={3}[msec]",Transfer,SendSize,ReceiveSize,Timeout));
+            mLog.Trace((uint)FuncNo.Transfer, Sign.ExtFuncStart, String.Format("TransferType={0}, SendSize={1}, ReceiveSize={2}, Timeout={3}[msec]",Transfer,SendSize,ReceiveSize,Timeout));
             // 通信種別不正の場合は、何もしない。
-            if ((TransferType.Send != Transfer) && (TransferType.UsbControl != Transfer))
+            if ((TransferType.UsbBulk != Transfer) && (TransferType.UsbControl != Transfer))
             {
-                mLog.GenErr((uint)ZaldefenIfFaultNo.USB_Transfer, Sign.SystemFault, String.Format("Ret={0}, Invalid TransferType={1}", ZaldefenIfRet.UnsupportMethod, Transfer));
+                mLog.GenErr((uint)FuncNo.Transfer, Sign.SignGenError, String.Format("Ret={0}, Invalid TransferType={1}", ZaldefenIfRet.UnsupportMethod, Transfer));
                 return (int)ZaldefenIfRet.UnsupportMethod;
             }
             int SendRet = 0;
@@ -768,7 +768,7 @@ namespace ValviRia
             //--------------------------------------
             if (Ret == (int)ZaldefenIfRet.NoError)
             {
-                if (TransferType.Send == Transfer)
+                if (TransferType.UsbBulk == Transfer)
                 {
                     SendRet = SendPort(SendData, SendSize, Timeout);
                     //--------------------------------------
@@ -791,10 +791,10 @@ namespace ValviRia
             //--------------------------------------
             // 戻り値を返却する。
             //--------------------------------------
-            string LogMessage = (TransferType.Send == Transfer)
+            string LogMessage = (TransferType.UsbBulk == Transfer)
                 ? String.Format("Ret={0}, SentSize={1}, ReceivedSize={2}", Ret, SendRet, RcvRet)
                 : String.Format("Ret={0}", Ret);
-            mLog.Trace((uint)ZaldefenIfFaultNo.USB_Transfer, Sign.FuncOut, LogMessage);
+            mLog.Trace((uint)FuncNo.Transfer, Sign.ExtFuncEnd, LogMessage);
             // When either the send or the receive count is non-zero, the receive count is returned
             // and Ret is dropped. Example: SendRet=10, RcvRet=0 returns 0. Otherwise Ret is
             // returned, which in the control path is RealTimeCommandPort's byte count or error
@@ -837,7 +837,7 @@ namespace ValviRia
                     // "ABC", because the whole string is lowercased.
                     DevicePartName = String.Format("vid_{0:x4}&pid_{1:x4}&{2}#", VendorId, ProductId, SerialNumber).ToLower();
                 }
-                mLog.Verbose((uint)ZaldefenIfFaultNo.USB_GetUsbDeviceInformation, Sign.OtherFunction, String.Format("DevicePartName: {0}", DevicePartName));
+                mLog.Verbose((uint)FuncNo.GetUsbDeviceInfo, Sign.Other, String.Format("DevicePartName: {0}", DevicePartName));
             }
 
             // The loop runs exactly once, with ClassId 0.
@@ -871,7 +871,7 @@ namespace ValviRia
                                             VendorId ==0x404 ? UsbType.NCRHID:
                                             VendorId ==0x4b3 ? UsbType.TGCSHID : UsbType.UnknwonHID;
                             mUsbFullPath = ddd.DevicePath;
-                            mLog.Trace((uint)ZaldefenIfFaultNo.USB_GetUsbDeviceInformation, Sign.OtherFunction, String.Format("Found. UsbClass={0}, FullPath={1}", mUsbType, mUsbFullPath));
+                            mLog.Trace((uint)FuncNo.GetUsbDeviceInfo, Sign.Other, String.Format("Found. UsbClass={0}, FullPath={1}", mUsbType, mUsbFullPath));
                             // The info list is released before the early return, so both exits
                             // free it.
                             SetupDiDestroyDeviceInfoList(DevInfo);
@@ -881,7 +881,7 @@ namespace ValviRia
                 }
                 SetupDiDestroyDeviceInfoList(DevInfo);
             }
-            mLog.GenErr((uint)ZaldefenIfFaultNo.USB_GetUsbDeviceInformation, Sign.SystemFault, String.Format("Ret={0}, Not Connected", ZaldefenIfRet.NoConnectionDevice));
+            mLog.GenErr((uint)FuncNo.GetUsbDeviceInfo, Sign.SignGenError, String.Format("Ret={0}, Not Connected", ZaldefenIfRet.NoConnectionDevice));
             return (int)ZaldefenIfRet.NoConnectionDevice;
         }
 

@@ -188,7 +188,7 @@ namespace ValviRia
         public int InitAsWindowsDriver(string PrinterName)
         {
             // The printer name is stored even if the DLL check below fails.
-            mLog.Trace((uint)FuncNo.InitAsWindowsDriver, Sign.Entry, $"Start: {PrinterName}");
+            mLog.Trace((uint)FuncNo.InitAsWindowsDriver, Sign.ExtFuncStart, $"Start: {PrinterName}");
 
             // Set printer name.
             mPrinterName = PrinterName;
@@ -203,12 +203,12 @@ namespace ValviRia
             }
             catch (Exception Ex)
             {
-                mLog.Trace((uint)FuncNo.InitAsWindowsDriver, Sign.Abnormal, $"DLL File is not exist. ErrorMessage: {Ex.Message}");
+                mLog.Trace((uint)FuncNo.InitAsWindowsDriver, Sign.SignGenError, $"DLL File is not exist. ErrorMessage: {Ex.Message}");
                 // A missing DLL is reported as UnsupportMethod, not ServiceProblem.
                 return (int)ZaldefenIfRet.UnsupportMethod;
             }
 
-            mLog.Trace((uint)FuncNo.InitAsWindowsDriver, Sign.Abnormal, $"Ret={ZaldefenIfRet.NoError}");
+            mLog.Trace((uint)FuncNo.InitAsWindowsDriver, Sign.SignGenError, $"Ret={ZaldefenIfRet.NoError}");
 
             return (int)ZaldefenIfRet.NoError;
         }
@@ -229,28 +229,28 @@ namespace ValviRia
         /// </summary>
         public int OpenPort(uint Timeout)
         {
-            mLog.Trace((uint)FuncNo.Open, Sign.Entry, $"Timeout={Timeout}[msec]");
+            mLog.Trace((uint)FuncNo.Open, Sign.ExtFuncStart, $"Timeout={Timeout}[msec]");
 
             // A second open without a close is refused, so the existing handle is never
             // overwritten and leaked.
             if (mWpdHandle != IntPtr.Zero)
             {
-                mLog.GenErr((uint)FuncNo.Open, Sign.Forced, $"Ret={ZaldefenIfRet.AlreadyOpenPort}, Already Opened");
+                mLog.GenErr((uint)FuncNo.Open, Sign.SignGenError, $"Ret={ZaldefenIfRet.AlreadyOpenPort}, Already Opened");
                 return (int)ZaldefenIfRet.AlreadyOpenPort;
             }
 
             // The handle is passed by reference, so the DLL writes the new handle straight into
             // mWpdHandle.
             int iRet = TPPIOpen(mPrinterName, ref mWpdHandle);
-            mLog.Trace((uint)FuncNo.Open, Sign.Abnormal, $"TPPIOpen: {ConvertApiResultToString(iRet)}");
+            mLog.Trace((uint)FuncNo.Open, Sign.SignGenError, $"TPPIOpen: {ConvertApiResultToString(iRet)}");
 
             if (iRet == (int)WpdApiReturns.DRV_SUCCESS)
             {
-                mLog.Trace((uint)FuncNo.Open, Sign.Abnormal, $"Ret={ZaldefenIfRet.NoError}");
+                mLog.Trace((uint)FuncNo.Open, Sign.SignGenError, $"Ret={ZaldefenIfRet.NoError}");
                 return (int)ZaldefenIfRet.NoError;
             }
 
-            mLog.Trace((uint)FuncNo.Open, Sign.Abnormal, $"Ret={ZaldefenIfRet.ServiceProblem}");
+            mLog.Trace((uint)FuncNo.Open, Sign.SignGenError, $"Ret={ZaldefenIfRet.ServiceProblem}");
             // Every nonzero driver result collapses to ServiceProblem; the specific code appears
             // only in the log line above.
             return (int)ZaldefenIfRet.ServiceProblem;
@@ -267,11 +267,11 @@ namespace ValviRia
                 int iRet = TPPIClose(mWpdHandle);
                 // The result is only logged; the handle is cleared whether or not the close
                 // succeeded.
-                mLog.Trace((uint)FuncNo.Close, Sign.Api, $"TPPIClose: {ConvertApiResultToString(iRet)}");
+                mLog.Trace((uint)FuncNo.Close, Sign.Other, $"TPPIClose: {ConvertApiResultToString(iRet)}");
 
                 // Reject port handle.
                 mWpdHandle = IntPtr.Zero;
-                mLog.Trace((uint)FuncNo.Close, Sign.Api, "Close Port");
+                mLog.Trace((uint)FuncNo.Close, Sign.Other, "Close Port");
             }
         }
 
@@ -281,20 +281,20 @@ namespace ValviRia
         /// </summary>
         public int SendPort(byte[] SendData, uint SendSize, uint Timeout)
         {
-            mLog.Trace((uint)FuncNo.Send, Sign.Entry, $"SendSize={SendSize}, Timeout={Timeout}[msec]");
+            mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncStart, $"SendSize={SendSize}, Timeout={Timeout}[msec]");
 
             // This check runs before the empty-data check, so an empty send on a closed port
             // returns NotOpenPort, not success.
             if (mWpdHandle == IntPtr.Zero)
             {
-                mLog.GenErr((uint)FuncNo.Send, Sign.Forced, $"Ret={ZaldefenIfRet.NotOpenPort}, Not Opened Yet");
+                mLog.GenErr((uint)FuncNo.Send, Sign.SignGenError, $"Ret={ZaldefenIfRet.NotOpenPort}, Not Opened Yet");
                 return (int)ZaldefenIfRet.NotOpenPort;
             }
 
             if (SendData == null || SendSize == 0)
             {
                 // This is a successful return because transmission is 0 byte.
-                mLog.Trace((uint)FuncNo.Send, Sign.Abnormal, $"Ret={ZaldefenIfRet.NoError}, SentDataSize=0");
+                mLog.Trace((uint)FuncNo.Send, Sign.SignGenError, $"Ret={ZaldefenIfRet.NoError}, SentDataSize=0");
                 return (int)ZaldefenIfRet.NoError;
             }
 
@@ -308,17 +308,17 @@ namespace ValviRia
                 ref iRecvLen,
                 null,
                 Timeout);
-            mLog.Trace((uint)FuncNo.Send, Sign.Api, $"TPPITxRx: {ConvertApiResultToString(iRet)}");
+            mLog.Trace((uint)FuncNo.Send, Sign.Other, $"TPPITxRx: {ConvertApiResultToString(iRet)}");
 
             if (iRet == (int)WpdApiReturns.DRV_SUCCESS)
             {
-                mLog.Trace((uint)FuncNo.Send, Sign.Abnormal, $"Ret={SendSize}");
+                mLog.Trace((uint)FuncNo.Send, Sign.SignGenError, $"Ret={SendSize}");
                 // On success the requested size is returned, not a count reported by the driver,
                 // so positive results are byte counts and negative results are ZaldefenIfRet codes.
                 return (int)SendSize;
             }
 
-            mLog.Trace((uint)FuncNo.Send, Sign.Abnormal, $"Ret={ZaldefenIfRet.ServiceProblem}");
+            mLog.Trace((uint)FuncNo.Send, Sign.SignGenError, $"Ret={ZaldefenIfRet.ServiceProblem}");
             return (int)ZaldefenIfRet.ServiceProblem;
         }
 
@@ -346,7 +346,7 @@ namespace ValviRia
         /// </summary>
         public int ReceivePort(ref byte[] ReceiveData, uint Timeout)
         {
-            mLog.GenErr((uint)FuncNo.Receive, Sign.Forced, $"Please use Transfer method instead of Receive");
+            mLog.GenErr((uint)FuncNo.Receive, Sign.SignGenError, $"Please use Transfer method instead of Receive");
             return (int)ZaldefenIfRet.UnsupportMethod;
         }
 
@@ -364,11 +364,11 @@ namespace ValviRia
             // bytes actually returned.
             uint iReturnLength = (uint)(ReturnData == null ? 0 : ReturnData.Length);
 
-            mLog.Trace((uint)FuncNo.RealTimeCommand, Sign.Entry, $"RequestSize={RequestSize}, ReturnSize={iReturnLength}, Timeout={Timeout}[msec]");
+            mLog.Trace((uint)FuncNo.RealTimeCommand, Sign.ExtFuncStart, $"RequestSize={RequestSize}, ReturnSize={iReturnLength}, Timeout={Timeout}[msec]");
 
             if (mWpdHandle == IntPtr.Zero)
             {
-                mLog.GenErr((uint)FuncNo.RealTimeCommand, Sign.Forced, $"Ret={ZaldefenIfRet.NotOpenPort}, Not Opened Yet");
+                mLog.GenErr((uint)FuncNo.RealTimeCommand, Sign.SignGenError, $"Ret={ZaldefenIfRet.NotOpenPort}, Not Opened Yet");
                 return (int)ZaldefenIfRet.NotOpenPort;
             }
 
@@ -377,7 +377,7 @@ namespace ValviRia
             if (RequestData == null || RequestSize == 0)
             {
                 // This is a successful return because transmission is 0 byte.
-                mLog.Trace((uint)FuncNo.RealTimeCommand, Sign.Abnormal, $"Ret={ZaldefenIfRet.NoError}, SentDataSize=0");
+                mLog.Trace((uint)FuncNo.RealTimeCommand, Sign.SignGenError, $"Ret={ZaldefenIfRet.NoError}, SentDataSize=0");
                 return (int)ZaldefenIfRet.NoError;
             }
 
@@ -388,17 +388,17 @@ namespace ValviRia
                 ref iReturnLength,
                 ReturnData,
                 Timeout);
-            mLog.Trace((uint)FuncNo.RealTimeCommand, Sign.Api, $"TPPICtrlTxRx: {ConvertApiResultToString(iRet)}");
+            mLog.Trace((uint)FuncNo.RealTimeCommand, Sign.Other, $"TPPICtrlTxRx: {ConvertApiResultToString(iRet)}");
 
             if (iRet == (int)WpdApiReturns.DRV_SUCCESS)
             {
-                mLog.Trace((uint)FuncNo.RealTimeCommand, Sign.Abnormal, $"Ret={iReturnLength}");
+                mLog.Trace((uint)FuncNo.RealTimeCommand, Sign.SignGenError, $"Ret={iReturnLength}");
                 // Returns the received byte count, which can be 0, so a 0 here means success with
                 // no reply.
                 return (int)iReturnLength;
             }
 
-            mLog.Trace((uint)FuncNo.RealTimeCommand, Sign.Abnormal, $"Ret={ZaldefenIfRet.ServiceProblem}");
+            mLog.Trace((uint)FuncNo.RealTimeCommand, Sign.SignGenError, $"Ret={ZaldefenIfRet.ServiceProblem}");
             return (int)ZaldefenIfRet.ServiceProblem;
         }
 
@@ -415,7 +415,7 @@ namespace ValviRia
         {
             int iReceiveLength = (ReceiveData == null) ? 0 : ReceiveData.Length;
 
-            mLog.Trace((uint)FuncNo.Transfer, Sign.Entry, $"TransferType={Transfer}, SendSize={SendSize}, ReceiveSize={iReceiveLength}, Timeout={Timeout}[msec]");
+            mLog.Trace((uint)FuncNo.Transfer, Sign.ExtFuncStart, $"TransferType={Transfer}, SendSize={SendSize}, ReceiveSize={iReceiveLength}, Timeout={Timeout}[msec]");
 
             // Only the four Windows driver transfer types are accepted; any other type is rejected
             // without touching the port.
@@ -424,7 +424,7 @@ namespace ValviRia
                 Transfer != TransferType.WindowsDriverForOneTime &&
                 Transfer != TransferType.WindowsDriverForOneTimeCtrl)
             {
-                mLog.GenErr((uint)FuncNo.Transfer, Sign.Forced, $"Ret={ZaldefenIfRet.UnsupportMethod}, Invalid TransferType={Transfer}");
+                mLog.GenErr((uint)FuncNo.Transfer, Sign.SignGenError, $"Ret={ZaldefenIfRet.UnsupportMethod}, Invalid TransferType={Transfer}");
                 return (int)ZaldefenIfRet.UnsupportMethod;
             }
 
@@ -462,7 +462,7 @@ namespace ValviRia
                         ref iRecvLen,
                         ReceiveData, 
                         Timeout);
-                    mLog.Trace((uint)FuncNo.Transfer, Sign.Api, $"TPPITxRx: {ConvertApiResultToString(iRet)}");
+                    mLog.Trace((uint)FuncNo.Transfer, Sign.Other, $"TPPITxRx: {ConvertApiResultToString(iRet)}");
                 }
             }
 
@@ -488,7 +488,7 @@ namespace ValviRia
                 ClosePort();
             }
 
-            mLog.Trace((uint)FuncNo.Transfer, Sign.Abnormal, $"Ret={iRet}, transfered={iRecvLen}");
+            mLog.Trace((uint)FuncNo.Transfer, Sign.SignGenError, $"Ret={iRet}, transfered={iRecvLen}");
 
             // For TPPITxRx, iRecvLen starts as the buffer capacity. If the driver does not
             // overwrite it, success returns the capacity; with a null ReceiveData, success returns

@@ -54,7 +54,7 @@ namespace SoldaTix
             // Only the first instance gets here.
             base.OnStartup(e);
             // WPF
-            ZALDEFENLog Log = new ZALDEFENLog(null, 1, EvveNex.Level.Debug | EvveNex.Level.Warn | EvveNex.Level.Error | EvveNex.Level.Fatal | EvveNex.Level.Info);
+            ZALDEFENLog Log = new ZALDEFENLog(null, 1, EvveNex.Level.Debug | EvveNex.Level.Warning | EvveNex.Level.GenError | EvveNex.Level.CrtError | EvveNex.Level.Info);
             ZALDEFENInterface Connection = new ZALDEFENInterface(Log);
             
             //-----------------------------------------------------

@@ -397,7 +397,7 @@ namespace SoldaTix
 
             if (SelectedPrinterList[0].Interface == BaseWindowSystem.PrinterInterface.Serial)
             {
-                ZALDEFENInterfaceParam.Transfer(TransferType.Async, Command, 3, ref Response, 200);
+                ZALDEFENInterfaceParam.Transfer(TransferType.SerialAll, Command, 3, ref Response, 200);
             }
             else
             {
@@ -421,7 +421,7 @@ namespace SoldaTix
 
             if (SelectedPrinterList[0].Interface == BaseWindowSystem.PrinterInterface.Serial)
             {
-                ZALDEFENInterfaceParam.Transfer(TransferType.Async, Command, 3, ref Response, 200);
+                ZALDEFENInterfaceParam.Transfer(TransferType.SerialAll, Command, 3, ref Response, 200);
             }
             else
             {

@@ -28,7 +28,7 @@ namespace JaldeRio
                 return;
             }
 
-            ZALDEFENLog Logger = new ZALDEFENLog("FlashTool", "./", 10, Level.ERROR | Level.INFORMATION);
+            ZALDEFENLog Logger = new ZALDEFENLog("FlashTool", "./", 10, Level.CrtError | Level.GenError | Level.Info);
 
             ValviRia = new ZALDEFENInterface(Logger);
 
@@ -46,7 +46,7 @@ namespace JaldeRio
 
                 string versionStr = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
-                Logger.Trace((uint)Level.INFORMATION, Sign.START, "Application Start: " + title + " -V" + versionStr + "- ");
+                Logger.Trace((uint)Level.Info, Sign.ExtFuncStart, "Application Start: " + title + " -V" + versionStr + "- ");
 
                 Window mainWindow = new BaseWindowSystem.WindowComponents.BaseWindow(title, versionStr, Logger, Controller, true, new MainMenuUserControl());
                 mainWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;

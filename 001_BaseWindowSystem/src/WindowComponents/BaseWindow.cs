@@ -395,7 +395,7 @@ namespace BaseWindowSystem.WindowComponents
             }
             catch (Exception Ex)
             {
-                ZALDEFENLog.GenErr(150, Sign.Fail, "XML Load Error: " + Ex.Message); return;
+                ZALDEFENLog.GenErr(150, Sign.SignGenError, "XML Load Error: " + Ex.Message); return;
             }
 
             XElement RootElement = XmlObj.Element("BaseWindowsystem");
@@ -580,7 +580,7 @@ namespace BaseWindowSystem.WindowComponents
                             // and 1 stop bit. Only the flow control follows the assigned protocol:
                             // "DTR/DSR" maps to RequestToSend, "XON/XOFF" to XOnXOff, and anything
                             // else to None.
-                            PrinterInformation NewPrinterInformation = new PrinterInformation(new SerialInterfaceInformation(VComPort, BaudRate.D19200, DataBits.Bits8, Parity.None, StopBits.One, (AssignedProtocol == "DTR/DSR") ? Handshake.RequestToSend : ((AssignedProtocol == "XON/XOFF") ? Handshake.XOnXOff : Handshake.None), true), AllPrinterList.Count, ZALDEFENInterface);
+                            PrinterInformation NewPrinterInformation = new PrinterInformation(new SerialInterfaceInformation(VComPort, BaudRate.B19200, DataBits.Bit8, Parity.None, StopBits.One, (AssignedProtocol == "DTR/DSR") ? Handshake.RequestToSend : ((AssignedProtocol == "XON/XOFF") ? Handshake.XOnXOff : Handshake.None), true), AllPrinterList.Count, ZALDEFENInterface);
                             AllPrinterList.Add(NewPrinterInformation);
                         }
                         continue;

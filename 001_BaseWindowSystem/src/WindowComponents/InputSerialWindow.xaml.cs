@@ -77,13 +77,13 @@ namespace BaseWindowSystem.WindowComponents
             CmbBoxComPortNumber.SelectedIndex = 0;
 
             //初期化（選択系ボタンリスト）
-            mSelectedBaudRateVal = BaudRate.BR115200;
+            mSelectedBaudRateVal = BaudRate.B115200;
             mBaudRateBtnList = new List<Button>() { BtnBaudRate115200, BtnBaudRate57600, BtnBaudRate38400, BtnBaudRate19200, BtnBaudRate9600 };
-            mBaudRateValList = new List<BaudRate>() { BaudRate.BR115200, BaudRate.BR057600, BaudRate.BR038400, BaudRate.BR019200, BaudRate.BR009600 };
+            mBaudRateValList = new List<BaudRate>() { BaudRate.B115200, BaudRate.B57600, BaudRate.B38400, BaudRate.B19200, BaudRate.B9600 };
 
-            mSelectedDataBitVal = DataBits.DB8bit;
+            mSelectedDataBitVal = DataBits.Bit8;
             mDataBitBtnList = new List<Button>() { BtnDataBit8bit, BtnDataBit7bit };
-            mDataBitValList = new List<DataBits>() { DataBits.DB8bit, DataBits.DB7bit };
+            mDataBitValList = new List<DataBits>() { DataBits.Bit8, DataBits.Bit7 };
 
             mSelectedParityVal = Parity.None;
             mParityBtnList = new List<Button>() { BtnParityNone, BtnParityOdd, BtnParityEven };

@@ -305,7 +305,7 @@ namespace SoldaTix.CUI
                             // A USB printer behind the virtual COM driver is replaced by a serial
                             // interface at 19200 baud, 8N1. "DTR/DSR" maps to RequestToSend,
                             // "XON/XOFF" to XOnXOff, and anything else to no handshake.
-                            p = new PrinterInformation(new SerialInterfaceInformation(VCOMPort, ValviRia.BaudRate.B19200, ValviRia.DataBits.D8,
+                            p = new PrinterInformation(new SerialInterfaceInformation(VCOMPort, ValviRia.BaudRate.B19200, ValviRia.DataBits.Bit8,
                                     System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One, VCOMFlowControl == "DTR/DSR" ? System.IO.Ports.Handshake.RequestToSend : VCOMFlowControl == "XON/XOFF" ? System.IO.Ports.Handshake.XOnXOff : System.IO.Ports.Handshake.None, true), ConsoleInformation.PrinterList.Count, mZaldefenIf);
                         }
                         else

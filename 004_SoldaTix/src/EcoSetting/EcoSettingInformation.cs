@@ -44,16 +44,16 @@ namespace SoldaTix.EcoSetting
             switch (PrinterInfo.Interface)
             {
                 case PrinterInterface.ETHERNET:
-                    return TransferType.Ethernet;
+                    return TransferType.EthernetTcp;
                 case PrinterInterface.SERIAL:
-                    return TransferType.Serial;
+                    return TransferType.SerialAll;
                 case PrinterInterface.USB:
-                    return TransferType.USB;
+                    return TransferType.UsbBulk;
                 case PrinterInterface.BLUETOOTH:
                     return TransferType.Bluetooth;
                 // Any interface not listed falls back to USB rather than failing.
                 default:
-                    return TransferType.USB;
+                    return TransferType.UsbBulk;
             }
         }
 

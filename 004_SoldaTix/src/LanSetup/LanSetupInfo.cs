@@ -42,15 +42,15 @@ namespace SoldaTix.LanSetup
             switch (PrinterInfo.Interface)
             {
                 case PrinterInterface.LAN:
-                    return ValviRia.TransferType.Lan;
+                    return ValviRia.TransferType.EthernetTcp;
                 case PrinterInterface.Serial:
-                    return ValviRia.TransferType.Serial;
+                    return ValviRia.TransferType.SerialAll;
                 case PrinterInterface.USB:
-                    return ValviRia.TransferType.USB;
+                    return ValviRia.TransferType.UsbBulk;
                 case PrinterInterface.Parallel:
                     return ValviRia.TransferType.Parallel;
             }
-            return ValviRia.TransferType.Lan;
+            return ValviRia.TransferType.EthernetTcp;
         }
 
         /// <summary>

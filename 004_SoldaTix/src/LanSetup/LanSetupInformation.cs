@@ -16,13 +16,13 @@ namespace SoldaTix.LanSetup
             switch (PrinterInfo.Interface)
             {
                 case PrinterInterface.LAN:
-                    return TransferType.Lan;
+                    return TransferType.EthernetTcp;
                 case PrinterInterface.Serial:
-                    return TransferType.Serial;
+                    return TransferType.SerialAll;
                 case PrinterInterface.USB:
-                    return TransferType.USB;
+                    return TransferType.UsbBulk;
             }
-            return TransferType.Lan;
+            return TransferType.EthernetTcp;
         }
     }
 }

@@ -187,21 +187,21 @@ namespace SoldaTix.PrinterConfiguration
                 if (Printer.RS232CInterface.Protocol == PrinterProtocol.PRT_POS && Printer.RS232CInterface.Model == PrinterModelType.PRT_TYPE_GENT)
                     return TransferType.TET_DIRECTIO_TYPE_COMMAND;
 
-                return TransferType.TET_DIRECTIO_TYPE_SERIAL_POLLING;
+                return TransferType.SerialAll;
             }
             else if (Printer.Interface == PrinterInterface.ETHERNET)
             {
                 if (Printer.EthernetInterface.Protocol == PrinterProtocol.PRT_POS && Printer.EthernetInterface.Model == PrinterModelType.PRT_TYPE_GENT)
                     return TransferType.TET_DIRECTIO_TYPE_COMMAND;
 
-                return TransferType.TET_DIRECTIO_TYPE_SERIAL_POLLING;
+                return TransferType.SerialAll;
             }
             else if (Printer.Interface == PrinterInterface.USB)
             {
                 if (Printer.USBInterface.Protocol == PrinterProtocol.PRT_POS && Printer.USBInterface.Model == PrinterModelType.PRT_TYPE_GENT)
                     return TransferType.TET_DIRECTIO_TYPE_COMMAND;
 
-                return TransferType.TET_DIRECTIO_TYPE_SERIAL_POLLING;
+                return TransferType.SerialAll;
             }
             else
             {

@@ -160,19 +160,19 @@ namespace SoldaTix.PrinterConfiguration
             switch (PrinterInfo.Interface)
             {
                 case PrinterInterface.USB:
-                    return TransferType.USB;
+                    return TransferType.UsbBulk;
                 case PrinterInterface.RS232C:
-                    return TransferType.RS232C;
+                    return TransferType.SerialAll;
                 case PrinterInterface.NULL:
                     // A printer with no interface is routed to the DEV transfer, the same as any
                     // unlisted interface.
-                    return TransferType.DEV;
+                    return TransferType.WindowsDriverForOneTime;
                 case PrinterInterface.ETHERNET:
                     // Ethernet printers are sent through the DUET transfer rather than a type
                     // named after the interface.
-                    return TransferType.DUET;
+                    return TransferType.EthernetTcp;
                 default:
-                    return TransferType.DEV;
+                    return TransferType.WindowsDriverForOneTime;
             }
         }
 

@@ -1354,7 +1354,7 @@ namespace SoldaTix.PrinterConfiguration
                             byte[] dataArray = new byte[1];
                             byte[] sendCommand = { command0, command1, command2 };
 
-                            if (mPrinterConfigInfo.GetTransferType(PrinterInfo) == TransferType.TET_DIRECTIO_TYPE_SERIAL_POLLING)
+                            if (mPrinterConfigInfo.GetTransferType(PrinterInfo) == TransferType.SerialAll)
                             {
                                 status = ZaldefenIf.Transfer(mPrinterConfigInfo.GetTransferType(PrinterInfo), sendCommand, 3, ref dataArray, 200);
                             }
@@ -2001,7 +2001,7 @@ namespace SoldaTix.PrinterConfiguration
                         // dataArray stays at its zero default.
                         if (!IsFatalError)
                         {
-                            if (mPrinterConfigInfo.GetTransferType(PrinterInfo) == TransferType.TET_DIRECTIO_TYPE_SERIAL_POLLING)
+                            if (mPrinterConfigInfo.GetTransferType(PrinterInfo) == TransferType.SerialAll)
                             {
                                 status = ZaldefenIf.Transfer(mPrinterConfigInfo.GetTransferType(PrinterInfo), sendCommand, 3, ref dataArray, 200);
                             }

@@ -891,19 +891,19 @@ namespace SoldaTix.SerialSetup
                                                     // = 57.6K, 02 = 38.4K, 03 = 19.2K, 04 = 9.6K baud.
                                                     // Unlisted codes leave the port as it is.
                                                     case "00":
-                                                        printerInfo.SerialInterface.BaudRate = BaudRate.BAUD_115_2K;
+                                                        printerInfo.SerialInterface.BaudRate = BaudRate.B115200;
                                                         break;
                                                     case "01":
-                                                        printerInfo.SerialInterface.BaudRate = BaudRate.BAUD_57_6K;
+                                                        printerInfo.SerialInterface.BaudRate = BaudRate.B57600;
                                                         break;
                                                     case "02":
-                                                        printerInfo.SerialInterface.BaudRate = BaudRate.BAUD_38_4K;
+                                                        printerInfo.SerialInterface.BaudRate = BaudRate.B38400;
                                                         break;
                                                     case "03":
-                                                        printerInfo.SerialInterface.BaudRate = BaudRate.BAUD_19_2K;
+                                                        printerInfo.SerialInterface.BaudRate = BaudRate.B19200;
                                                         break;
                                                     case "04":
-                                                        printerInfo.SerialInterface.BaudRate = BaudRate.BAUD_9_6K;
+                                                        printerInfo.SerialInterface.BaudRate = BaudRate.B9600;
                                                         break;
                                                     default:
                                                         break;
@@ -913,10 +913,10 @@ namespace SoldaTix.SerialSetup
                                                 switch (mSplitTemp[4].ToLower())
                                                 {
                                                     case "00":
-                                                        printerInfo.SerialInterface.DataBits = DataBits.DATA_BITS_8;
+                                                        printerInfo.SerialInterface.DataBits = DataBits.Bit8;
                                                         break;
                                                     case "01":
-                                                        printerInfo.SerialInterface.DataBits = DataBits.DATA_BITS_7;
+                                                        printerInfo.SerialInterface.DataBits = DataBits.Bit7;
                                                         break;
                                                     default:
                                                         break;

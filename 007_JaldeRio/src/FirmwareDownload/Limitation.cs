@@ -62,18 +62,18 @@ namespace JaldeRio.FirmwareDownload
         // []----------------------------[]
         public void InspectFirmwareFile(string[] FilePathList, ObservableCollection<FirmwareInformation> AllFileInfoList)
         {
-            mLog.Trace(0, Sign.START, string.Format("FileCount={0}, CurrentListCount={1}", FilePathList.Length, AllFileInfoList.Count));
+            mLog.Trace(0, Sign.ExtFuncStart, string.Format("FileCount={0}, CurrentListCount={1}", FilePathList.Length, AllFileInfoList.Count));
 
             foreach (var path in FilePathList)
             {
                 try
                 {
-                    mLog.Verbose(0, Sign.VERBOSE, "File: " + path);
+                    mLog.Verbose(0, Sign.Other, "File: " + path);
 
                     // 0. Extension Inspection
                     if (gExtensionList.Contains(Path.GetExtension(path).ToLower()) == false)
                     {
-                        mLog.Warning(0, Sign.NOT_CALL, "Unsupport File Extension: " + path);
+                        mLog.Warning(0, Sign.Other, "Unsupport File Extension: " + path);
                         continue;
                     }
                     // The extension is checked first so this index is never -1.
@@ -84,7 +84,7 @@ namespace JaldeRio.FirmwareDownload
                     // The header check below reads 16 bytes, so shorter files are rejected first.
                     if (FileSize < 16)
                     {
-                        mLog.Warning(0, Sign.NOT_CALL, "Too Small File Size: " + FileSize);
+                        mLog.Warning(0, Sign.Other, "Too Small File Size: " + FileSize);
                         continue;
                     }
 
@@ -92,7 +92,7 @@ namespace JaldeRio.FirmwareDownload
                     byte[] Header = ZALDEFENFile.ReadBinary(path, 0, 16);
                     if (gFileTypeList.Contains((char)Header[1]) == false)
                     {
-                        mLog.Warning(0, Sign.NOT_CALL, string.Format("Unsupport File Type: {0:X2}", Header[1]));
+                        mLog.Warning(0, Sign.Other, string.Format("Unsupport File Type: {0:X2}", Header[1]));
                         continue;
                     }
                     FirmwareFileType AnalyzedFWType = (FirmwareFileType)Enum.ToObject(typeof(FirmwareFileType), gFileTypeList.IndexOf((char)Header[1]));
@@ -100,7 +100,7 @@ namespace JaldeRio.FirmwareDownload
                     // 3. FW Type Equal Inspection
                     if (AnalyzedFWType != AnalyzedExtType)
                     {
-                        mLog.Warning(0, Sign.NOT_CALL, string.Format("Extension({0}) and FWType({1}) is difference.", Path.GetExtension(path).ToLower(), AnalyzedFWType));
+                        mLog.Warning(0, Sign.Other, string.Format("Extension({0}) and FWType({1}) is difference.", Path.GetExtension(path).ToLower(), AnalyzedFWType));
                         continue;
                     }
 
@@ -116,7 +116,7 @@ namespace JaldeRio.FirmwareDownload
                     // value of 4 requires 262144 bytes.
                     if ((AnalyzedFWType != FirmwareFileType.PRINTER_CONFIG) && (FileSize != (SectorSize * 64 * 1024)))
                     {
-                        mLog.GenErr(0, Sign.NOT_CALL, string.Format("Invalid File Size: {0}, sector({1})*64KB={2}", FileSize, SectorSize, (SectorSize * 64 * 1024)));
+                        mLog.GenErr(0, Sign.Other, string.Format("Invalid File Size: {0}, sector({1})*64KB={2}", FileSize, SectorSize, (SectorSize * 64 * 1024)));
                         continue;
                     }
 
@@ -137,7 +137,7 @@ namespace JaldeRio.FirmwareDownload
                             // another name is not added.
                             if ((Added.TargetType == Current.TargetType) && (Added.FirmwareType == Current.FirmwareType) && (Added.Version.Equals(Current.Version)) && (Added.Date.Equals(Current.Date)) && (Added.CRC1 == Current.CRC1) && (Added.CRC2 == Current.CRC2))
                             {
-                                mLog.Verbose(0, Sign.NOT_CALL, "It has already registered.");
+                                mLog.Verbose(0, Sign.Other, "It has already registered.");
                                 IsFound = true;
                                 break;
                             }
@@ -145,19 +145,19 @@ namespace JaldeRio.FirmwareDownload
                         if (IsFound == false)
                         {
                             AllFileInfoList.Add(Added);
-                            mLog.Info(0, Sign.NOT_CALL, string.Format("Add: Name={0}, Target={1}, FWType={2}, Version={3}({4}), ", Added.Name, Added.Target, Added.Type, Added.Version, Added.Date));
+                            mLog.Info(0, Sign.Other, string.Format("Add: Name={0}, Target={1}, FWType={2}, Version={3}({4}), ", Added.Name, Added.Target, Added.Type, Added.Version, Added.Date));
                         }
                     }
                 }
                 catch (Exception e)
                 {
-                    mLog.CrtErr(0, Sign.ABNORMAL_END, "Exception: " + e.Message);
+                    mLog.CrtErr(0, Sign.SignCrtError, "Exception: " + e.Message);
                 }
 
-                mLog.Verbose(0, Sign.GENERIC, "End");
+                mLog.Verbose(0, Sign.Other, "End");
             }
 
-            mLog.Trace(0, Sign.END, string.Format("CurrentListCount={0}", AllFileInfoList.Count));
+            mLog.Trace(0, Sign.ExtFuncEnd, string.Format("CurrentListCount={0}", AllFileInfoList.Count));
         }
 
         public bool IsSupport(bool IsOnlineDownload, FirmwareInformation FileInfo, PrinterInformation PrinterInfo)

@@ -730,20 +730,20 @@ namespace JaldeRio.ImageDownload
         public void InspectBrowsedImageFile(string[] FilePathList, ObservableCollection<ImageInformation> AllFileInfoList)
         {
             // 553u tags every log entry written by this inspection.
-            mLog.Trace(553u, Sign.ENTER,
+            mLog.Trace(553u, Sign.ExtFuncStart,
                 $"FileCount={FilePathList.Length}, CurrentListCount={AllFileInfoList.Count}");
 
             foreach (string xFileName in FilePathList)
             {
                 try
                 {
-                    mLog.Verbose(553u, Sign.START, $"File: {xFileName}");
+                    mLog.Verbose(553u, Sign.ExtFuncStart, $"File: {xFileName}");
                     //
                     // Extension check
                     //
                     if (!gExtensionList.Contains(Path.GetExtension(xFileName).ToLower()))
                     {
-                        mLog.Warning(553u, Sign.POINT, $"Unsupport File Extension: {xFileName}");
+                        mLog.Warning(553u, Sign.Other, $"Unsupport File Extension: {xFileName}");
                         continue;
                     }
 
@@ -758,7 +758,7 @@ namespace JaldeRio.ImageDownload
                     //
                     if (Util.IsWithInRange(1, xConvertor.OrigWidth, this.MaxWidth * 2) == false)
                     {
-                        mLog.Warning(553u, Sign.POINT, $"Unsupport Image Width (Twice Over Size): {xConvertor.OrigWidth}");
+                        mLog.Warning(553u, Sign.Other, $"Unsupport Image Width (Twice Over Size): {xConvertor.OrigWidth}");
                     }
                     // The preview is always grayscale with threshold 128, whatever conversion is
                     // chosen later.
@@ -772,13 +772,13 @@ namespace JaldeRio.ImageDownload
                         //
                         // invalid file : it should check when actural download
                         //
-                        mLog.Warning(553u, Sign.POINT, $"Unsupport File Size: {xConvertor.NewSize}");
+                        mLog.Warning(553u, Sign.Other, $"Unsupport File Size: {xConvertor.NewSize}");
                         continue;
                     }
                     // A width above MaxWidth is only logged, not rejected.
                     if (Util.IsWithInRange(1, xConvertor.OrigWidth, this.MaxWidth) == false)
                     {
-                        mLog.Warning(553u, Sign.POINT, $"Unsupport Image Width: {xConvertor.OrigWidth}");
+                        mLog.Warning(553u, Sign.Other, $"Unsupport Image Width: {xConvertor.OrigWidth}");
                     }
 
                     // practical width & height
@@ -803,19 +803,19 @@ namespace JaldeRio.ImageDownload
                     // add
                     //
                     AllFileInfoList.Add(xImageInfo);
-                    mLog.Info(553u, Sign.POINT, 
+                    mLog.Info(553u, Sign.Other, 
                             $"Add: Name={xImageInfo.Name}, Size={xImageInfo.Size}, Width={xImageInfo.Width}, Height={xImageInfo.Height}, ");
                 }
                 catch (Exception ex)
                 {
                     // An exception is logged for that file only, and the loop moves on to the next
                     // path.
-                    mLog.CrtErr(553u, Sign.ERROR, $"Exception: {ex.Message}");
+                    mLog.CrtErr(553u, Sign.SignCrtError, $"Exception: {ex.Message}");
                 }
-                mLog.Verbose(553u, Sign.END, "End");
+                mLog.Verbose(553u, Sign.ExtFuncEnd, "End");
             }
 
-            mLog.Trace(553u, Sign.LEAVE,
+            mLog.Trace(553u, Sign.ExtFuncEnd,
                     $"CurrentListCount={AllFileInfoList.Count}");
         }
 

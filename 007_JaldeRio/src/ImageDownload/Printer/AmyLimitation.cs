@@ -72,7 +72,7 @@ namespace JaldeRio.ImageDownload.Printer
 
         public void SendProcedure(PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf, int Step, byte[] Commands)
         {
-            mLog.Verbose(552, Sign.OUTPUT, $"Step: {Step}");
+            mLog.Verbose(552, Sign.IntFuncEnd, $"Step: {Step}");
             // Step 0 opens the port, and the last step closes and finalizes it. Steps outside 0 to
             // count-1 do nothing. Init and open failures throw here.
             if (Step == 0)
@@ -101,7 +101,7 @@ namespace JaldeRio.ImageDownload.Printer
         /// </summary>
         public void SendProcedure(PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf, int Step)
         {
-            mLog.Verbose(552, Sign.OUTPUT, $"Step: {Step}");
+            mLog.Verbose(552, Sign.IntFuncEnd, $"Step: {Step}");
             if (Step == 0)
             {
                 if (PrinterInfo.InitAsXXXX(ZaldefenIf) != 0) throw new Exception("Can't Initialize Port");
@@ -167,7 +167,7 @@ namespace JaldeRio.ImageDownload.Printer
                 Command[14] = (byte)(arg13 / 256);
                 Command[15] = (byte)(arg14 % 256);
                 Command[16] = (byte)(arg14 / 256);
-                mLog.Verbose(550, Sign.INPUT, $"Convert Start: Image({Convertor.OrigWidth}x{Convertor.OrigHeight}:{Convertor.New.Format.BitsPerPixel}bpp), Destination={Option.DownloadLogoParameters.Memory}, Key({Option.DownloadLogoParameters.Key1}:{Option.DownloadLogoParameters.Key2})");
+                mLog.Verbose(550, Sign.IntFuncStart, $"Convert Start: Image({Convertor.OrigWidth}x{Convertor.OrigHeight}:{Convertor.New.Format.BitsPerPixel}bpp), Destination={Option.DownloadLogoParameters.Memory}, Key({Option.DownloadLogoParameters.Key1}:{Option.DownloadLogoParameters.Key2})");
                 if (!isGrayscale)
                 {
                     Command[17] = 0x31;
@@ -238,13 +238,13 @@ namespace JaldeRio.ImageDownload.Printer
                         }
                     }
                 }
-                mLog.Verbose(550, Sign.OUTPUT, $"Convert End");
+                mLog.Verbose(550, Sign.IntFuncEnd, $"Convert End");
                 return Command;
             }
             catch (Exception ex)
             {
                 // Any failure while building the command is logged and turned into null.
-                mLog.CrtErr(550, Sign.FAIL, $"Exception: {ex.Message}");
+                mLog.CrtErr(550, Sign.SignCrtError, $"Exception: {ex.Message}");
                 return null;
             }
         }

@@ -85,7 +85,7 @@ namespace JaldeRio.ImageDownload.Printer
         /// </summary>
         public void SendProcedure(PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf, int Step)
         {
-            this.mLog.Verbose((uint)552, Sign.Inside, $"Step: {Step}");
+            this.mLog.Verbose((uint)552, Sign.Other, $"Step: {Step}");
 
             if (Step == 0)
             {
@@ -125,7 +125,7 @@ namespace JaldeRio.ImageDownload.Printer
         /// </summary>
         public void SendProcedure(PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf, int Step, byte[] Commands)
         {
-            this.mLog.Verbose((uint)552, Sign.Inside, $"Step: {Step}");
+            this.mLog.Verbose((uint)552, Sign.Other, $"Step: {Step}");
 
             if (Step == 0)
             {
@@ -227,7 +227,7 @@ namespace JaldeRio.ImageDownload.Printer
 
                 if (this.mLog != null)
                 {
-                    this.mLog.Verbose(550, Sign.InAndOut, $"Convert Start: Image({Convertor.OrigWidth}x{Convertor.OrigHeight}:{Convertor.New.Format.BitsPerPixel}bpp), Destination={Option.DownloadLogoParameters.Memory}, Key({Option.DownloadLogoParameters.Key1}:{Option.DownloadLogoParameters.Key2})");
+                    this.mLog.Verbose(550, Sign.IntFuncStart, $"Convert Start: Image({Convertor.OrigWidth}x{Convertor.OrigHeight}:{Convertor.New.Format.BitsPerPixel}bpp), Destination={Option.DownloadLogoParameters.Memory}, Key({Option.DownloadLogoParameters.Key1}:{Option.DownloadLogoParameters.Key2})");
                 }
 
                 if (!IsGray4)
@@ -314,7 +314,7 @@ namespace JaldeRio.ImageDownload.Printer
 
                 if (this.mLog != null)
                 {
-                    this.mLog.Verbose(550, Sign.Inside, $"Convert End");
+                    this.mLog.Verbose(550, Sign.Other, $"Convert End");
                 }
 
                 return Command;
@@ -323,7 +323,7 @@ namespace JaldeRio.ImageDownload.Printer
             {
                 if (this.mLog != null)
                 {
-                    this.mLog.CrtErr(550, Sign.Others, $"Exception: {ex.Message}");
+                    this.mLog.CrtErr(550, Sign.Other, $"Exception: {ex.Message}");
                 }
                 return null;
             }

@@ -103,7 +103,7 @@ namespace JaldeRio.ImageDownload.Printer
         // []----------------------------[]
         public void SendProcedure(PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf, int Step, byte[] Commands)
         {
-            mLog.Verbose(552, Sign.GENERIC, "Step: " + Step);
+            mLog.Verbose(552, Sign.Other, "Step: " + Step);
 
             if (Step == 0)
             {
@@ -147,7 +147,7 @@ namespace JaldeRio.ImageDownload.Printer
         /// </summary>
         public void SendProcedure(PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf, int Step)
         {
-            mLog.Verbose(552, Sign.GENERIC, "Step: " + Step);
+            mLog.Verbose(552, Sign.Other, "Step: " + Step);
 
             if (Step == 0)
             {
@@ -232,7 +232,7 @@ namespace JaldeRio.ImageDownload.Printer
                 Commands[15] = (byte)(Height % 256);
                 Commands[16] = (byte)(Height / 256);
 
-                mLog.Verbose(550, Sign.VERBOSE, string.Format("Convert Start: Image({0}x{1}:{2}bpp), Destination={3}, Key({4}:{5})", Convertor.OrigWidth, Convertor.OrigHeight, Convertor.New.Format.BitsPerPixel, Option.Destination, Option.Key1, Option.Key2));
+                mLog.Verbose(550, Sign.Other, string.Format("Convert Start: Image({0}x{1}:{2}bpp), Destination={3}, Key({4}:{5})", Convertor.OrigWidth, Convertor.OrigHeight, Convertor.New.Format.BitsPerPixel, Option.Destination, Option.Key1, Option.Key2));
 
                 if (IsGray == false)
                 {
@@ -307,13 +307,13 @@ namespace JaldeRio.ImageDownload.Printer
                         }
                     }
                 }
-                mLog.Verbose(550, Sign.GENERIC, "Convert End");
+                mLog.Verbose(550, Sign.Other, "Convert End");
 
                 return Commands;
             }
             catch (Exception e)
             {
-                mLog.CrtErr(550, Sign.ABNORMAL_END, string.Format("Exception: {0}", e.Message));
+                mLog.CrtErr(550, Sign.SignCrtError, string.Format("Exception: {0}", e.Message));
                 return null;
             }
         }

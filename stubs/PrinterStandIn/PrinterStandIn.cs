@@ -1,0 +1,274 @@
+// Stand-in for the printer device (a device is not rebuilt here). It listens on 127.0.0.1 only
+// and answers the commands the suite's jobs send, from its own state: TCP data port (9100),
+// UDP real-time port (3000, 4 sequence bytes echoed before the reply), SNMP GetRequest (161) for
+// sysObjectID and sysDescr, and an HTTP page behind Basic authentication (80).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace PrinterStandIn
+{
+    public class Printer : IDisposable
+    {
+        public int DataPort = 9100, RealTimePort = 3000, SnmpPort = 161, HttpPort = 80;
+        public byte ModelByte = 0x20;
+        public byte Status = 0x12;
+        public string SerialNumber = "SN012345678";
+        public string ObjectId = "1.3.6.1.4.1.1129.1.1";
+        public string Description = "Printer stand-in";
+        public string HttpUser = "root", HttpPassword = "password";
+        /// <summary>Every byte received on the data port, in order.</summary>
+        public readonly List<byte> Received = new List<byte>();
+
+        private readonly List<IDisposable> mListeners = new List<IDisposable>();
+        private bool mStopped;
+
+        public void Start()
+        {
+            var tcp = new TcpListener(IPAddress.Loopback, DataPort);
+            tcp.Start();
+            mListeners.Add(tcp.Server);
+            Run(() => { while (!mStopped) { var client = tcp.AcceptTcpClient(); Run(() => ServeData(client)); } });
+
+            var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, RealTimePort));
+            mListeners.Add(udp);
+            Run(() => ServeDatagrams(udp, RealTime));
+
+            var snmp = new UdpClient(new IPEndPoint(IPAddress.Loopback, SnmpPort));
+            mListeners.Add(snmp);
+            Run(() => ServeDatagrams(snmp, Snmp));
+
+            var http = new HttpListener();
+            http.Prefixes.Add($"http://127.0.0.1:{HttpPort}/");
+            http.Start();
+            mListeners.Add(http);
+            Run(() => { while (!mStopped) ServeHttp(http.GetContext()); });
+        }
+
+        public void Dispose()
+        {
+            mStopped = true;
+            foreach (var listener in mListeners) listener.Dispose();
+        }
+
+        private void Run(Action action)
+        {
+            // A closed connection or a stopped listener ends only its own thread.
+            new Thread(() => { try { action(); } catch (Exception) { } }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// Data port: bytes are gathered until a known command stands complete at the front;
+        /// anything else is taken as print data, one byte at a time.
+        /// </summary>
+        private void ServeData(TcpClient client)
+        {
+            using (client)
+            {
+                var stream = client.GetStream();
+                var pending = new List<byte>();
+                var buffer = new byte[4096];
+                int read;
+                while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    lock (Received) Received.AddRange(buffer.Take(read));
+                    pending.AddRange(buffer.Take(read));
+                    while (pending.Count > 0)
+                    {
+                        int used = Command(pending.ToArray(), out byte[] reply);
+                        if (used == 0) break;
+                        pending.RemoveRange(0, used);
+                        if (reply != null) stream.Write(reply, 0, reply.Length);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Answers the command at the front of data. Returns the bytes it takes, 0 while a known
+        /// command is still incomplete.
+        /// </summary>
+        private int Command(byte[] data, out byte[] reply)
+        {
+            reply = null;
+            if (Starts(data, 0x1D, 0x49, 0x01))
+            {
+                reply = new[] { ModelByte };
+                return 3;
+            }
+            if (Starts(data, 0x1D, 0x49, 0x40, 0x23))
+            {
+                reply = new byte[13];
+                reply[0] = 0x5F;
+                Encoding.ASCII.GetBytes(SerialNumber, 0, Math.Min(11, SerialNumber.Length), reply, 1);
+                return 4;
+            }
+            if (IsPrefixOfCommand(data)) return 0;
+            return 1;
+        }
+
+        private static readonly byte[][] gCommandPrefixes =
+        {
+            new byte[] { 0x1D, 0x49, 0x01 },
+            new byte[] { 0x1D, 0x49, 0x40, 0x23 },
+        };
+
+        private static bool IsPrefixOfCommand(byte[] data) =>
+            gCommandPrefixes.Any(p => data.Length < p.Length && p.Take(data.Length).SequenceEqual(data));
+
+        private static bool Starts(byte[] data, params byte[] prefix) =>
+            data.Length >= prefix.Length && data.Take(prefix.Length).SequenceEqual(prefix);
+
+        /// <summary>Real-time port: the 4 sequence bytes come back before the answer.</summary>
+        private byte[] RealTime(byte[] request)
+        {
+            if (request.Length < 5) return null;
+            byte[] command = request.Skip(4).ToArray();
+            byte[] answer = Starts(command, 0x10, 0x04) ? new[] { Status } : null;
+            return answer == null ? null : request.Take(4).Concat(answer).ToArray();
+        }
+
+        private void ServeDatagrams(UdpClient socket, Func<byte[], byte[]> answer)
+        {
+            while (!mStopped)
+            {
+                var from = new IPEndPoint(IPAddress.Any, 0);
+                byte[] request = socket.Receive(ref from);
+                byte[] reply;
+                try { reply = answer(request); } catch (Exception) { reply = null; }
+                if (reply != null) socket.Send(reply, reply.Length, from);
+            }
+        }
+
+        // SNMP (BER): GetRequest { version, community, [A0] { id, 0, 0, { { oid, NULL } } } }.
+        private static readonly string gSysDescr = "1.3.6.1.2.1.1.1.0", gSysObjectId = "1.3.6.1.2.1.1.2.0";
+
+        private byte[] Snmp(byte[] request)
+        {
+            int pos = 0;
+            var message = ReadTlv(request, ref pos);
+            pos = message.Start;
+            var version = ReadTlv(request, ref pos);
+            var community = ReadTlv(request, ref pos);
+            var pdu = ReadTlv(request, ref pos);
+            if (pdu.Tag != 0xA0) return null;
+            pos = pdu.Start;
+            var requestId = ReadTlv(request, ref pos);
+            ReadTlv(request, ref pos);
+            ReadTlv(request, ref pos);
+            var list = ReadTlv(request, ref pos);
+            pos = list.Start;
+            var bind = ReadTlv(request, ref pos);
+            pos = bind.Start;
+            var oid = ReadTlv(request, ref pos);
+            string name = DecodeOid(request.Skip(oid.Start).Take(oid.Length).ToArray());
+
+            byte[] value;
+            if (name == gSysObjectId) value = Tlv(0x06, EncodeOid(ObjectId));
+            else if (name == gSysDescr) value = Tlv(0x04, Encoding.ASCII.GetBytes(Description));
+            else value = Tlv(0x05);
+
+            byte[] varBind = Tlv(0x30, Tlv(0x30, Tlv(0x06, EncodeOid(name)), value));
+            byte[] response = Tlv(0xA2, Raw(request, requestId), Tlv(0x02, 0), Tlv(0x02, 0), varBind);
+            return Tlv(0x30, Raw(request, version), Raw(request, community), response);
+        }
+
+        private struct BerTlv { public byte Tag; public int Start, Length, Begin; }
+
+        private static BerTlv ReadTlv(byte[] data, ref int pos)
+        {
+            var tlv = new BerTlv { Begin = pos, Tag = data[pos++] };
+            int length = data[pos++];
+            if (length > 0x80)
+            {
+                int count = length & 0x7F;
+                length = 0;
+                for (int i = 0; i < count; i++) length = (length << 8) | data[pos++];
+            }
+            tlv.Start = pos;
+            tlv.Length = length;
+            pos += length;
+            return tlv;
+        }
+
+        private static byte[] Raw(byte[] data, BerTlv tlv) => data.Skip(tlv.Begin).Take(tlv.Start + tlv.Length - tlv.Begin).ToArray();
+
+        private static byte[] Tlv(byte tag, params object[] parts)
+        {
+            var content = new List<byte>();
+            foreach (var part in parts) { if (part is byte[] bytes) content.AddRange(bytes); else content.Add(Convert.ToByte(part)); }
+            var result = new List<byte> { tag };
+            if (content.Count < 0x80) result.Add((byte)content.Count);
+            else result.AddRange(new byte[] { 0x82, (byte)(content.Count >> 8), (byte)content.Count });
+            result.AddRange(content);
+            return result.ToArray();
+        }
+
+        private static byte[] EncodeOid(string oid)
+        {
+            int[] parts = oid.Split('.').Select(int.Parse).ToArray();
+            var result = new List<byte> { (byte)(parts[0] * 40 + parts[1]) };
+            foreach (int part in parts.Skip(2))
+            {
+                var bytes = new List<byte> { (byte)(part & 0x7F) };
+                for (int rest = part >> 7; rest > 0; rest >>= 7) bytes.Insert(0, (byte)(0x80 | (rest & 0x7F)));
+                result.AddRange(bytes);
+            }
+            return result.ToArray();
+        }
+
+        private static string DecodeOid(byte[] data)
+        {
+            var parts = new List<int> { data[0] / 40, data[0] % 40 };
+            int value = 0;
+            foreach (byte b in data.Skip(1))
+            {
+                value = (value << 7) | (b & 0x7F);
+                if (b < 0x80) { parts.Add(value); value = 0; }
+            }
+            return string.Join(".", parts);
+        }
+
+        private void ServeHttp(HttpListenerContext context)
+        {
+            string expected = "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes($"{HttpUser}:{HttpPassword}"));
+            bool allowed = context.Request.Headers["Authorization"] == expected;
+            context.Response.StatusCode = allowed ? 200 : 401;
+            if (!allowed) context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"printer\"");
+            byte[] body = Encoding.ASCII.GetBytes(allowed ? "OK" : "Unauthorized");
+            context.Response.OutputStream.Write(body, 0, body.Length);
+            context.Response.Close();
+        }
+    }
+
+    public static class Program
+    {
+        /// <summary>Options: --data N --realtime N --snmp N --http N --user U --password P --model HEX.</summary>
+        public static void Main(string[] args)
+        {
+            var printer = new Printer();
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                string value = args[i + 1];
+                switch (args[i])
+                {
+                    case "--data": printer.DataPort = int.Parse(value); break;
+                    case "--realtime": printer.RealTimePort = int.Parse(value); break;
+                    case "--snmp": printer.SnmpPort = int.Parse(value); break;
+                    case "--http": printer.HttpPort = int.Parse(value); break;
+                    case "--user": printer.HttpUser = value; break;
+                    case "--password": printer.HttpPassword = value; break;
+                    case "--model": printer.ModelByte = Convert.ToByte(value, 16); break;
+                    default: Console.Error.WriteLine($"unknown option {args[i]}"); return;
+                }
+            }
+            printer.Start();
+            Console.WriteLine($"Printer stand-in on 127.0.0.1: data {printer.DataPort}, real-time {printer.RealTimePort}, SNMP {printer.SnmpPort}, HTTP {printer.HttpPort}. Ctrl+C stops it.");
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
+}
