@@ -7,14 +7,6 @@ using BaseWindowSystem.WindowComponents;
 
 namespace BaseWindowSystem
 {
-    public enum PrinterInterface
-    {
-        USB,
-        Serial,
-        Ethernet,
-        WindowsDriver
-    }
-
     /// <summary>
     /// One saved printer connection with the model and serial number read back from the device.
     /// Exactly one of the four interface objects is set, and Interface says which. The other
@@ -207,8 +199,8 @@ namespace BaseWindowSystem
                             int ReceivedLength = 0, TotalReceivedLength = 0;
                             // A serial line can deliver the reply in pieces, so up to 10 reads of
                             // 500 ms each collect it. A total over 13 bytes makes Array.Copy
-                            // throw, and the method then returns an empty string without calling
-                            // Fini.
+                            // throw, and the reply is then dropped: Fini still runs below and
+                            // the method returns an empty string.
                             for (int cnt = 0; cnt < 10; cnt++)
                             {
                                 ReceivedLength = ZaldefenIf.ReceivePort(ref tempResult, 500);
@@ -220,7 +212,8 @@ namespace BaseWindowSystem
                                     }
                                     catch
                                     {
-                                        return "";
+                                        Length = 0;
+                                        break;
                                     }
                                     TotalReceivedLength += ReceivedLength;
                                     Length = TotalReceivedLength;
@@ -267,12 +260,12 @@ namespace BaseWindowSystem
             // at least three lines.
             switch (Type)
             {
-                case ValviRia.PrinterType.Clara: Result += "\nPrinter: TRST-P1X\n"; break;
-                case ValviRia.PrinterType.Amy: Result += "\nPrinter: TRST-P2X\n"; break;
-                case ValviRia.PrinterType.Vegas: Result += "\nPrinter: LOP-3X\n"; break;
-                case ValviRia.PrinterType.Pony: Result += "\nPrinter: KOP-3X\n"; break;
-                case ValviRia.PrinterType.GENT: Result += "\nPrinter: TRST-Axx\n"; break;
-                case ValviRia.PrinterType.UnknownPrinter: default: Result += "\nPrinter: Unknown\n"; break;
+                case BaseWindowSystem.PrinterType.Clara: Result += "\nPrinter: TRST-P1X\n"; break;
+                case BaseWindowSystem.PrinterType.Amy: Result += "\nPrinter: TRST-P2X\n"; break;
+                case BaseWindowSystem.PrinterType.Vegas: Result += "\nPrinter: LOP-3X\n"; break;
+                case BaseWindowSystem.PrinterType.Pony: Result += "\nPrinter: KOP-3X\n"; break;
+                case BaseWindowSystem.PrinterType.GENT: Result += "\nPrinter: TRST-Axx\n"; break;
+                case BaseWindowSystem.PrinterType.UnknownPrinter: default: Result += "\nPrinter: Unknown\n"; break;
             }
 
             Result += "SerialNo: " + this.SerialNumber;

@@ -58,7 +58,7 @@ namespace SoldaTix
 
             foreach (PrinterInformation PrinterItem in BaseWindowParam.GetSelectedPrinterList())
             {
-                if (PrinterItem.Type == BaseWindowSystem.PrinterType.Unknown)
+                if (PrinterItem.Type == BaseWindowSystem.PrinterType.UnknownPrinter)
                 {
                     if (ShowMessage == true)
                     {
@@ -577,14 +577,14 @@ namespace SoldaTix
 
             if (SelectedPrinterList.Count > 0)
             {
-                if (SelectedPrinterList[0].Type == BaseWindowSystem.PrinterType.TP74http)
+                if (SelectedPrinterList[0].Type == BaseWindowSystem.PrinterType.Amy)
                 {
                     if (String.Compare(CommonFunction.PrinterModel2, PrinterModel, true) != 0)
                     {
                         return false;
                     }
                 }
-                else if (SelectedPrinterList[0].Type == BaseWindowSystem.PrinterType.SRP350plusIII)
+                else if (SelectedPrinterList[0].Type == BaseWindowSystem.PrinterType.Clara)
                 {
                     if (String.Compare(CommonFunction.PrinterModel1, PrinterModel, true) != 0)
                     {
@@ -602,14 +602,14 @@ namespace SoldaTix
 
             if (SelectedPrinterList.Count > 0)
             {
-                if (SelectedPrinterList[0].Type == BaseWindowSystem.PrinterType.TP74http)
+                if (SelectedPrinterList[0].Type == BaseWindowSystem.PrinterType.Amy)
                 {
                     if (String.Compare(PrinterModel, CommonFunction.PrinterModel2, true) != 0)
                     {
                         return false;
                     }
                 }
-                else if (SelectedPrinterList[0].Type == BaseWindowSystem.PrinterType.SRP350plusIII)
+                else if (SelectedPrinterList[0].Type == BaseWindowSystem.PrinterType.Clara)
                 {
                     if (String.Compare(PrinterModel, CommonFunction.PrinterModel1, true) != 0)
                     {

@@ -286,7 +286,7 @@ namespace SoldaTix
             List<PrinterInformation> printerInfomationList = BaseWindowParam.GetSelectedPrinterList();
             // Only the first selected printer is examined; this assumes the list is not empty once
             // ConnectionChecking has passed.
-            if (printerInfomationList[0].Type == PrinterType.Unknown)
+            if (printerInfomationList[0].Type == PrinterType.UnknownPrinter)
             {
                 MessageBox.Show("Unknown printer detected", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return false;
@@ -588,8 +588,8 @@ namespace SoldaTix
         {
             List<PrinterInformation> printerInfomationList = BaseWindowParam.GetSelectedPrinterList();
             if ((printerInfomationList.Count > 0)
-                && (printerInfomationList[0].Interface == PrinterInterface.LAN)
-                && (printerInfomationList[0].Type != PrinterType.Unknown))
+                && (printerInfomationList[0].Interface == PrinterInterface.Ethernet)
+                && (printerInfomationList[0].Type != PrinterType.UnknownPrinter))
             {
                 // The wait cursor is set only after EthernetAuthentication returns, because that
                 // call shows the modal sign-in dialog; it is reset on both paths.
@@ -724,9 +724,9 @@ namespace SoldaTix
                 List<PrinterInformation> printerInfomationList = mBaseWindow.GetSelectedPrinterList();
                 if (printerInfomationList.Count > 0)
                 {
-                    if (printerInfomationList[0].Type != PrinterType.Unknown)
+                    if (printerInfomationList[0].Type != PrinterType.UnknownPrinter)
                     {
-                        if (printerInfomationList[0].Type == PrinterType.Type1)
+                        if (printerInfomationList[0].Type == PrinterType.Clara)
                         {
                             if (string.Compare(gPrinterModel, CommonFunction.PrinterModel1, true) == 0)
                             {
@@ -737,7 +737,7 @@ namespace SoldaTix
                                 return false;
                             }
                         }
-                        else if (printerInfomationList[0].Type == PrinterType.Type2)
+                        else if (printerInfomationList[0].Type == PrinterType.Amy)
                         {
                             if (string.Compare(gPrinterModel, CommonFunction.PrinterModel2, true) == 0)
                             {
@@ -1089,9 +1089,9 @@ namespace SoldaTix
                 // The model is compared with the printer only when exactly one printer is selected
                 // and its type is known; with none or several selected this check is skipped.
                 if ((printerList.Count == 1)
-                    && (printerList[0].Type != PrinterType.Unknown))
+                    && (printerList[0].Type != PrinterType.UnknownPrinter))
                 {
-                    if (printerList[0].Type == PrinterType.Type1)
+                    if (printerList[0].Type == PrinterType.Clara)
                     {
                         if (string.Compare(gPrinterModel, CommonFunction.PrinterModel1, true) != 0)
                         {
@@ -1100,7 +1100,7 @@ namespace SoldaTix
                             return false;
                         }
                     }
-                    else if (printerList[0].Type == PrinterType.Type2)
+                    else if (printerList[0].Type == PrinterType.Amy)
                     {
                         if (string.Compare(gPrinterModel, CommonFunction.PrinterModel2, true) != 0)
                         {
@@ -1236,7 +1236,7 @@ namespace SoldaTix
                         {
                             mBaseWindow.AllPrinterList[0].IsSelected = true;
                             mBaseWindow.UpdatePrinterListSelection();
-                            if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.LAN)
+                            if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.Ethernet)
                             {
                                 gIsPassAuthentication = IsAuthenticationPass(mBaseWindow);
                             }

@@ -177,7 +177,7 @@ namespace BaseWindowSystem.WindowComponents
             if (e.ChangedButton == MouseButton.Right)
             {
                 ContextMenu Menu = new ContextMenu();
-                if (TargetPrinter.Type != PrinterType.Unknown)
+                if (TargetPrinter.Type != PrinterType.UnknownPrinter)
                 {
                     // The menu is rebuilt on each right click, so its items match the printer's
                     // current type and interface. Each item carries the same Tag so the click
@@ -186,7 +186,7 @@ namespace BaseWindowSystem.WindowComponents
                 }
                 // Edit and Delete are offered only for saved entries. USB-direct entries have an
                 // Unknown interface and come and go with the device.
-                if (TargetPrinter.Interface != PrinterInterface.Unknown)
+                if (TargetPrinter.Interface != PrinterInterface.USB)
                 {
                     Menu.Items.Add(GenerateMenuItem("EditItem", "Edit Item", (sender as Border).Tag, PrinterItem_MenuClick));
                     Menu.Items.Add(GenerateMenuItem("DeleteItem", "Delete Item", (sender as Border).Tag, PrinterItem_MenuClick));
@@ -442,7 +442,7 @@ namespace BaseWindowSystem.WindowComponents
             foreach (PrinterInformation PrtInfo in AllPrinterList)
             {
                 // USB-direct entries are not saved, since they are rediscovered on each start.
-                if (PrtInfo.Interface != PrinterInterface.Unknown)
+                if (PrtInfo.Interface != PrinterInterface.USB)
                 {
                     InterfaceString += "  <Interface type=\"" + ((PrtInfo.Interface == PrinterInterface.Ethernet) ? "Ethernet" : ((PrtInfo.Interface == PrinterInterface.Serial) ? "RS232C" : "WindowsDriver")) + "\">\n";
                     if (PrtInfo.Interface == PrinterInterface.Ethernet)
@@ -525,7 +525,7 @@ namespace BaseWindowSystem.WindowComponents
             {
                 // Entries with an Unknown interface are the USB-direct ones added further down.
                 // Serial, Ethernet and driver entries are never dropped here.
-                if (AllPrinterList[index].Interface == PrinterInterface.Unknown)
+                if (AllPrinterList[index].Interface == PrinterInterface.USB)
                 {
                     if (UsbInformationList.FindIndex(p => p.FullAddress.Equals(AllPrinterList[index].UsbInterface.UsbInformation.FullAddress)) < 0)
                     {
@@ -677,22 +677,22 @@ namespace BaseWindowSystem.WindowComponents
                     switch (PrinterInfo.Type)
                     {
                         case PrinterType.UnknownPrinter:
-                            mTotalPrintersType = (mTotalPrintersType == TotalPrintersType.NoSelection || mTotalPrintersType == TotalPrintersType.UnknownPrinter) ? TotalPrintersType.UnknownPrinter : TotalPrintersType.MultiselectedPrinters;
+                            mTotalPrintersType = (mTotalPrintersType == TotalPrintersType.NoSelection || mTotalPrintersType == TotalPrintersType.UnknownPrinter) ? TotalPrintersType.UnknownPrinter : TotalPrintersType.MultipleSelection;
                             break;
                         case PrinterType.Clara:
-                            mTotalPrintersType = (mTotalPrintersType == TotalPrintersType.NoSelection || mTotalPrintersType == TotalPrintersType.Clara) ? TotalPrintersType.Clara : TotalPrintersType.MultiselectedPrinters;
+                            mTotalPrintersType = (mTotalPrintersType == TotalPrintersType.NoSelection || mTotalPrintersType == TotalPrintersType.Clara) ? TotalPrintersType.Clara : TotalPrintersType.MultipleSelection;
                             break;
                         case PrinterType.Amy:
-                            mTotalPrintersType = (mTotalPrintersType == TotalPrintersType.NoSelection || mTotalPrintersType == TotalPrintersType.Amy) ? TotalPrintersType.Amy : TotalPrintersType.MultiselectedPrinters;
+                            mTotalPrintersType = (mTotalPrintersType == TotalPrintersType.NoSelection || mTotalPrintersType == TotalPrintersType.Amy) ? TotalPrintersType.Amy : TotalPrintersType.MultipleSelection;
                             break;
                         case PrinterType.Vegas:
-                            mTotalPrintersType = (mTotalPrintersType == TotalPrintersType.NoSelection || mTotalPrintersType == TotalPrintersType.Vegas) ? TotalPrintersType.Vegas : TotalPrintersType.MultiselectedPrinters;
+                            mTotalPrintersType = (mTotalPrintersType == TotalPrintersType.NoSelection || mTotalPrintersType == TotalPrintersType.Vegas) ? TotalPrintersType.Vegas : TotalPrintersType.MultipleSelection;
                             break;
                         case PrinterType.Pony:
-                            mTotalPrintersType = (mTotalPrintersType == TotalPrintersType.NoSelection || mTotalPrintersType == TotalPrintersType.Pony) ? TotalPrintersType.Pony : TotalPrintersType.MultiselectedPrinters;
+                            mTotalPrintersType = (mTotalPrintersType == TotalPrintersType.NoSelection || mTotalPrintersType == TotalPrintersType.Pony) ? TotalPrintersType.Pony : TotalPrintersType.MultipleSelection;
                             break;
                         case PrinterType.GENT:
-                            mTotalPrintersType = (mTotalPrintersType == TotalPrintersType.NoSelection || mTotalPrintersType == TotalPrintersType.GENT) ? TotalPrintersType.GENT : TotalPrintersType.MultiselectedPrinters;
+                            mTotalPrintersType = (mTotalPrintersType == TotalPrintersType.NoSelection || mTotalPrintersType == TotalPrintersType.GENT) ? TotalPrintersType.GENT : TotalPrintersType.MultipleSelection;
                             break;
                     }
                 }

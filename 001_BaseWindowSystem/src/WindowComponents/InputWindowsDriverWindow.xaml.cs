@@ -1,7 +1,7 @@
 using System.IO.Ports;
 using System.Windows;
 using System.Windows.Controls;
-using ZALDEFENCommon = BaseWindowSystem.BaseWindowCommon;
+using ZALDEFENCommon = BaseWindowSystem.ZALDEFENCommon;
 using ValviRia;
 using EvveNex;
 

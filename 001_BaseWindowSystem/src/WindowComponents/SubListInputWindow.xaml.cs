@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using ZALDEFENCommon = BaseWindowSystem.BaseWindowCommon;
+using ZALDEFENCommon = BaseWindowSystem.ZALDEFENCommon;
 
 namespace BaseWindowSystem.WindowComponents
 {

@@ -136,7 +136,7 @@ namespace SoldaTix.CUI
 
             // Only the exact model string "TRST-P1X" selects MICROPTR; every other value,
             // including an unknown one, gets SNPTR defaults.
-            PrinterType printertype = Printer == "TRST-P1X" ? PrinterType.MICROPTR : PrinterType.SNPTR;
+            PrinterType printertype = Printer == "TRST-P1X" ? PrinterType.Clara : PrinterType.Amy;
 
             //Configuration Items
             List<SoldaTix.CUI.Printer.ConfigurationItem> cItems = Limit.RetrieveDefaultConfigurationItems(printertype);

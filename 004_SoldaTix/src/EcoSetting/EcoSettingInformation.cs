@@ -43,9 +43,9 @@ namespace SoldaTix.EcoSetting
             // string.
             switch (PrinterInfo.Interface)
             {
-                case PrinterInterface.ETHERNET:
+                case PrinterInterface.Ethernet:
                     return TransferType.EthernetTcp;
-                case PrinterInterface.SERIAL:
+                case PrinterInterface.Serial:
                     return TransferType.SerialAll;
                 case PrinterInterface.USB:
                     return TransferType.UsbBulk;
@@ -64,15 +64,15 @@ namespace SoldaTix.EcoSetting
                 return "";
             switch (PrinterInfo.Type)
             {
-                case PrinterType.TE253:
+                case PrinterType.GENT:
                     return "TRST-Axx";
-                case PrinterType.TE231:
+                case PrinterType.Clara:
                     return "TRST-P1X";
-                case PrinterType.TE242:
+                case PrinterType.Amy:
                     return "TRST-P2X";
-                case PrinterType.TE211:
+                case PrinterType.Vegas:
                     return "LOP-3X";
-                case PrinterType.TE232:
+                case PrinterType.Pony:
                     return "KOP-3X";
                 default:
                     return "";

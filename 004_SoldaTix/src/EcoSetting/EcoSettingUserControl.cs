@@ -194,7 +194,7 @@ namespace SoldaTix.EcoSetting
 
                 foreach (PrinterInformation printerInfo in printerList)
                 {
-                    if (printerInfo.Type == PrinterType.PRINTER_TYPE_UNKNOWN)
+                    if (printerInfo.Type == PrinterType.UnknownPrinter)
                     {
                         MessageBox.Show("Unknown printer detected", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                         mBaseWindow.LockCommunicationMode(false);
@@ -633,7 +633,7 @@ namespace SoldaTix.EcoSetting
         {
             // TCP transfers get a 5 ms pause between successive queries; other interfaces continue
             // immediately.
-            if (PrinterInfo.Interface == PrinterInterface.INTERFACE_TYPE_TCP)
+            if (PrinterInfo.Interface == PrinterInterface.Ethernet)
             {
                 System.Threading.Thread.Sleep(5);
             }
@@ -770,7 +770,7 @@ namespace SoldaTix.EcoSetting
             List<PrinterInformation> printerList = mBaseWindow.GetSelectedPrinterList();
             foreach (PrinterInformation printerInfo in printerList)
             {
-                if (printerInfo.Type == PrinterType.PRINTER_TYPE_UNKNOWN)
+                if (printerInfo.Type == PrinterType.UnknownPrinter)
                 {
                     MessageBox.Show("Unknown printer detected", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return true;
@@ -790,7 +790,7 @@ namespace SoldaTix.EcoSetting
             List<PrinterInformation> printerList = mBaseWindow.GetSelectedPrinterList();
             foreach (PrinterInformation printerInfo in printerList)
             {
-                if (printerInfo.Type == PrinterType.PRINTER_TYPE_UNKNOWN)
+                if (printerInfo.Type == PrinterType.UnknownPrinter)
                 {
                     MessageBox.Show("Unknown printer", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return true;
@@ -1013,7 +1013,7 @@ namespace SoldaTix.EcoSetting
                     // On TCP the first 5 seconds allow the printer to take the command, and the
                     // loop then waits until the printer stops answering ping, taken as the point
                     // where it restarts.
-                    if (printerList[0].Interface == PrinterInterface.INTERFACE_TYPE_TCP)
+                    if (printerList[0].Interface == PrinterInterface.Ethernet)
                     {
                         System.Threading.Thread.Sleep(5000);
 
@@ -1027,7 +1027,7 @@ namespace SoldaTix.EcoSetting
                     // during the wait, so the count matches the bar maximum.
                     for (int iteration = 0; iteration < 20 + GetTotalModifiedItem(); iteration++)
                     {
-                        if (printerList[0].Interface == PrinterInterface.INTERFACE_TYPE_TCP)
+                        if (printerList[0].Interface == PrinterInterface.Ethernet)
                         {
                             // While the printer is still unreachable each step waits longer (1100
                             // ms) than once it answers again (100 ms); non-TCP interfaces always
@@ -1381,7 +1381,7 @@ namespace SoldaTix.EcoSetting
 
             mBaseWindow.LockCommunicationMode(true);
             // A single TCP printer is authenticated with the stored password before it is queried.
-            if (printerList.Count() == 1 && printerList[0].Interface == BaseWindowSystem.PrinterInterface.INTERFACE_TYPE_TCP)
+            if (printerList.Count() == 1 && printerList[0].Interface == BaseWindowSystem.PrinterInterface.Ethernet)
             {
                 CommonFunction.TcpAuthentication(mBaseWindow, MainMenuUserControl.gEthernetPassword);
             }
@@ -2217,7 +2217,7 @@ namespace SoldaTix.EcoSetting
                     {
                         isTestPrint = true;
 
-                        if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.INTERFACE_TYPE_TCP)
+                        if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.Ethernet)
                         {
                             System.Threading.Thread.Sleep(500);
                         }
@@ -2233,7 +2233,7 @@ namespace SoldaTix.EcoSetting
                     {
                         isTestPrint = true;
 
-                        if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.INTERFACE_TYPE_TCP)
+                        if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.Ethernet)
                         {
                             System.Threading.Thread.Sleep(500);
                         }
@@ -2253,7 +2253,7 @@ namespace SoldaTix.EcoSetting
                     {
                         isTestPrint = true;
 
-                        if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.INTERFACE_TYPE_TCP)
+                        if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.Ethernet)
                         {
                             System.Threading.Thread.Sleep(500);
                         }

@@ -41,7 +41,7 @@ namespace SoldaTix.LanSetup
         {
             switch (PrinterInfo.Interface)
             {
-                case PrinterInterface.LAN:
+                case PrinterInterface.Ethernet:
                     return ValviRia.TransferType.EthernetTcp;
                 case PrinterInterface.Serial:
                     return ValviRia.TransferType.SerialAll;
@@ -66,15 +66,15 @@ namespace SoldaTix.LanSetup
             }
             switch (PrinterInfo.Type)
             {
-                case PrinterType.TRST_AXX:
+                case PrinterType.GENT:
                     return "TRST-Axx";
-                case PrinterType.TRST_P1X:
+                case PrinterType.Clara:
                     return "TRST-P1X";
-                case PrinterType.TRST_P2X:
+                case PrinterType.Amy:
                     return "TRST-P2X";
-                case PrinterType.LOP_3X:
+                case PrinterType.Vegas:
                     return "LOP-3X";
-                case PrinterType.KOP_3X:
+                case PrinterType.Pony:
                     return "KOP-3X";
             }
             return "";

@@ -15,7 +15,7 @@ namespace SoldaTix.LanSetup
         {
             switch (PrinterInfo.Interface)
             {
-                case PrinterInterface.LAN:
+                case PrinterInterface.Ethernet:
                     return TransferType.EthernetTcp;
                 case PrinterInterface.Serial:
                     return TransferType.SerialAll;

@@ -116,7 +116,7 @@ namespace SoldaTix.LanSetup
                 mBaseWindow.LockCommunicationMode(true);
                 foreach (PrinterInformation PrinterInfo in SelectPrinterList)
                 {
-                    if (PrinterInfo.Type == PrinterType.UNKNOWN)
+                    if (PrinterInfo.Type == PrinterType.UnknownPrinter)
                     {
                         MessageBox.Show("Unknown printer detected", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                         mBaseWindow.LockCommunicationMode(false);
@@ -551,7 +551,7 @@ namespace SoldaTix.LanSetup
                             if (string.Compare(mLimitation.GetSetAddress(), "E4", true) == 0)
                             {
                                 var selectedPrinterList = mBaseWindow.GetSelectedPrinterList();
-                                if (selectedPrinterList.Count > 0 && selectedPrinterList[0].Interface == PrinterInterface.LAN)
+                                if (selectedPrinterList.Count > 0 && selectedPrinterList[0].Interface == PrinterInterface.Ethernet)
                                 {
                                     continue;
                                 }
@@ -572,7 +572,7 @@ namespace SoldaTix.LanSetup
                             {
 
                                 var selectedPrinterList = mBaseWindow.GetSelectedPrinterList();
-                                if (selectedPrinterList.Count > 0 && selectedPrinterList[0].Interface == PrinterInterface.LAN)
+                                if (selectedPrinterList.Count > 0 && selectedPrinterList[0].Interface == PrinterInterface.Ethernet)
                                 {
                                     continue;
                                 }
@@ -676,7 +676,7 @@ namespace SoldaTix.LanSetup
                     }));
 
                     var currentSelectedPrinter = mBaseWindow.GetSelectedPrinterList();
-                    if (currentSelectedPrinter[0].Interface == PrinterInterface.LAN)
+                    if (currentSelectedPrinter[0].Interface == PrinterInterface.Ethernet)
                     {
                         Thread.Sleep(5000);
                         while (CommonFunction.PingHost(currentSelectedPrinter[0].EthernetInterface.EthernetInformation.IPAddress) == true)
@@ -693,7 +693,7 @@ namespace SoldaTix.LanSetup
                     int ReconnectCounter = 0;
                     for (int i = 0; i < 30 + GetTotalModifiedItem(); i++)
                     {
-                        if (currentSelectedPrinter[0].Interface == PrinterInterface.LAN)
+                        if (currentSelectedPrinter[0].Interface == PrinterInterface.Ethernet)
                         {
                             if (IsReconnected == false)
                             {
@@ -752,7 +752,7 @@ namespace SoldaTix.LanSetup
                             LanProgressBar.Value += 1;
                         }));
                     }
-                    if (currentSelectedPrinter[0].Interface == PrinterInterface.SERIAL)
+                    if (currentSelectedPrinter[0].Interface == PrinterInterface.Serial)
                     {
                         Thread.Sleep(20000); //delay 20 sec for serial printer
                     }
@@ -786,7 +786,7 @@ namespace SoldaTix.LanSetup
                         if (GetTotalSelectedPrinter() == 1)
                         {
                             currentSelectedPrinter = mBaseWindow.GetSelectedPrinterList();
-                            if (currentSelectedPrinter[0].Interface == PrinterInterface.LAN)
+                            if (currentSelectedPrinter[0].Interface == PrinterInterface.Ethernet)
                             {
                                 if (IsReconnectFail == true)
                                 {
@@ -954,7 +954,7 @@ namespace SoldaTix.LanSetup
                         SetProgressBarVisibility(false);
                         mBaseWindow.UpdatePrinterListSelection();
                         currentSelectedPrinter = mBaseWindow.GetSelectedPrinterList();
-                        if (currentSelectedPrinter.Count() == 1 && currentSelectedPrinter[0].Interface == PrinterInterface.LAN)
+                        if (currentSelectedPrinter.Count() == 1 && currentSelectedPrinter[0].Interface == PrinterInterface.Ethernet)
                         {
                             currentSelectedPrinter[0].UpdatePrinterInformation(mBaseWindow.ZALDEFENInterface);
                         }
@@ -977,7 +977,7 @@ namespace SoldaTix.LanSetup
             var currentSelectedPrinter = mBaseWindow.GetSelectedPrinterList();
             foreach (var PrinterInfo in currentSelectedPrinter)
             {
-                if (PrinterInfo.Type == PrinterType.UNKNOWN)
+                if (PrinterInfo.Type == PrinterType.UnknownPrinter)
                 {
                     MessageBox.Show("Unknown printer", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return true;
@@ -1266,7 +1266,7 @@ namespace SoldaTix.LanSetup
 
         private void AddTransferDelay(PrinterInformation PrinterInfo)
         {
-            if (PrinterInfo.Interface == PrinterInterface.LAN) { Thread.Sleep(5); }
+            if (PrinterInfo.Interface == PrinterInterface.Ethernet) { Thread.Sleep(5); }
         }
 
 
@@ -1476,7 +1476,7 @@ namespace SoldaTix.LanSetup
             var ZaldefenIf = mBaseWindow.ZALDEFENInterface;
             var PrinterInfo = mBaseWindow.GetSelectedPrinterList();
             mBaseWindow.LockCommunicationMode(true);
-            if (PrinterInfo[0].Interface == PrinterInterface.LAN)
+            if (PrinterInfo[0].Interface == PrinterInterface.Ethernet)
             {
                 CommonFunction.TcpAuthentication(mBaseWindow, MainMenuUserControl.gEthernetPassword);
             }
@@ -1540,7 +1540,7 @@ namespace SoldaTix.LanSetup
                         byte A2 = byte.Parse(BaseCommand.Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
                         byte[] Data = { 0 };
                         byte[] Cmd = { Func, A1, A2 };
-                        if (PrinterInfo.Interface == PrinterInterface.SERIAL)
+                        if (PrinterInfo.Interface == PrinterInterface.Serial)
                         {
                             int Attempt = 0;
                             do
@@ -1574,7 +1574,7 @@ namespace SoldaTix.LanSetup
                         Total++;
 
                         TempSelectedPrinterList = mBaseWindow.GetSelectedPrinterList();
-                        if (TempSelectedPrinterList[0].Interface == PrinterInterface.LAN && A2 == 0x81)
+                        if (TempSelectedPrinterList[0].Interface == PrinterInterface.Ethernet && A2 == 0x81)
                         {
                             if (string.Compare(mSplitTemp[2], "01", true) == 0)
                             {
@@ -1603,7 +1603,7 @@ namespace SoldaTix.LanSetup
                         if (string.Compare(mLimitation.GetGetAddress(), "E7", true) == 0)
                         {
                             TempSelectedPrinterList = mBaseWindow.GetSelectedPrinterList();
-                            if (TempSelectedPrinterList[0].Interface == PrinterInterface.LAN)
+                            if (TempSelectedPrinterList[0].Interface == PrinterInterface.Ethernet)
                             {
                                 DummyArr[Total] = string.Join(";", mSplitTemp);
                                 Total++;
@@ -1628,7 +1628,7 @@ namespace SoldaTix.LanSetup
                             ZaldefenIf.Fini();
                             return false;
                         }
-                        if (PrinterInfo.Interface == PrinterInterface.SERIAL)
+                        if (PrinterInfo.Interface == PrinterInterface.Serial)
                         {
                             bool Status = TransferSerialData(ZaldefenIf, ref DataTemporary, (uint)(Content.Length / 2), ref Received);
                             if (Status == false)
@@ -1657,7 +1657,7 @@ namespace SoldaTix.LanSetup
                         Total++;
 
                         TempSelectedPrinterList = mBaseWindow.GetSelectedPrinterList();
-                        if (TempSelectedPrinterList[0].Interface == PrinterInterface.LAN && string.Compare(mLimitation.GetGetAddress(), "F7", true) == 0)
+                        if (TempSelectedPrinterList[0].Interface == PrinterInterface.Ethernet && string.Compare(mLimitation.GetGetAddress(), "F7", true) == 0)
                         {
                             mEthernetInterfaceState.CurrentStaticIpAddress = mSplitTemp[2];
                         }
@@ -1670,7 +1670,7 @@ namespace SoldaTix.LanSetup
                 }
             }
             var selectedPrinterList = mBaseWindow.GetSelectedPrinterList();
-            if(selectedPrinterList[0].Interface == PrinterInterface.LAN)
+            if(selectedPrinterList[0].Interface == PrinterInterface.Ethernet)
             {
                 if(mEthernetInterfaceState.IsHaveDHCP_IP_ADDRESS == false
                         && mEthernetInterfaceState.CurrentDHCP_state == true
@@ -1761,7 +1761,7 @@ namespace SoldaTix.LanSetup
             var currentSelectedPrinter = mBaseWindow.GetSelectedPrinterList();
             foreach (var PrinterInfo in currentSelectedPrinter)
             {
-                if (PrinterInfo.Type == PrinterType.UNKNOWN)
+                if (PrinterInfo.Type == PrinterType.UnknownPrinter)
                 {
                     MessageBox.Show("Unknown printer detected", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return true;

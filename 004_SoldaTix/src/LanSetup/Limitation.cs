@@ -85,7 +85,7 @@ namespace SoldaTix.LanSetup
                 case "e7e4":
                 case "00e8":
                     List<PrinterInformation> SelectedPrinter = BaseWindowParam.GetSelectedPrinterList();
-                    if (SelectedPrinter.Count > 0 && SelectedPrinter[0].Interface == PrinterInterface.LAN)
+                    if (SelectedPrinter.Count > 0 && SelectedPrinter[0].Interface == PrinterInterface.Ethernet)
                     { 
                         return false;
                     }
@@ -348,11 +348,11 @@ namespace SoldaTix.LanSetup
             {
                 switch (PrinterInfo.Type)
                 {
-                    case PrinterType.VEGAS:
+                    case PrinterType.Vegas:
                             return mVegasLimitation.IsSupport(LanSetParam);
-                    case PrinterType.CLARA:
+                    case PrinterType.Clara:
                             return mClaraLimitation.IsSupport(LanSetParam);
-                    case PrinterType.AMY:
+                    case PrinterType.Amy:
                             return mAmyLimitation.IsSupport(LanSetParam);
                 }
             }
@@ -373,13 +373,13 @@ namespace SoldaTix.LanSetup
         {
             switch (PrinterInfo)
             {
-                case (int)PrinterType.VEGAS:
+                case (int)PrinterType.Vegas:
                     mVegasLimitation.GetSettingParameterCmd(LanSetParam, ref BaseCmd, ref Index, IsGetCmdType);
                     break;
-                case (int)PrinterType.CLARA:
+                case (int)PrinterType.Clara:
                     mClaraLimitation.GetSettingParameterCmd(LanSetParam, ref BaseCmd, ref Index, IsGetCmdType);
                     break;
-                case (int)PrinterType.AMY:
+                case (int)PrinterType.Amy:
                     mAmyLimitation.GetSettingParameterCmd(LanSetParam, ref BaseCmd, ref Index, IsGetCmdType);
                     break;
                 default:
@@ -393,13 +393,13 @@ namespace SoldaTix.LanSetup
         {
             switch (PrinterInfo.Type)
             {
-                case PrinterType.VEGAS:
+                case PrinterType.Vegas:
                     mVegasLimitation.GetSettingParameterCmd(LanSetParam, ref BaseCmd, ref Index, IsGetCmdType);
                     break;
-                case PrinterType.CLARA:
+                case PrinterType.Clara:
                     mClaraLimitation.GetSettingParameterCmd(LanSetParam, ref BaseCmd, ref Index, IsGetCmdType);
                     break;
-                case PrinterType.AMY:
+                case PrinterType.Amy:
                     mAmyLimitation.GetSettingParameterCmd(LanSetParam, ref BaseCmd, ref Index, IsGetCmdType);
                     break;
             }
@@ -412,11 +412,11 @@ namespace SoldaTix.LanSetup
         {
             switch (PrinterInfo.Type)
             {
-                case PrinterType.VEGAS:
+                case PrinterType.Vegas:
                     return mVegasLimitation.GetCmd(LanSetParam, IsGetCmdType);
-                case PrinterType.CLARA:
+                case PrinterType.Clara:
                 return mClaraLimitation.GetCmd(LanSetParam, IsGetCmdType);
-                case PrinterType.AMY:
+                case PrinterType.Amy:
                    return mAmyLimitation.GetCmd(LanSetParam, IsGetCmdType);
 
             }
@@ -427,11 +427,11 @@ namespace SoldaTix.LanSetup
         {
             switch (PrinterInfo)
             {
-                case (int)PrinterType.VEGAS:
+                case (int)PrinterType.Vegas:
                     return mVegasLimitation.GetCmd(LanSetParam, IsGetCmdType);
-                case (int)PrinterType.CLARA:
+                case (int)PrinterType.Clara:
                     return mClaraLimitation.GetCmd(LanSetParam, IsGetCmdType);
-                case (int)PrinterType.AMY:
+                case (int)PrinterType.Amy:
                     return mAmyLimitation.GetCmd(LanSetParam, IsGetCmdType);
 
             }

@@ -65,7 +65,7 @@ namespace SoldaTix.PrinterConfiguration
         {
             String PrinterModel = "";
 
-            if (Printer.Interface == PrinterInterface.RS232C)
+            if (Printer.Interface == PrinterInterface.Serial)
             {
                 if (Printer.RS232CInterface.Protocol == PrinterProtocol.PRT_POS
                     && Printer.RS232CInterface.Model == PrinterModelType.PRT_TYPE_GENT)
@@ -98,7 +98,7 @@ namespace SoldaTix.PrinterConfiguration
                     return "KOP-3X";
                 }
             }
-            else if (Printer.Interface == PrinterInterface.ETHERNET)
+            else if (Printer.Interface == PrinterInterface.Ethernet)
             {
                 if (Printer.EthernetInterface.Protocol == PrinterProtocol.PRT_POS
                     && Printer.EthernetInterface.Model == PrinterModelType.PRT_TYPE_GENT)
@@ -182,14 +182,14 @@ namespace SoldaTix.PrinterConfiguration
         /// </summary>
         public TransferType GetTransferType(PrinterInformation Printer)
         {
-            if (Printer.Interface == PrinterInterface.RS232C)
+            if (Printer.Interface == PrinterInterface.Serial)
             {
                 if (Printer.RS232CInterface.Protocol == PrinterProtocol.PRT_POS && Printer.RS232CInterface.Model == PrinterModelType.PRT_TYPE_GENT)
                     return TransferType.TET_DIRECTIO_TYPE_COMMAND;
 
                 return TransferType.SerialAll;
             }
-            else if (Printer.Interface == PrinterInterface.ETHERNET)
+            else if (Printer.Interface == PrinterInterface.Ethernet)
             {
                 if (Printer.EthernetInterface.Protocol == PrinterProtocol.PRT_POS && Printer.EthernetInterface.Model == PrinterModelType.PRT_TYPE_GENT)
                     return TransferType.TET_DIRECTIO_TYPE_COMMAND;

@@ -138,13 +138,13 @@ namespace SoldaTix.PrinterConfiguration
                     // Lowercase letters here differ from the enum overload; any comparison against
                     // this code must ignore case.
                     return "TRST-Axx";
-                case PrinterType.CLARA:
+                case PrinterType.Clara:
                     return "TRST-P1X";
-                case PrinterType.AMY:
+                case PrinterType.Amy:
                     return "TRST-P2X";
-                case PrinterType.LOP_3X:
+                case PrinterType.Vegas:
                     return "LOP-3X";
-                case PrinterType.KOP_3X:
+                case PrinterType.Pony:
                     return "KOP-3X";
                 default:
                     return "";
@@ -161,13 +161,13 @@ namespace SoldaTix.PrinterConfiguration
             {
                 case PrinterInterface.USB:
                     return TransferType.UsbBulk;
-                case PrinterInterface.RS232C:
+                case PrinterInterface.Serial:
                     return TransferType.SerialAll;
                 case PrinterInterface.NULL:
                     // A printer with no interface is routed to the DEV transfer, the same as any
                     // unlisted interface.
                     return TransferType.WindowsDriverForOneTime;
-                case PrinterInterface.ETHERNET:
+                case PrinterInterface.Ethernet:
                     // Ethernet printers are sent through the DUET transfer rather than a type
                     // named after the interface.
                     return TransferType.EthernetTcp;

@@ -271,7 +271,7 @@ namespace SoldaTix.PrinterConfiguration
 
                 foreach (var item in selectedPrinter)
                 {
-                    if (item.Type == PrinterType.UNKNOWN)
+                    if (item.Type == PrinterType.UnknownPrinter)
                     {
                         MessageBox.Show("Unknown printer detected", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                         mBaseWindow.LockCommunicationMode(false);
@@ -1014,7 +1014,7 @@ namespace SoldaTix.PrinterConfiguration
             // check current connecting printer interface
             // Ethernet: 5ms delay
             // other interfaces: no need
-            if (PrinterInfo.Interface == PrinterInterface.ETHERNET)
+            if (PrinterInfo.Interface == PrinterInterface.Ethernet)
             {
                 Thread.Sleep(5);
             }
@@ -1220,7 +1220,7 @@ namespace SoldaTix.PrinterConfiguration
             List<PrinterInformation> PrinterList = mBaseWindow.GetSelectedPrinterList();
             foreach (var PrinterInfo in PrinterList)
             {
-                if (PrinterInfo.Type == PrinterType.UNKNOWN)
+                if (PrinterInfo.Type == PrinterType.UnknownPrinter)
                 {
                     MessageBox.Show("Unknown printer detected", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
 
@@ -1589,7 +1589,7 @@ namespace SoldaTix.PrinterConfiguration
                     // The appended 1DFF reboots the Ethernet printer, so this waits until ping
                     // fails (the printer goes down) before counting steps. It is skipped when logo
                     // changes defer the reboot.
-                    if (tempPrinterList[0].Interface == PrinterInterface.ETHERNET && !mLimitation.IsSetTopOrBottomLogoEnableChanged)
+                    if (tempPrinterList[0].Interface == PrinterInterface.Ethernet && !mLimitation.IsSetTopOrBottomLogoEnableChanged)
                     {
                         Thread.Sleep(5000);
                         while (CommonFunction.PingHost(tempPrinterList[0].EthernetInterface.EthernetInformation.IPAddress))
@@ -1601,7 +1601,7 @@ namespace SoldaTix.PrinterConfiguration
                     for (int i = 0; i < 20 + totalModifiedItem; i++)
                     {
                         // printer specific setting, need to check printer availability whether it is online or not
-                        if (tempPrinterList[0].Interface == PrinterInterface.ETHERNET)
+                        if (tempPrinterList[0].Interface == PrinterInterface.Ethernet)
                         {
                             if (!CommonFunction.PingHost(tempPrinterList[0].EthernetInterface.EthernetInformation.IPAddress))
                             {
@@ -1621,7 +1621,7 @@ namespace SoldaTix.PrinterConfiguration
                             Thread.Sleep(350);
                         }
 
-                        if (tempPrinterList[0].Interface == PrinterInterface.RS232C)
+                        if (tempPrinterList[0].Interface == PrinterInterface.Serial)
                         {
                             Thread.Sleep(300);
                         }
@@ -1696,7 +1696,7 @@ namespace SoldaTix.PrinterConfiguration
 
                             // Ethernet printers need the TCP password again after the reboot
                             // before they can be read.
-                            if (selectedPrinter[0].Interface == PrinterInterface.ETHERNET)
+                            if (selectedPrinter[0].Interface == PrinterInterface.Ethernet)
                             {
                                 CommonFunction.TcpAuthentication(mBaseWindow, MainMenuUserControl.gEthernetPassword);
                             }
@@ -1750,7 +1750,7 @@ namespace SoldaTix.PrinterConfiguration
                                     Thread.Sleep(7000);
 
                                     // if connected device ETHERNET, check printer availability via repeat sending ping
-                                    if (tempPrinterList[0].Interface == PrinterInterface.ETHERNET)
+                                    if (tempPrinterList[0].Interface == PrinterInterface.Ethernet)
                                     {
                                         int pingCount = 0;
                                         // Pings at most twice with no delay between attempts; two
@@ -3443,11 +3443,11 @@ namespace SoldaTix.PrinterConfiguration
                     if (SendData(ref testPrintData, testPrintData.Length))
                     {
                         testPrintSuccessful = true;
-                        if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.ETHERNET)
+                        if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.Ethernet)
                         {
                             System.Threading.Thread.Sleep(500);
                         }
-                        else if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.RS232C)
+                        else if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.Serial)
                         {
                             System.Threading.Thread.Sleep(300);
                         }
@@ -3459,11 +3459,11 @@ namespace SoldaTix.PrinterConfiguration
                     if (SendData(ref sendData, sendData.Length))
                     {
                         testPrintSuccessful = true;
-                        if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.ETHERNET)
+                        if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.Ethernet)
                         {
                             System.Threading.Thread.Sleep(500);
                         }
-                        else if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.RS232C)
+                        else if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.Serial)
                         {
                             System.Threading.Thread.Sleep(300);
                         }
@@ -3479,7 +3479,7 @@ namespace SoldaTix.PrinterConfiguration
                     if (SendData(ref sendData, 3))
                     {
                         testPrintSuccessful = true;
-                        if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.ETHERNET)
+                        if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.Ethernet)
                         {
                             System.Threading.Thread.Sleep(500);
                         }

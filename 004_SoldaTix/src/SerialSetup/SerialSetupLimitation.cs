@@ -16,8 +16,8 @@ namespace SoldaTix.SerialSetup
 
                 switch (printerType)
                 {
-                    case BaseWindowSystem.PrinterType.Type_ST300_1:
-                    case BaseWindowSystem.PrinterType.Type_ST300_2:
+                    case BaseWindowSystem.PrinterType.Clara:
+                    case BaseWindowSystem.PrinterType.Amy:
                         // OR-ing keeps the result independent of order and duplicates.
                         preSpec |= SPEC1;
                         break;

@@ -524,7 +524,7 @@ namespace SoldaTix.SerialSetup
         /// </summary>
         private void AddTransferDelay(PrinterInformation PrinterInfo)
         {
-            if (PrinterInfo.Interface == PrinterInterface.ETHERNET)
+            if (PrinterInfo.Interface == PrinterInterface.Ethernet)
             {
                 Thread.Sleep(5);
             }
@@ -565,7 +565,7 @@ namespace SoldaTix.SerialSetup
             var zaldefenIf = mBaseWindow.ZALDEFENInterface;
             foreach (var printerInfo in mBaseWindow.GetSelectedPrinterList())
             {
-                if (printerInfo.Type == PrinterType.UNKNOWN)
+                if (printerInfo.Type == PrinterType.UnknownPrinter)
                 {
                     MessageBox.Show("Unknown printer detected", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return true;
@@ -624,7 +624,7 @@ namespace SoldaTix.SerialSetup
                 mBaseWindow.LockCommunicationMode(true);
                 foreach (PrinterInformation printerInfo in printerList)
                 {
-                    if (printerInfo.Type == PrinterType.UNKNOWN)
+                    if (printerInfo.Type == PrinterType.UnknownPrinter)
                     {
                         MessageBox.Show("Unknown printer detected", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                         mBaseWindow.LockCommunicationMode(false);
@@ -813,7 +813,7 @@ namespace SoldaTix.SerialSetup
                     List<PrinterInformation> printerList2 = mBaseWindow.GetSelectedPrinterList();
                     // On Ethernet, after 5 s, waiting continues while the printer still answers
                     // ping, that is, until it goes away to apply the settings.
-                    if (printerList2[0].Interface == PrinterInterface.ETHERNET)
+                    if (printerList2[0].Interface == PrinterInterface.Ethernet)
                     {
                         Thread.Sleep(5000);
                         while (CommonFunction.PingHost(printerList2[0].EthernetInterface.EthernetInformation.IPAddress))
@@ -826,7 +826,7 @@ namespace SoldaTix.SerialSetup
                     // and 100 ms once it does.
                     for (int sec = 0; sec < 20 + TotalModified; sec++)
                     {
-                        if (printerList2[0].Interface == PrinterInterface.ETHERNET)
+                        if (printerList2[0].Interface == PrinterInterface.Ethernet)
                         {
                             if(!CommonFunction.PingHost(printerList2[0].EthernetInterface.EthernetInformation.IPAddress))
                             {
@@ -841,7 +841,7 @@ namespace SoldaTix.SerialSetup
                         {
                             Thread.Sleep(400);
                         }
-                        if(printerList2[0].Interface == PrinterInterface.SERIAL)
+                        if(printerList2[0].Interface == PrinterInterface.Serial)
                         {
                             
                             Thread.Sleep(370);
@@ -865,7 +865,7 @@ namespace SoldaTix.SerialSetup
                     printerList = mBaseWindow.GetSelectedPrinterList();
                     if (printerList.Count<PrinterInformation>() == 1)
                     {
-                        if (printerList[0].Interface == PrinterInterface.ETHERNET)
+                        if (printerList[0].Interface == PrinterInterface.Ethernet)
                         {
                             // Ethernet connections are authenticated again before the read-back.
                             CommonFunction.TcpAuthentication(mBaseWindow, MainMenuUserControl.gEthernetPassword);
@@ -875,7 +875,7 @@ namespace SoldaTix.SerialSetup
                             // For a serial printer, the local port settings are changed to the
                             // values just written so the read-back can reach the printer at its
                             // new settings.
-                            if (printerInfo.Interface == PrinterInterface.SERIAL)
+                            if (printerInfo.Interface == PrinterInterface.Serial)
                             {
                                 foreach (var Category in mSerialInformation.Category)
                                 {
@@ -1045,7 +1045,7 @@ namespace SoldaTix.SerialSetup
                 mBaseWindow.LockCommunicationMode(true);
                 foreach (PrinterInformation printerInfo in printerList)
                 {
-                    if (printerInfo.Type == PrinterType.UNKNOWN)
+                    if (printerInfo.Type == PrinterType.UnknownPrinter)
                     {
                         break;
                     }
@@ -1088,7 +1088,7 @@ namespace SoldaTix.SerialSetup
                 {
                     foreach (PrinterInformation printerInfo in printerList)
                     {
-                        if (printerInfo.Type == PrinterType.UNKNOWN)
+                        if (printerInfo.Type == PrinterType.UnknownPrinter)
                         {
                             SetProgressBarVisibility(false);
                             mBaseWindow.LockCommunicationMode(false);

@@ -786,7 +786,7 @@ namespace CalriTec.HistoricalErrorLog
 
             // The ref parameter is reset first, so the caller sees Unknown whenever the model is
             // not recognised.
-            Printertype = PrinterType.Unknown;
+            Printertype = PrinterType.UnknownPrinter;
 
             if (currentModelInfo == mLimitation_Clara.GetModelNumber())
             {

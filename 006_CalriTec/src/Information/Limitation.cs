@@ -1226,7 +1226,7 @@ namespace CalriTec.Information
 
             string modelNumber = GetModelNumberFromImportData(FileMaintenanceData).Substring(0, 8);
 
-            PrinterType printerType = PrinterType.Unknown;
+            PrinterType printerType = PrinterType.UnknownPrinter;
 
             if (modelNumber == mLimitation_Clara.GetModelNumber())
                 printerType = PrinterType.Clara;

@@ -1056,7 +1056,7 @@ namespace CalriTec.PrinterHealthPrediction
             // shorter, but ASCII decoding of 30 bytes always yields 30 characters.
             String ModelNumber = GetModelNumberFromImportData(FileMaintenanceData).Substring(0, 8);
 
-            PrinterType Type = PrinterType.None;
+            PrinterType Type = PrinterType.UnknownPrinter;
             if (ModelNumber == mLimitation_Clara.GetModelNumber())
             {
                 Type = PrinterType.Clara;

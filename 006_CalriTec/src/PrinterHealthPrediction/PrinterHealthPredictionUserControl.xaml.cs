@@ -46,7 +46,7 @@ namespace CalriTec.PrinterHealthPrediction
         private ZALDEFENLog mLog; // Reference to log
         private ZALDEFENInterface mZaldefenIf; // Reference to interface communication
         private Limitation mLimitation;
-        private PrinterType mCurrentPrinterType = PrinterType.Unknown;
+        private PrinterType mCurrentPrinterType = PrinterType.UnknownPrinter;
         private HealthCheckType mHealthCheckType = HealthCheckType.Imminent;
         private PrinterMaintenanceInformation mMaintenanceInformation;
         private bool mIsCommunicating;

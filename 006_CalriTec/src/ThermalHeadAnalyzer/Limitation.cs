@@ -180,7 +180,7 @@ namespace CalriTec.ThermalHeadAnalyzer
             // ASCII decoding of 30 bytes always gives 30 characters, so taking the first 8 cannot
             // throw here.
             string modelNum = GetModelNumberFromImportData(ImportFileData).Substring(0, 8);
-            Printertype = PrinterType.Unknown;
+            Printertype = PrinterType.UnknownPrinter;
             
             // Checks if Model information is right.
             if (modelNum == mLimitation_Clara.GetModelNumber())

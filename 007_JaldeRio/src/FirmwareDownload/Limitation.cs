@@ -108,7 +108,7 @@ namespace JaldeRio.FirmwareDownload
                     PrinterType TargetType = (PrinterType)Enum.ToObject(typeof(PrinterType), (gPrinterTypeList.IndexOf((char)Header[0]) + 1));
                     // Files for LOP_3X are stored as TRST_P2X, so such files follow the TRST_P2X
                     // path from here on.
-                    TargetType = TargetType == PrinterType.LOP_3X ? PrinterType.TRST_P2X : TargetType;
+                    TargetType = TargetType == PrinterType.Vegas ? PrinterType.Amy : TargetType;
 
                     // 5. Sector Size Inspection
                     int SectorSize = Header[2];
@@ -162,15 +162,15 @@ namespace JaldeRio.FirmwareDownload
 
         public bool IsSupport(bool IsOnlineDownload, FirmwareInformation FileInfo, PrinterInformation PrinterInfo)
         {
-            if (PrinterInfo.Type == PrinterType.TRST_P1X)
+            if (PrinterInfo.Type == PrinterType.Clara)
             {
                 return mLimitation_Clara.IsSupport(IsOnlineDownload, FileInfo);
             }
-            if (PrinterInfo.Type == PrinterType.TRST_P2X)
+            if (PrinterInfo.Type == PrinterType.Amy)
             {
                 return mLimitation_Amy.IsSupport(IsOnlineDownload, FileInfo);
             }
-            if (PrinterInfo.Type == PrinterType.LOP_3X)
+            if (PrinterInfo.Type == PrinterType.Vegas)
             {
                 return mLimitation_Vegas.IsSupport(IsOnlineDownload, FileInfo);
             }
@@ -179,15 +179,15 @@ namespace JaldeRio.FirmwareDownload
 
         public bool IsSupport(PrinterInformation PrinterInfo)
         {
-            if (PrinterInfo.Type == PrinterType.TRST_P1X)
+            if (PrinterInfo.Type == PrinterType.Clara)
             {
                 return true;
             }
-            if (PrinterInfo.Type == PrinterType.TRST_P2X)
+            if (PrinterInfo.Type == PrinterType.Amy)
             {
                 return true;
             }
-            if (PrinterInfo.Type == PrinterType.LOP_3X)
+            if (PrinterInfo.Type == PrinterType.Vegas)
             {
                 return true;
             }
@@ -266,12 +266,12 @@ namespace JaldeRio.FirmwareDownload
         // Check Printer State
         public bool CheckIsInErrorState(PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf)
         {
-            if (PrinterInfo.Type == PrinterType.TRST_P1X)
+            if (PrinterInfo.Type == PrinterType.Clara)
             {
                 // Only TRST_P1X and TRST_P2X are checked; every other type reports no error.
                 return mLimitation_Clara.CheckIsInErrorState(PrinterInfo, ZaldefenIf);
             }
-            else if (PrinterInfo.Type == PrinterType.TRST_P2X)
+            else if (PrinterInfo.Type == PrinterType.Amy)
             {
                 return mLimitation_Amy.CheckIsInErrorState(PrinterInfo, ZaldefenIf);
             }
@@ -281,11 +281,11 @@ namespace JaldeRio.FirmwareDownload
         // TCP Authentification
         public int TCPAuthentification(PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf, string AuthPassword)
         {
-            if (PrinterInfo.Type == PrinterType.TRST_P1X)
+            if (PrinterInfo.Type == PrinterType.Clara)
             {
                 return mLimitation_Clara.TCPAuthentification(PrinterInfo, ZaldefenIf, AuthPassword);
             }
-            else if (PrinterInfo.Type == PrinterType.TRST_P2X)
+            else if (PrinterInfo.Type == PrinterType.Amy)
             {
                 return mLimitation_Amy.TCPAuthentification(PrinterInfo, ZaldefenIf, AuthPassword);
             }
@@ -296,11 +296,11 @@ namespace JaldeRio.FirmwareDownload
         // Get FW Version Of Printer
         public string GetCurrentFWVersion(PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf, FirmwareFileType FWType)
         {
-            if (PrinterInfo.Type == PrinterType.TRST_P1X)
+            if (PrinterInfo.Type == PrinterType.Clara)
             {
                 return mLimitation_Clara.GetCurrentFWVersion(PrinterInfo, ZaldefenIf, FWType);
             }
-            else if (PrinterInfo.Type == PrinterType.TRST_P2X)
+            else if (PrinterInfo.Type == PrinterType.Amy)
             {
                 return mLimitation_Amy.GetCurrentFWVersion(PrinterInfo, ZaldefenIf, FWType);
             }
@@ -310,11 +310,11 @@ namespace JaldeRio.FirmwareDownload
         // Get Serial Number Of Printer 
         public string GetPrinterSerialNumber(PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf)
         {
-            if (PrinterInfo.Type == PrinterType.TRST_P1X)
+            if (PrinterInfo.Type == PrinterType.Clara)
             {
                 return mLimitation_Clara.GetPrinterSerialNumber(PrinterInfo, ZaldefenIf);
             }
-            else if (PrinterInfo.Type == PrinterType.TRST_P2X)
+            else if (PrinterInfo.Type == PrinterType.Amy)
             {
                 return mLimitation_Amy.GetPrinterSerialNumber(PrinterInfo, ZaldefenIf);
             }
@@ -326,15 +326,15 @@ namespace JaldeRio.FirmwareDownload
         // []----------------------------[]
         public int GetOneTimeCount(bool IsOnlineDownload, FirmwareInformation FileInfo, PrinterInformation PrinterInfo)
         {
-            if (PrinterInfo.Type == PrinterType.TRST_P1X)
+            if (PrinterInfo.Type == PrinterType.Clara)
             {
                 return mLimitation_Clara.GetOneTimeCount(IsOnlineDownload, FileInfo, PrinterInfo);
             }
-            else if (PrinterInfo.Type == PrinterType.TRST_P2X)
+            else if (PrinterInfo.Type == PrinterType.Amy)
             {
                 return mLimitation_Amy.GetOneTimeCount(IsOnlineDownload, FileInfo, PrinterInfo);
             }
-            else if (PrinterInfo.Type == PrinterType.LOP_3X)
+            else if (PrinterInfo.Type == PrinterType.Vegas)
             {
                 return mLimitation_Vegas.GetOneTimeCount(IsOnlineDownload, FileInfo, PrinterInfo);
             }
@@ -343,15 +343,15 @@ namespace JaldeRio.FirmwareDownload
 
         public void DownloadProcedure(bool IsOnlineDownload, FirmwareInformation FileInfo, PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf, int Step)
         {
-            if (PrinterInfo.Type == PrinterType.TRST_P1X)
+            if (PrinterInfo.Type == PrinterType.Clara)
             {
                 mLimitation_Clara.DownloadProcedure(IsOnlineDownload, FileInfo, PrinterInfo, ZaldefenIf, Step);
             }
-            else if (PrinterInfo.Type == PrinterType.TRST_P2X)
+            else if (PrinterInfo.Type == PrinterType.Amy)
             {
                 mLimitation_Amy.DownloadProcedure(IsOnlineDownload, FileInfo, PrinterInfo, ZaldefenIf, Step);
             }
-            else if (PrinterInfo.Type == PrinterType.LOP_3X)
+            else if (PrinterInfo.Type == PrinterType.Vegas)
             {
                 mLimitation_Vegas.DownloadProcedure(IsOnlineDownload, FileInfo, PrinterInfo, ZaldefenIf, Step);
             }
@@ -367,19 +367,19 @@ namespace JaldeRio.FirmwareDownload
 
             // The port is opened here and always closed with Fini after the check; LOP_3X is never
             // asked and always reports offline.
-            if (PrinterInfo.Type == PrinterType.TRST_P1X)
+            if (PrinterInfo.Type == PrinterType.Clara)
             {
                 mLimitation_Clara.InitAsXXXOpenPort(PrinterInfo, ZaldefenIf);
                 IsOnline = mLimitation_Clara.CheckIsMainFWMode(PrinterInfo, ZaldefenIf);
                 ZaldefenIf.Fini();
             }
-            else if (PrinterInfo.Type == PrinterType.TRST_P2X)
+            else if (PrinterInfo.Type == PrinterType.Amy)
             {
                 mLimitation_Amy.InitAsXXXOpenPort(PrinterInfo, ZaldefenIf);
                 IsOnline = mLimitation_Amy.CheckIsMainFWMode(PrinterInfo, ZaldefenIf);
                 ZaldefenIf.Fini();
             }
-            else if (PrinterInfo.Type == PrinterType.LOP_3X)
+            else if (PrinterInfo.Type == PrinterType.Vegas)
             {
                 IsOnline = false;
             }

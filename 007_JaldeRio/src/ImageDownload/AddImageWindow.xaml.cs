@@ -217,7 +217,7 @@ namespace JaldeRio.ImageDownload
 					{
 						ZALDEFENImageConvertor converter = null;
 
-						Int32 limit = (mPrinterInfo.Type == PrinterType.SA_T10_FA) ? 512 : 576;
+						Int32 limit = (mPrinterInfo.Type == PrinterType.Clara) ? 512 : 576;
 						converter = new ZALDEFENImageConvertor(mFileName, limit);
 						// 取得するだけでよい
 						_ = converter.GetConvertImage(currentConversion, threshold);

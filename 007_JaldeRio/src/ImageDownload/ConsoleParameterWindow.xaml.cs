@@ -84,7 +84,7 @@ namespace JaldeRio.ImageDownload
                     // Preparation
                     //
                     PrinterType prt = (this.TargetPrinterCB.SelectedItem as string == this.mTargetPrinter[0]
-                                            ? PrinterType.TRST_P1X : PrinterType.TRST_P2X);
+                                            ? PrinterType.Clara : PrinterType.Amy);
                     Stream xStream = null;
                     try
                     {
@@ -130,7 +130,7 @@ namespace JaldeRio.ImageDownload
                             //
                             // width is necessary because images are required to be converted
                             //
-                            int xwid = prt == PrinterType.TRST_P1X ? 512 : 576;
+                            int xwid = prt == PrinterType.Clara ? 512 : 576;
                             ZALDEFENImageConvertor xConvertor = new ZALDEFENImageConvertor(imgInfo.FilePath, xwid);
                             BitmapSource xBsBmpSrc = xConvertor.GetConvertImage((RegisterColor)(imgInfo.Conversion),
                                                                                imgInfo.DownloadLogoParameters.MonoConvTHValue);
@@ -551,11 +551,11 @@ namespace JaldeRio.ImageDownload
 
         public bool IsSupport(MethodType Method, PrinterInformation PrinterInfo, ZALDEFENImageConvertor ZaldefenImgConv, ParameterOption Option)
         {
-            if (PrinterInfo.Type == PrinterType.TRST_P1X)
+            if (PrinterInfo.Type == PrinterType.Clara)
                 return this.mLimitation_Clara.IsSupport(Method, ZaldefenImgConv, Option);
-            else if (PrinterInfo.Type == PrinterType.TRST_P2X)
+            else if (PrinterInfo.Type == PrinterType.Amy)
                 return this.mLimitation_Amy.IsSupport(Method, ZaldefenImgConv, Option);
-            else if (PrinterInfo.Type == PrinterType.TRST_R50)
+            else if (PrinterInfo.Type == PrinterType.Vegas)
                 return this.mLimitation_Vegas.IsSupport(Method, ZaldefenImgConv, Option);
             // An unknown printer type is reported as unsupported.
             return false;
@@ -569,11 +569,11 @@ namespace JaldeRio.ImageDownload
 
         public bool IsExecutable(PrinterInformation PrinterInfo)
         {
-            if (PrinterInfo.Type == PrinterType.TRST_P1X)
+            if (PrinterInfo.Type == PrinterType.Clara)
                 return this.mLimitation_Clara.IsExecutable();
-            else if (PrinterInfo.Type == PrinterType.TRST_P2X)
+            else if (PrinterInfo.Type == PrinterType.Amy)
                 return this.mLimitation_Amy.IsExecutable();
-            else if (PrinterInfo.Type == PrinterType.TRST_R50)
+            else if (PrinterInfo.Type == PrinterType.Vegas)
                 return this.mLimitation_Vegas.IsExecutable();
             // An unknown printer type is reported as not executable.
             return false;
@@ -592,9 +592,9 @@ namespace JaldeRio.ImageDownload
         public byte[] GetOutputCommand(MethodType Method, TotalPrintersType TotalType, ZALDEFENImageConvertor ZaldefenImgConv, ParameterOption Option)
         {
             // Any value other than ClaraOnly or VegasOnly falls through to the Amy rules.
-            if (TotalType == TotalPrintersType.ClaraOnly)
+            if (TotalType == TotalPrintersType.Clara)
                 return this.mLimitation_Clara.GetOutputCommand(Method, ZaldefenImgConv, Option);
-            else if (TotalType == TotalPrintersType.VegasOnly)
+            else if (TotalType == TotalPrintersType.Vegas)
                 return this.mLimitation_Vegas.GetOutputCommand(Method, ZaldefenImgConv, Option);
             // Default:AmyOnly
             return this.mLimitation_Amy.GetOutputCommand(Method, ZaldefenImgConv, Option);
@@ -602,11 +602,11 @@ namespace JaldeRio.ImageDownload
 
         public byte[] GetOutputCommand(MethodType Method, PrinterType PrtType, ZALDEFENImageConvertor ZaldefenImgConv, ParameterOption Option)
         {
-            if (PrtType == PrinterType.TRST_P1X)
+            if (PrtType == PrinterType.Clara)
                 return this.mLimitation_Clara.GetOutputCommand(Method, ZaldefenImgConv, Option);
-            else if (PrtType == PrinterType.TRST_P2X)
+            else if (PrtType == PrinterType.Amy)
                 return this.mLimitation_Amy.GetOutputCommand(Method, ZaldefenImgConv, Option);
-            else if (PrtType == PrinterType.TRST_R50)
+            else if (PrtType == PrinterType.Vegas)
                 return this.mLimitation_Vegas.GetOutputCommand(Method, ZaldefenImgConv, Option);
             // An unknown printer type returns null rather than a command.
             return null;
@@ -619,22 +619,22 @@ namespace JaldeRio.ImageDownload
 
         public int GetPredictedSendingCount(PrinterInformation PrinterInfo)
         {
-            if (PrinterInfo.Type == PrinterType.TRST_P1X)
+            if (PrinterInfo.Type == PrinterType.Clara)
                 return this.mLimitation_Clara.GetPredictedSendingCount();
-            else if (PrinterInfo.Type == PrinterType.TRST_P2X)
+            else if (PrinterInfo.Type == PrinterType.Amy)
                 return this.mLimitation_Amy.GetPredictedSendingCount();
-            else if (PrinterInfo.Type == PrinterType.TRST_R50)
+            else if (PrinterInfo.Type == PrinterType.Vegas)
                 return this.mLimitation_Vegas.GetOneTimeCount();
             // An unknown printer type predicts 0 sends.
             return 0;
         }
         public int GetPredictedSendingCount(PrinterInformation PrinterInfo, byte[] Commands)
         {
-            if (PrinterInfo.Type == PrinterType.TRST_P1X)
+            if (PrinterInfo.Type == PrinterType.Clara)
                 return this.mLimitation_Clara.GetPredictedSendingCount(Commands);
-            else if (PrinterInfo.Type == PrinterType.TRST_P2X)
+            else if (PrinterInfo.Type == PrinterType.Amy)
                 return this.mLimitation_Amy.GetPredictedSendingCount(Commands);
-            else if (PrinterInfo.Type == PrinterType.TRST_R50)
+            else if (PrinterInfo.Type == PrinterType.Vegas)
                 return this.mLimitation_Vegas.GetPredictedSendingCount(Commands);
             // An unknown printer type predicts 0 sends.
             return 0;
@@ -704,21 +704,21 @@ namespace JaldeRio.ImageDownload
         public void SendProcedure(PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf, int Step, byte[] Commands)
         {
             // An unknown printer type sends nothing.
-            if (PrinterInfo.Type == PrinterType.TRST_P1X)
+            if (PrinterInfo.Type == PrinterType.Clara)
                 this.mLimitation_Clara.SendProcedure(PrinterInfo, ZaldefenIf, Step, Commands);
-            else if (PrinterInfo.Type == PrinterType.TRST_P2X)
+            else if (PrinterInfo.Type == PrinterType.Amy)
                 this.mLimitation_Amy.SendProcedure(PrinterInfo, ZaldefenIf, Step, Commands);
-            else if (PrinterInfo.Type == PrinterType.TRST_R50)
+            else if (PrinterInfo.Type == PrinterType.Vegas)
                 this.mLimitation_Vegas.SendProcedure(PrinterInfo, ZaldefenIf, Step, Commands);
         }
         public void SendProcedure(PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf, int Step)
         {
             // An unknown printer type sends nothing.
-            if (PrinterInfo.Type == PrinterType.TRST_P1X)
+            if (PrinterInfo.Type == PrinterType.Clara)
                 this.mLimitation_Clara.SendProcedure(PrinterInfo, ZaldefenIf, Step);
-            else if (PrinterInfo.Type == PrinterType.TRST_P2X)
+            else if (PrinterInfo.Type == PrinterType.Amy)
                 this.mLimitation_Amy.SendProcedure(PrinterInfo, ZaldefenIf, Step);
-            else if (PrinterInfo.Type == PrinterType.TRST_R50)
+            else if (PrinterInfo.Type == PrinterType.Vegas)
                 this.mLimitation_Vegas.SendProcedure(PrinterInfo, ZaldefenIf, Step);
         }
 
@@ -834,9 +834,9 @@ namespace JaldeRio.ImageDownload
 
             // Only TRST_P1X and TRST_P2X are queried here; any other type returns 0, and the list
             // is left unchanged.
-            if (PrinterInfo.Type == PrinterType.TRST_P1X)
+            if (PrinterInfo.Type == PrinterType.Clara)
                 xRet = this.mLimitation_Clara.RetrieveDownloadedImageInformation(PrinterInfo, ZaldefenIf, AllFileInfoList);
-            else if (PrinterInfo.Type == PrinterType.TRST_P2X)
+            else if (PrinterInfo.Type == PrinterType.Amy)
                 xRet = this.mLimitation_Amy.RetrieveDownloadedImageInformation(PrinterInfo, ZaldefenIf, AllFileInfoList);
 
             return xRet;
@@ -856,9 +856,9 @@ namespace JaldeRio.ImageDownload
             int xRet = 0;
             
             // Types other than TRST_P1X and TRST_P2X return 0.
-            if (PrinterInfo.Type == PrinterType.TRST_P1X)
+            if (PrinterInfo.Type == PrinterType.Clara)
                 xRet = this.mLimitation_Clara.RetrieveRemainingMemory(PrinterInfo, ZaldefenIf, Destination);
-            else if (PrinterInfo.Type == PrinterType.TRST_P2X)
+            else if (PrinterInfo.Type == PrinterType.Amy)
                 xRet = this.mLimitation_Amy.RetrieveRemainingMemory(PrinterInfo, ZaldefenIf, Destination);
             return xRet;
         }
@@ -876,9 +876,9 @@ namespace JaldeRio.ImageDownload
             int xRet = 0;
 
             // Types other than TRST_P1X and TRST_P2X return 0.
-            if (PrinterInfo.Type == PrinterType.TRST_P1X)
+            if (PrinterInfo.Type == PrinterType.Clara)
                 xRet = this.mLimitation_Clara.RetrieveMemoryCapacity(PrinterInfo, ZaldefenIf);
-            else if (PrinterInfo.Type == PrinterType.TRST_P2X)
+            else if (PrinterInfo.Type == PrinterType.Amy)
                 xRet = this.mLimitation_Amy.RetrieveMemoryCapacity(PrinterInfo, ZaldefenIf);
             return xRet;
         }
