@@ -515,7 +515,7 @@ namespace SoldaTix
 
             if (SelectedPrinterList[0].Interface == BaseWindowSystem.PrinterInterface.Ethernet)
             {
-                int IpAddress = ZALDEFENInterfaceParam.InitAsEthernet(SelectedPrinterList[0].EthernetInterface.EthernetInformation.IPAddress, SelectedPrinterList[0].EthernetInterface.TCPNumber, SelectedPrinterList[0].EthernetInterface.TCPNumber);
+                int IpAddress = ZALDEFENInterfaceParam.InitAsEthernet(SelectedPrinterList[0].EthernetInterface.EthernetInformation.IPAddress, SelectedPrinterList[0].EthernetInterface.TCPNumber, SelectedPrinterList[0].EthernetInterface.UDPNumber);
 
                 if (IpAddress != 0)
                 {

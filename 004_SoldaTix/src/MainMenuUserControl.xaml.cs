@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Microsoft.Win32;
 using BaseWindowSystem.WindowComponents;
-using BaseWindowSystem.TextComponents;
 using ValviRia;
 using BaseWindowSystem;
 using SoldaTix.LanSetup;
@@ -467,7 +466,7 @@ namespace SoldaTix
 
         private static String GetFixIpAddress(BaseWindow BaseWindowParam)
         {
-            UInt32 returnValue;
+            int returnValue;
             string fixIpResult;
 
             List<PrinterInformation> printerInfomationList = BaseWindowParam.GetSelectedPrinterList();
@@ -511,7 +510,7 @@ namespace SoldaTix
         /// </summary>
         private static String GetPrinterMacAddress(BaseWindow BaseWindowParam)
         {
-            UInt32 returnValue;
+            int returnValue;
             string fixIpResult;
 
             List<PrinterInformation> printerInfomationList = BaseWindowParam.GetSelectedPrinterList();

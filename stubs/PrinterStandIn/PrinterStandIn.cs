@@ -21,6 +21,11 @@ namespace PrinterStandIn
         public string ObjectId = "1.3.6.1.4.1.1129.1.1";
         public string Description = "Printer stand-in";
         public string HttpUser = "root", HttpPassword = "password";
+        /// <summary>Settings table: address to value, written by set and read by get commands.</summary>
+        public readonly Dictionary<byte, byte> Settings = new Dictionary<byte, byte>();
+        /// <summary>Reboot commands received, and the last TCP authentication password.</summary>
+        public int Reboots;
+        public string TcpPassword;
         /// <summary>Every byte received on the data port, in order.</summary>
         public readonly List<byte> Received = new List<byte>();
 
@@ -95,30 +100,76 @@ namespace PrinterStandIn
         private int Command(byte[] data, out byte[] reply)
         {
             reply = null;
-            if (Starts(data, 0x1D, 0x49, 0x01))
+            foreach (var (prefix, handler) in mCommands)
             {
-                reply = new[] { ModelByte };
-                return 3;
+                if (data.Length < prefix.Length && prefix.Take(data.Length).SequenceEqual(data)) return 0;
+                if (Starts(data, prefix)) return handler(data, out reply);
             }
-            if (Starts(data, 0x1D, 0x49, 0x40, 0x23))
-            {
-                reply = new byte[13];
-                reply[0] = 0x5F;
-                Encoding.ASCII.GetBytes(SerialNumber, 0, Math.Min(11, SerialNumber.Length), reply, 1);
-                return 4;
-            }
-            if (IsPrefixOfCommand(data)) return 0;
             return 1;
         }
 
-        private static readonly byte[][] gCommandPrefixes =
+        private delegate int Handler(byte[] data, out byte[] reply);
+
+        private (byte[], Handler)[] mCommands => new (byte[], Handler)[]
         {
-            new byte[] { 0x1D, 0x49, 0x01 },
-            new byte[] { 0x1D, 0x49, 0x40, 0x23 },
+            (new byte[] { 0x1D, 0x49, 0x01 }, ModelQuery),
+            (new byte[] { 0x1D, 0x49, 0x40, 0x23 }, SerialQuery),
+            (new byte[] { 0x1F, 0x12 }, SettingGet),
+            (new byte[] { 0x1F, 0x36 }, SettingSet),
+            (new byte[] { 0x1D, 0xFF }, Reboot),
+            (new byte[] { 0x1D, 0x54, 0x05 }, TcpAuthentication),
         };
 
-        private static bool IsPrefixOfCommand(byte[] data) =>
-            gCommandPrefixes.Any(p => data.Length < p.Length && p.Take(data.Length).SequenceEqual(data));
+        private int ModelQuery(byte[] data, out byte[] reply)
+        {
+            reply = new[] { ModelByte };
+            return 3;
+        }
+
+        private int SerialQuery(byte[] data, out byte[] reply)
+        {
+            reply = new byte[13];
+            reply[0] = 0x5F;
+            Encoding.ASCII.GetBytes(SerialNumber, 0, Math.Min(11, SerialNumber.Length), reply, 1);
+            return 4;
+        }
+
+        /// <summary>1F 12 address: one byte, the setting's value.</summary>
+        private int SettingGet(byte[] data, out byte[] reply)
+        {
+            reply = null;
+            if (data.Length < 3) return 0;
+            lock (Settings) reply = new[] { Settings.TryGetValue(data[2], out byte value) ? value : (byte)0 };
+            return 3;
+        }
+
+        /// <summary>1F 36 (address value)* FF: the values are kept; no answer.</summary>
+        private int SettingSet(byte[] data, out byte[] reply)
+        {
+            reply = null;
+            int end = 2;
+            while (end < data.Length && data[end] != 0xFF) end += 2;
+            if (end >= data.Length) return 0;
+            lock (Settings) for (int i = 2; i < end; i += 2) Settings[data[i]] = data[i + 1];
+            return end + 1;
+        }
+
+        private int Reboot(byte[] data, out byte[] reply)
+        {
+            reply = null;
+            Reboots++;
+            return 2;
+        }
+
+        /// <summary>1D 54 05 password 00: the password is kept; no answer.</summary>
+        private int TcpAuthentication(byte[] data, out byte[] reply)
+        {
+            reply = null;
+            int end = Array.IndexOf(data, (byte)0x00, 3);
+            if (end < 0) return 0;
+            TcpPassword = Encoding.ASCII.GetString(data, 3, end - 3);
+            return end + 1;
+        }
 
         private static bool Starts(byte[] data, params byte[] prefix) =>
             data.Length >= prefix.Length && data.Take(prefix.Length).SequenceEqual(prefix);

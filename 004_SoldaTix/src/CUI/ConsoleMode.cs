@@ -356,9 +356,8 @@ namespace SoldaTix.CUI
                             if (!IsSilent)
                             {
                                 ClearConsoleLine();
-                                // ii can equal Count on the last pass, and then this index is past
-                                // the end of the list.
-                                Console.WriteLine("Communication Failed during changing [" + ConsoleInformation.ConfigurationItems[ii].Name + "] setting");
+                                // ii equals Count on the reboot step, which has no item.
+                                Console.WriteLine("Communication Failed during changing [" + ((ii < ProgressMax) ? ConsoleInformation.ConfigurationItems[ii].Name : "Reboot") + "] setting");
                             }
                             // Exit codes: 0 done, 1 no file, 2 parse error, 4 VCOM port not
                             // assigned, 5 communication failure. Any failure stops all remaining
@@ -368,7 +367,7 @@ namespace SoldaTix.CUI
                         if (needToBreakReboot && !IsSilent)//Check if command loop need to break. When restart is found.
                         {
                             ClearConsoleLine();
-                            Console.WriteLine("[" + ConsoleInformation.ConfigurationItems[ii].Name + "] setting failed to change");
+                            Console.WriteLine("[" + ((ii < ProgressMax) ? ConsoleInformation.ConfigurationItems[ii].Name : "Reboot") + "] setting failed to change");
                         }
                     }
                 }

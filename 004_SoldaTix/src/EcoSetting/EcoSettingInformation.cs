@@ -49,8 +49,6 @@ namespace SoldaTix.EcoSetting
                     return TransferType.SerialAll;
                 case PrinterInterface.USB:
                     return TransferType.UsbBulk;
-                case PrinterInterface.BLUETOOTH:
-                    return TransferType.Bluetooth;
                 // Any interface not listed falls back to USB rather than failing.
                 default:
                     return TransferType.UsbBulk;

@@ -133,7 +133,7 @@ namespace SoldaTix.EcoSetting
             {
                 this.CheckTemporarySettingFile();
                 if (!IsNoPrinterSelected() && 
-                    !CommonFunction.IsUnknownPrinterDetected(mBaseWindow, isRfreshedAfterSetting:false))
+                    !CommonFunction.IsUnknownPrinterDetected(mBaseWindow, ShowMessage:false))
                 {
                     StartGetPrinterDataThread(allowToOverwriteData: false);
                 }
@@ -1059,13 +1059,6 @@ namespace SoldaTix.EcoSetting
                                 System.Threading.Thread.Sleep(1000);
                             }
                         }
-                    }
-
-                    // Bluetooth gets an extra 10 seconds after the loop before the printer is
-                    // queried again.
-                    if (printerList[0].Interface == PrinterInterface.INTERFACE_TYPE_BLUETOOTH)
-                    {
-                        System.Threading.Thread.Sleep(10000);
                     }
 
                     this.Dispatcher.BeginInvoke(new Action(() =>
@@ -2221,10 +2214,6 @@ namespace SoldaTix.EcoSetting
                         {
                             System.Threading.Thread.Sleep(500);
                         }
-                        else if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.INTERFACE_TYPE_BLUETOOTH)
-                        {
-                            System.Threading.Thread.Sleep(300);
-                        }
                     }
 
                     byte[] hexPrintingInformation = System.Text.Encoding.ASCII.GetBytes(mCommonFunction.GetPrintingInformation());
@@ -2236,10 +2225,6 @@ namespace SoldaTix.EcoSetting
                         if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.Ethernet)
                         {
                             System.Threading.Thread.Sleep(500);
-                        }
-                        else if (mBaseWindow.AllPrinterList[0].Interface == PrinterInterface.INTERFACE_TYPE_BLUETOOTH)
-                        {
-                            System.Threading.Thread.Sleep(300);
                         }
                     }
 

@@ -47,8 +47,6 @@ namespace SoldaTix.LanSetup
                     return ValviRia.TransferType.SerialAll;
                 case PrinterInterface.USB:
                     return ValviRia.TransferType.UsbBulk;
-                case PrinterInterface.Parallel:
-                    return ValviRia.TransferType.Parallel;
             }
             return ValviRia.TransferType.EthernetTcp;
         }

@@ -74,7 +74,7 @@ namespace SoldaTix.LanSetup
             else
             {
                 CheckTemporarySettingFile();
-                if (IsNoPrinterSelected() == false && CommonFunction.IsUnknownPrinterDetected(mBaseWindow, showMessageBox:false) == false)
+                if (IsNoPrinterSelected() == false && CommonFunction.IsUnknownPrinterDetected(mBaseWindow, ShowMessage:false) == false)
                 {
                     StartGetPrinterDataThread(false);
                 }
@@ -162,7 +162,7 @@ namespace SoldaTix.LanSetup
             }
             else
             {
-                AppConfig.DeleteFile(AppConfig.TempConfigXml);
+                AppConfig.DeleteFile(AppConfig.TempLanSettingXml);
             }
         }
 
@@ -239,7 +239,7 @@ namespace SoldaTix.LanSetup
 
         private void StartGetPrinterDataThread(bool allowToOverwriteData)
         {
-            if (CommonFunction.IsNoPrinterSelected(mBaseWindow, showMessageBox:false) == false)
+            if (CommonFunction.IsNoPrinterSelected(mBaseWindow, ShowMessage:false) == false)
             {
                 if (allowToOverwriteData == true && CommonFunction.OverwriteSettingValuesInformation(ref mCommonFunction.ImportXmlLatch) == false)
                 {

@@ -85,12 +85,12 @@ namespace SoldaTix.PrinterConfiguration
         }
 
         /// <summary>
-        /// Starts on the software tab with empty collections, so callers can add to them without
+        /// Starts on no tab (NONE) with empty collections, so callers can add to them without
         /// null checks.
         /// </summary>
         public PrinterConfigurationInformation()
         {
-            CurrentCategorypage = Categorypage.SOFTWARE;
+            CurrentCategorypage = Categorypage.NONE;
             Category = new List<string>();
             Setting = new Dictionary<string, List<string>>();
             Item = new Dictionary<string, List<string>>();
@@ -163,10 +163,6 @@ namespace SoldaTix.PrinterConfiguration
                     return TransferType.UsbBulk;
                 case PrinterInterface.Serial:
                     return TransferType.SerialAll;
-                case PrinterInterface.NULL:
-                    // A printer with no interface is routed to the DEV transfer, the same as any
-                    // unlisted interface.
-                    return TransferType.WindowsDriverForOneTime;
                 case PrinterInterface.Ethernet:
                     // Ethernet printers are sent through the DUET transfer rather than a type
                     // named after the interface.

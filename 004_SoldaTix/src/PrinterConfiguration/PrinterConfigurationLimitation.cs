@@ -44,6 +44,8 @@ namespace SoldaTix.PrinterConfiguration
         public PrinterConfigurationLimitation()
         {
             IsFontSizeAllowedToChange = true;
+            mClaraLimitation = new ClaraLimitation();
+            mAmyLimitation = new AmyLimitation();
         }
 
         /// <summary>
@@ -126,12 +128,12 @@ namespace SoldaTix.PrinterConfiguration
             // match.
             if (string.Compare(PrinterModel, CommonFunction.PrinterModel1, true) == 0)
             {
-                mClaraLimitation.SkipSubList(Address, Value);
+                return mClaraLimitation.SkipSubList(Address, Value);
             }
 
             if (string.Compare(PrinterModel, CommonFunction.PrinterModel2, true) == 0)
             {
-                mAmyLimitation.SkipSubList(Address, Value);
+                return mAmyLimitation.SkipSubList(Address, Value);
             }
 
             return false;
