@@ -153,10 +153,9 @@ namespace RalneTor.CUI
                         DisplayConsoleInformation("Parity         : " + xAttribute.Value, Parameter.LogPath);
                         SetNode(ref xNode, ref xAttribute, "stopBits", IFParameter.StopBits);
                         DisplayConsoleInformation("Stop Bit       : " + xAttribute.Value, Parameter.LogPath);
-                        // Maps "None" to itself, "XonXoff" to "Xonxoff", and anything else to
-                        // "RequestToSend". The comparison is case-sensitive even though the
-                        // verifier ignores case, so "xonxoff" becomes "RequestToSend".
-                        SetNode(ref xNode, ref xAttribute, "flowControl", (IFParameter.FlowControl == "None") ? IFParameter.FlowControl : (IFParameter.FlowControl == "XonXoff") ? "Xonxoff" : "RequestToSend");
+                        // Maps "None" to itself, "XonXoff" to "XOnXOff", and anything else to
+                        // "RequestToSend", the Handshake names the job reader compares with.
+                        SetNode(ref xNode, ref xAttribute, "flowControl", (IFParameter.FlowControl == "None") ? IFParameter.FlowControl : (IFParameter.FlowControl == "XonXoff") ? "XOnXOff" : "RequestToSend");
                         DisplayConsoleInformation("Flow Control   : " + xAttribute.Value, Parameter.LogPath);
                         break;
                 }
