@@ -23,6 +23,21 @@ namespace PrinterStandIn
         public string HttpUser = "root", HttpPassword = "password";
         /// <summary>Settings table: address to value, written by set and read by get commands.</summary>
         public readonly Dictionary<byte, byte> Settings = new Dictionary<byte, byte>();
+        /// <summary>Maintenance state; the data sent is built from it unless set directly.</summary>
+        public string FirmwareVersion = "V1.00.00";
+        public int HeadDistanceKm = 12, CutCount = 34567, PaperSensor = 800, PaperSensorThreshold = 500;
+        public byte StatusByte = 0x00, PaperStatus = 0x00;
+        public string MacAddress = "00.11.22.33.44.55";
+        /// <summary>Error logs of the maintenance data: ID(4) code(4) status(8) hours(8).</summary>
+        public readonly List<string> ErrorLogs = new List<string> { "0012E001ONLINE  00000100", "0031E004COVER   00000150" };
+        /// <summary>
+        /// Historical log records, 40 ASCII bytes each: ID(4) power-on minutes(8) command(4) cut
+        /// cycle(4) receipt length(4) dot failures(4) error code bits(2, hex) sensor/key(2)
+        /// analog(4) status(4).
+        /// </summary>
+        public readonly List<string> HistoryRecords = new List<string> { "0012" + "00000100" + "0123" + "0250" + "0123" + "0005" + "03" + "01" + "0035" + "0001" };
+        public readonly List<int> FailedDots = new List<int> { 100 };
+        public byte[] MaintenanceData, HistoricalLog, DotResistances;
         /// <summary>Reboot commands received, and the last TCP authentication password.</summary>
         public int Reboots;
         public string TcpPassword;
@@ -118,7 +133,54 @@ namespace PrinterStandIn
             (new byte[] { 0x1F, 0x36 }, SettingSet),
             (new byte[] { 0x1D, 0xFF }, Reboot),
             (new byte[] { 0x1D, 0x54, 0x05 }, TcpAuthentication),
+            (new byte[] { 0x1D, 0x49, 0x42 }, (byte[] d, out byte[] r) => Answer(Text("_" + ModelName.PadRight(15, '\0') + "\0"), 3, out r)),
+            (new byte[] { 0x1D, 0x49, 0x40, 0x4D }, (byte[] d, out byte[] r) => Answer(MaintenanceData ?? Maintenance(), 4, out r)),
+            (new byte[] { 0x1D, 0x49, 0x40, 0x48 }, (byte[] d, out byte[] r) => Answer(HistoricalLog ?? History(), 4, out r)),
+            (new byte[] { 0x1D, 0x49, 0x40, 0x44 }, (byte[] d, out byte[] r) => Answer(DotResistances ?? Dots(), 4, out r)),
+            (new byte[] { 0x10, 0x19, 0xF3 }, (byte[] d, out byte[] r) => Answer(Text("_" + MacAddress + "\0"), 3, out r)),
         };
+
+        private static int Answer(byte[] data, int used, out byte[] reply)
+        {
+            reply = data;
+            return used;
+        }
+
+        private static byte[] Text(string text) => Encoding.ASCII.GetBytes(text);
+
+        /// <summary>The model's name, as the printer reports it (GS I 66).</summary>
+        public string ModelName => ModelByte == 0x64 ? "TRST-P2X" : "TRST-P1X";
+
+        /// <summary>
+        /// Maintenance data (588 ASCII bytes, the layout of 006's Resource/PrinterInformation_*.xml)
+        /// built from the state: tallies, sensors, status and error logs.
+        /// </summary>
+        private byte[] Maintenance()
+        {
+            var data = new StringBuilder("0001".PadRight(588, '0'));
+            void Put(int index, string text) { data.Remove(index, text.Length); data.Insert(index, text); }
+            Put(4, Hex(ModelName.PadRight(15)));
+            Put(34, Hex(SerialNumber));
+            Put(56, FirmwareVersion);
+            Put(64, "80LAN ");
+            Put(70, HeadDistanceKm.ToString("D8") + CutCount.ToString("D8"));
+            Put(86, "0035" + PaperSensor.ToString("D4") + PaperSensorThreshold.ToString("D4") + "0750");
+            Put(102, StatusByte.ToString("X2"));
+            Put(104, "0000");
+            for (int i = 0; i < 20; i++)
+                Put(108 + i * 24, i < ErrorLogs.Count ? ErrorLogs[i] : new string('F', 24));
+            return Text(data.ToString());
+        }
+
+        private static string Hex(string text) => string.Concat(Text(text).Select(b => b.ToString("X2")));
+
+        /// <summary>Historical log: 20 records of 40 ASCII bytes, unused ones all 'F'.</summary>
+        private byte[] History() =>
+            Text(string.Concat(Enumerable.Range(0, 20).Select(i => i < HistoryRecords.Count ? HistoryRecords[i] : new string('F', 40))));
+
+        /// <summary>Dot resistances, 4 hex digits a dot (576 dots, 640 for TRST-P2X).</summary>
+        private byte[] Dots() =>
+            Text(string.Concat(Enumerable.Range(0, ModelByte == 0x64 ? 640 : 576).Select(i => (FailedDots.Contains(i) ? 1000 : 700).ToString("X4"))));
 
         private int ModelQuery(byte[] data, out byte[] reply)
         {
@@ -179,7 +241,7 @@ namespace PrinterStandIn
         {
             if (request.Length < 5) return null;
             byte[] command = request.Skip(4).ToArray();
-            byte[] answer = Starts(command, 0x10, 0x04) ? new[] { Status } : null;
+            byte[] answer = Starts(command, 0x10, 0x04, 0x04) ? new[] { PaperStatus } : Starts(command, 0x10, 0x04) ? new[] { Status } : null;
             return answer == null ? null : request.Take(4).Concat(answer).ToArray();
         }
 

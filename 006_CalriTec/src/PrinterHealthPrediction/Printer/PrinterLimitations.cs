@@ -1,0 +1,25 @@
+using BaseWindowSystem;
+using EvveNex;
+
+namespace CalriTec.PrinterHealthPrediction.Printer
+{
+    /// <summary>
+    /// TRST-P1X
+    /// </summary>
+    class ClaraLimitation : PrinterLimitation
+    {
+        public ClaraLimitation(ZALDEFENLog Log) : base(Log, PrinterType.Clara, "PrinterInformation")
+        {
+        }
+    }
+
+    /// <summary>
+    /// TRST-P2X
+    /// </summary>
+    class AmyLimitation : PrinterLimitation
+    {
+        public AmyLimitation(ZALDEFENLog Log) : base(Log, PrinterType.Amy, "PrinterInformation")
+        {
+        }
+    }
+}
