@@ -30,7 +30,7 @@ namespace JaldeRio
 
             ZALDEFENLog Logger = new ZALDEFENLog("FlashTool", "./", 10, Level.CrtError | Level.GenError | Level.Info);
 
-            ValviRia = new ZALDEFENInterface(Logger);
+            ZALDEFENInterface Controller = new ZALDEFENInterface(Logger);
 
             if (e.Args.Length != 0)
             {

@@ -38,6 +38,13 @@ namespace PrinterStandIn
         public readonly List<string> HistoryRecords = new List<string> { "0012" + "00000100" + "0123" + "0250" + "0123" + "0005" + "03" + "01" + "0035" + "0001" };
         public readonly List<int> FailedDots = new List<int> { 100 };
         public byte[] MaintenanceData, HistoricalLog, DotResistances;
+        /// <summary>Logos (key pairs) stored in Flash and RAM, and the logos printed.</summary>
+        public readonly List<(byte, byte)> FlashLogos = new List<(byte, byte)>(), RamLogos = new List<(byte, byte)>(), PrintedLogos = new List<(byte, byte)>();
+        /// <summary>Firmware versions and downloaded images by file type (0 IPL, 1 main, ...).</summary>
+        public readonly Dictionary<byte, string> FirmwareVersions = new Dictionary<byte, string>();
+        public readonly Dictionary<byte, byte[]> FirmwareImages = new Dictionary<byte, byte[]>();
+        private readonly List<byte> mFirmwareImage = new List<byte>();
+        private byte mFirmwareType;
         /// <summary>Reboot commands received, and the last TCP authentication password.</summary>
         public int Reboots;
         public string TcpPassword;
@@ -138,7 +145,94 @@ namespace PrinterStandIn
             (new byte[] { 0x1D, 0x49, 0x40, 0x48 }, (byte[] d, out byte[] r) => Answer(HistoricalLog ?? History(), 4, out r)),
             (new byte[] { 0x1D, 0x49, 0x40, 0x44 }, (byte[] d, out byte[] r) => Answer(DotResistances ?? Dots(), 4, out r)),
             (new byte[] { 0x10, 0x19, 0xF3 }, (byte[] d, out byte[] r) => Answer(Text("_" + MacAddress + "\0"), 3, out r)),
+            (new byte[] { 0x1D, 0x49, 0x40, 0x56 }, FirmwareVersionQuery),
+            (new byte[] { 0x1D, 0x28, 0x55 }, FirmwareDownload),
+            (new byte[] { 0x1D, 0x38, 0x4C }, LogoDefine),
+            (new byte[] { 0x1D, 0x28, 0x4C }, LogoFunction),
+            (new byte[] { 0x1C, 0x28, 0x45 }, (byte[] d, out byte[] r) => Sized(d, out r)),
         };
+
+        /// <summary>Whole length of a "pL pH" command at the front of data; 0 while incomplete.</summary>
+        private static int Sized(byte[] data, out byte[] reply)
+        {
+            reply = null;
+            if (data.Length < 5) return 0;
+            int size = 5 + data[3] + data[4] * 256;
+            return data.Length < size ? 0 : size;
+        }
+
+        /// <summary>1D 38 4C p1..p4 30 fn a kc1 kc2 ...: a logo defined in Flash (fn 43) or RAM (53).</summary>
+        private int LogoDefine(byte[] data, out byte[] reply)
+        {
+            reply = null;
+            if (data.Length < 12) return 0;
+            int size = 7 + data[3] + (data[4] << 8) + (data[5] << 16) + (data[6] << 24);
+            if (data.Length < size) return 0;
+            (data[8] == 0x43 ? FlashLogos : RamLogos).Add((data[10], data[11]));
+            return size;
+        }
+
+        /// <summary>
+        /// 1D 28 4C pL pH 30 fn ...: key list (40 Flash, 50 RAM: 37 70 30, key pairs, 00), delete
+        /// (42/52 kc1 kc2), print (45/55 kc1 kc2 x y); other functions are only taken.
+        /// </summary>
+        private int LogoFunction(byte[] data, out byte[] reply)
+        {
+            int size = Sized(data, out reply);
+            if (size == 0 || size < 9) return size;
+            var logos = (data[6] & 0x10) != 0 ? RamLogos : FlashLogos;
+            switch (data[6] & 0xEF)
+            {
+                case 0x40:
+                    reply = new byte[] { 0x37, 0x70, 0x30 }.Concat(logos.SelectMany(k => new[] { k.Item1, k.Item2 })).Concat(new byte[] { 0x00 }).ToArray();
+                    break;
+                case 0x42:
+                    logos.Remove((data[7], data[8]));
+                    break;
+                case 0x45:
+                    PrintedLogos.Add((data[7], data[8]));
+                    break;
+            }
+            return size;
+        }
+
+        /// <summary>1D 49 40 56 type: "_", the 5 version characters of that firmware, NUL.</summary>
+        private int FirmwareVersionQuery(byte[] data, out byte[] reply)
+        {
+            reply = null;
+            if (data.Length < 5) return 0;
+            reply = Text("_" + (FirmwareVersions.TryGetValue(data[4], out string version) ? version : "01.00") + "\0");
+            return 5;
+        }
+
+        /// <summary>
+        /// 1D 28 55 pL pH fn ...: fn 30/33 starts a download (file type), 31 carries a block, 32
+        /// ends it; the image is kept by type and its header's version becomes the firmware's.
+        /// </summary>
+        private int FirmwareDownload(byte[] data, out byte[] reply)
+        {
+            reply = null;
+            if (data.Length < 6) return 0;
+            int size = 5 + data[3] + data[4] * 256;
+            if (data.Length < size) return 0;
+            switch (data[5])
+            {
+                case 0x30:
+                case 0x33:
+                    mFirmwareType = data[6];
+                    mFirmwareImage.Clear();
+                    break;
+                case 0x31:
+                    mFirmwareImage.AddRange(data.Skip(6).Take(size - 6));
+                    break;
+                case 0x32:
+                    FirmwareImages[mFirmwareType] = mFirmwareImage.ToArray();
+                    if (mFirmwareImage.Count >= 16)
+                        FirmwareVersions[mFirmwareType] = Encoding.ASCII.GetString(mFirmwareImage.ToArray(), 9, 5);
+                    break;
+            }
+            return size;
+        }
 
         private static int Answer(byte[] data, int used, out byte[] reply)
         {

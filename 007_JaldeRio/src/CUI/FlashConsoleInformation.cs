@@ -18,7 +18,7 @@ namespace JaldeRio.CUI
     class FlashConsoleInformation
     {
         private ZALDEFENInterface mZaldefenIf;
-        private Limitation mFWLimitation;
+        private FirmwareDownload.Limitation mFWLimitation;
 
         /// <summary>
         /// Firmware Download / Logo Download
@@ -55,7 +55,7 @@ namespace JaldeRio.CUI
         public FlashConsoleInformation(ZALDEFENInterface ZaldefenIf, ZALDEFENLog Log)
         {
             mZaldefenIf = ZaldefenIf;
-            mFWLimitation = new Limitation(Log);
+            mFWLimitation = new FirmwareDownload.Limitation(Log);
 
             PrinterList = new List<PrinterInformation>();
             LogoDownloadList = new List<ParameterOption>();

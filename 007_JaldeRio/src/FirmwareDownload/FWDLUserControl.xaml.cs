@@ -90,7 +90,7 @@ namespace JaldeRio.FirmwareDownload
             }
 
 
-            mLog.Trace(DLID.USER_OPERATION, Sign.ExtFuncStart, "Start Download");
+            mLog.Trace((uint)FuncNo.Download, Sign.ExtFuncStart, "Start Download");
 
             var printerList = mBaseWindow.GetSelectedPrinterList();
 
@@ -126,7 +126,7 @@ namespace JaldeRio.FirmwareDownload
             // selected and nothing supported, only the no-support message appears.
             if (totalCount == 0)
             {
-                mLog.Trace(DLID.USER_OPERATION, Sign.ExtFuncEnd, "End. No Download");
+                mLog.Trace((uint)FuncNo.Download, Sign.ExtFuncEnd, "End. No Download");
                 MessageBox.Show(mBaseWindow, "No Support File/Printer", "Information", MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
@@ -134,12 +134,12 @@ namespace JaldeRio.FirmwareDownload
             // Only one printer may be flashed per run.
             if (printerList.Count > 1)
             {
-                mLog.Trace(DLID.USER_OPERATION, Sign.ExtFuncEnd, "End. More than one printer are selected. No Download");
+                mLog.Trace((uint)FuncNo.Download, Sign.ExtFuncEnd, "End. More than one printer are selected. No Download");
                 MessageBox.Show("More than one printer are selected. Please select only one printer", "Connection Failed", MessageBoxButton.OK, MessageBoxImage.Stop);
                 return;
             }
 
-            mLog.Trace(DLID.USER_OPERATION, Sign.ExtFuncEnd, "Execute Async Method");
+            mLog.Trace((uint)FuncNo.Download, Sign.ExtFuncEnd, "Execute Async Method");
             // The work runs off the UI thread, so every control update goes through
             // Dispatcher.Invoke. Invoke is synchronous, so each update finishes before the next
             // download step starts.
@@ -155,7 +155,7 @@ namespace JaldeRio.FirmwareDownload
                         // Display Wait Mode
                         LockCommunicationMode(true);
                     }));
-                    mLog.Trace(DLID.USER_OPERATION, Sign.Other, "Start Async Mode. TotalCount=" + totalCount);
+                    mLog.Trace((uint)FuncNo.Download, Sign.Other, "Start Async Mode. TotalCount=" + totalCount);
                     Dispatcher.Invoke(new Action(() =>
                     {
                         // Display Progress Bars
@@ -194,7 +194,7 @@ namespace JaldeRio.FirmwareDownload
                                 // pair, and each call advances the per-file bar by one.
                                 int oneTimeCount = mLimitation.GetOneTimeCount(IsOnline, fileInfo, printerInfo);
 
-                                mLog.Verbose(DLID.USER_OPERATION, Sign.Other, string.Format("Start Download={0}, OneTimeCount={1}", fileInfo.Name, oneTimeCount));
+                                mLog.Verbose((uint)FuncNo.Download, Sign.Other, string.Format("Start Download={0}, OneTimeCount={1}", fileInfo.Name, oneTimeCount));
 
                                 Dispatcher.Invoke(new Action(() =>
                                 {
@@ -215,7 +215,7 @@ namespace JaldeRio.FirmwareDownload
                                         ProgBarOneDownload.Value += 1;
                                     }));
                                 }
-                                mLog.Verbose(DLID.USER_OPERATION, Sign.Other, "End Download");
+                                mLog.Verbose((uint)FuncNo.Download, Sign.Other, "End Download");
 
                                 Dispatcher.Invoke(new Action(() =>
                                 {
@@ -245,7 +245,7 @@ namespace JaldeRio.FirmwareDownload
                 {
                     // <Error>
 
-                    mLog.CrtErr(DLID.USER_OPERATION, Sign.SignCrtError, string.Format("Exception: {0}(0x{1:X8})", err.Message, err.HResult));
+                    mLog.CrtErr((uint)FuncNo.Download, Sign.SignCrtError, string.Format("Exception: {0}(0x{1:X8})", err.Message, err.HResult));
                     Dispatcher.Invoke(new Action(() =>
                     {
                         // downloadProgCount is raised only after a file finishes, so it equals the
@@ -272,7 +272,7 @@ namespace JaldeRio.FirmwareDownload
                         // Undisplay Wait Mode
                         LockCommunicationMode(false);
                     }));
-                    mLog.Trace(DLID.USER_OPERATION, Sign.SignGenError, "End Async Mode.");
+                    mLog.Trace((uint)FuncNo.Download, Sign.SignGenError, "End Async Mode.");
                 }
             });
         }

@@ -167,7 +167,7 @@ namespace JaldeRio.ImageDownload.Printer
                 Command[14] = (byte)(arg13 / 256);
                 Command[15] = (byte)(arg14 % 256);
                 Command[16] = (byte)(arg14 / 256);
-                mLog.Verbose(550, Sign.IntFuncStart, $"Convert Start: Image({Convertor.OrigWidth}x{Convertor.OrigHeight}:{Convertor.New.Format.BitsPerPixel}bpp), Destination={Option.DownloadLogoParameters.Memory}, Key({Option.DownloadLogoParameters.Key1}:{Option.DownloadLogoParameters.Key2})");
+                mLog?.Verbose(550, Sign.IntFuncStart, $"Convert Start: Image({Convertor.OrigWidth}x{Convertor.OrigHeight}:{Convertor.New.Format.BitsPerPixel}bpp), Destination={Option.DownloadLogoParameters.Memory}, Key({Option.DownloadLogoParameters.Key1}:{Option.DownloadLogoParameters.Key2})");
                 if (!isGrayscale)
                 {
                     Command[17] = 0x31;
@@ -238,15 +238,22 @@ namespace JaldeRio.ImageDownload.Printer
                         }
                     }
                 }
-                mLog.Verbose(550, Sign.IntFuncEnd, $"Convert End");
+                mLog?.Verbose(550, Sign.IntFuncEnd, $"Convert End");
                 return Command;
             }
             catch (Exception ex)
             {
                 // Any failure while building the command is logged and turned into null.
-                mLog.CrtErr(550, Sign.SignCrtError, $"Exception: {ex.Message}");
+                mLog?.CrtErr(550, Sign.SignCrtError, $"Exception: {ex.Message}");
                 return null;
             }
+        }
+        /// <summary>
+        /// Prints the converted image without keeping it
+        /// </summary>
+        private byte[] GetPrintImageCommand(ParameterOption Option, ZALDEFENImageConvertor Convertor)
+        {
+            return PrintImage.GetCommand(Option, Temporary => GetDownloadLogoCommand(Temporary, Convertor), GetPrintLogoCommand, GetDeleteLogoCommand);
         }
         private byte[] GetDeleteLogoCommand(ParameterOption Option)
         {
@@ -407,12 +414,12 @@ namespace JaldeRio.ImageDownload.Printer
         {
             List<byte> Received = new List<byte>();
             bool IsEOL = false;
-            if (PrinterInfo.Interface == PrinterInterface.LPR)
+            if (PrinterInfo.Interface == PrinterInterface.USB)
             {
                 byte[] _Received = new byte[25];
-                // The LPR reply is limited to 25 bytes.
-                ZaldefenIf.Transfer(TransferType.EXTINPUT2, Command, (uint)Command.Length, ref _Received, 300);
-                // The LPR reply is taken up to and including its first zero byte. If no zero
+                // The USB reply is limited to 25 bytes.
+                ZaldefenIf.Transfer(TransferType.UsbBulk, Command, (uint)Command.Length, ref _Received, 300);
+                // The USB reply is taken up to and including its first zero byte. If no zero
                 // arrives, FindIndex gives -1 and the result is an empty list.
                 int EndPos = _Received.ToList().FindIndex(x => x == 0x00);
                 byte[] Packet = new byte[EndPos + 1];
@@ -502,15 +509,15 @@ namespace JaldeRio.ImageDownload.Printer
 
             List<byte> BuzzerSetting = new List<byte>();
 
-            if (PrinterInfo.Interface == PrinterInterface.LPR)
+            if (PrinterInfo.Interface == PrinterInterface.USB)
             {
                 byte[] _Received = new byte[2];
                 byte[] Packet = new byte[BuzzerCommand.Length + BuzzerCommand2.Length];
                 Array.Copy(BuzzerCommand, 0, Packet, 0, BuzzerCommand.Length);
                 Array.Copy(BuzzerCommand2, 0, Packet, BuzzerCommand.Length, BuzzerCommand2.Length);
-                // Over LPR both queries go out in one packet, and the reply is read into a 2-byte
+                // Over USB both queries go out in one packet, and the reply is read into a 2-byte
                 // buffer.
-                if (ZaldefenIf.Transfer(TransferType.EXTINPUT2, Packet, (uint)Packet.Length, ref _Received, 10000) <= 0) { ZaldefenIf.Fini(); return 0; }
+                if (ZaldefenIf.Transfer(TransferType.UsbBulk, Packet, (uint)Packet.Length, ref _Received, 10000) <= 0) { ZaldefenIf.Fini(); return 0; }
                 BuzzerSetting = _Received.ToList();
             }
             else

@@ -328,6 +328,14 @@ namespace JaldeRio.ImageDownload.Printer
                 return null;
             }
         }
+        /// <summary>
+        /// Prints the converted image without keeping it
+        /// </summary>
+        private byte[] GetPrintImageCommand(ParameterOption Option, ZALDEFENImageConvertor Convertor)
+        {
+            return PrintImage.GetCommand(Option, Temporary => GetDownloadLogoCommand(Temporary, Convertor), GetPrintLogoCommand, GetDeleteLogoCommand);
+        }
+
 
         private byte[] GetDeleteLogoCommand(ParameterOption Option)
         {
@@ -466,7 +474,7 @@ namespace JaldeRio.ImageDownload.Printer
             if (PrinterInfo.Interface == PrinterInterface.USB)
             {
                 byte[] ReceiveBuf = new byte[25];
-                ZaldefenIf.Transfer(TransferType.InstantEven, Command, (uint)Command.Length, ref ReceiveBuf, 300);
+                ZaldefenIf.Transfer(TransferType.UsbBulk, Command, (uint)Command.Length, ref ReceiveBuf, 300);
                 // With no 0x00 in the buffer FindIndex gives -1, so one byte is copied. A zero at
                 // the last index fits exactly.
                 int DataSize = ReceiveBuf.ToList().FindIndex(x => x == 0x00);
@@ -611,7 +619,7 @@ namespace JaldeRio.ImageDownload.Printer
                 Array.Copy(ReadMemoryCapacity, 0, Command, 0, ReadMemoryCapacity.Length);
                 Array.Copy(ReadMemoryRemainingCapacity, 0, Command, ReadMemoryCapacity.Length, ReadMemoryRemainingCapacity.Length);
 
-                if (ZaldefenIf.Transfer(TransferType.InstantEven, Command, (uint)Command.Length, ref RetBuf, 10000) <= 0)
+                if (ZaldefenIf.Transfer(TransferType.UsbBulk, Command, (uint)Command.Length, ref RetBuf, 10000) <= 0)
                 {
                     ZaldefenIf.Fini();
                     return 0;

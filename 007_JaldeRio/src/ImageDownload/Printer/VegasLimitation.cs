@@ -222,17 +222,17 @@ namespace JaldeRio.ImageDownload.Printer
                 Commands[6] = (byte)(DataCount / 16777216);
                 Commands[7] = 0x30;
 
-                Commands[8] = (byte)((Option.Destination == MemoryDestination.RAM) ? 0x43 : 0x53);
+                Commands[8] = (byte)((Option.DownloadLogoParameters.Memory == MemoryDestination.FlashMemory) ? 0x43 : 0x53);
                 Commands[9] = (byte)(IsGray ? 0x34 : 0x30);
-                Commands[10] = (byte)Option.Key1;
-                Commands[11] = (byte)Option.Key2;
+                Commands[10] = (byte)Option.DownloadLogoParameters.Key1;
+                Commands[11] = (byte)Option.DownloadLogoParameters.Key2;
                 Commands[12] = (byte)(IsGray ? 4 : 1);
                 Commands[13] = (byte)(Width % 256);
                 Commands[14] = (byte)(Width / 256);
                 Commands[15] = (byte)(Height % 256);
                 Commands[16] = (byte)(Height / 256);
 
-                mLog.Verbose(550, Sign.Other, string.Format("Convert Start: Image({0}x{1}:{2}bpp), Destination={3}, Key({4}:{5})", Convertor.OrigWidth, Convertor.OrigHeight, Convertor.New.Format.BitsPerPixel, Option.Destination, Option.Key1, Option.Key2));
+                mLog.Verbose(550, Sign.Other, string.Format("Convert Start: Image({0}x{1}:{2}bpp), Destination={3}, Key({4}:{5})", Convertor.OrigWidth, Convertor.OrigHeight, Convertor.New.Format.BitsPerPixel, Option.DownloadLogoParameters.Memory, Option.DownloadLogoParameters.Key1, Option.DownloadLogoParameters.Key2));
 
                 if (IsGray == false)
                 {
@@ -317,6 +317,14 @@ namespace JaldeRio.ImageDownload.Printer
                 return null;
             }
         }
+        /// <summary>
+        /// Prints the converted image without keeping it
+        /// </summary>
+        private byte[] GetPrintImageCommand(ParameterOption Option, ZALDEFENImageConvertor Convertor)
+        {
+            return PrintImage.GetCommand(Option, Temporary => GetDownloadLogoCommand(Temporary, Convertor), GetPrintLogoCommand, GetDeleteLogoCommand);
+        }
+
 
         /// <summary>
         /// Deleting from the print buffer has no command, so null marks the job unsupported.
@@ -325,16 +333,16 @@ namespace JaldeRio.ImageDownload.Printer
         {
             byte[] Commands = { 0x1D, 0x28, 0x4C, 0x04, 0x00, 0x30, 0x00, 0x00, 0x00 };
 
-            if (Option.Destination == MemoryDestination.PrintBuffer)
+            if (Option.DeleteDownloadedLogoParameters.Memory == MemoryDestination.PrintBuffer)
             {
                 return null;
             }
 
             // The function byte picks RAM or the other memory; Key1 and Key2 pick the logo to
             // delete.
-            Commands[6] = (Option.Destination == MemoryDestination.RAM) ? (byte)0x52 : (byte)0x42;
-            Commands[7] = (byte)Option.Key1;
-            Commands[8] = (byte)Option.Key2;
+            Commands[6] = (Option.DeleteDownloadedLogoParameters.Memory == MemoryDestination.RAM) ? (byte)0x52 : (byte)0x42;
+            Commands[7] = (byte)Option.DeleteDownloadedLogoParameters.Key1;
+            Commands[8] = (byte)Option.DeleteDownloadedLogoParameters.Key2;
 
             return Commands;
         }
@@ -347,16 +355,16 @@ namespace JaldeRio.ImageDownload.Printer
         {
             byte[] Commands = { 0x1D, 0x28, 0x4C, 0x06, 0x00, 0x30, 0x00, 0x00, 0x00, 0x00, 0x00 };
 
-            if (Option.Destination == MemoryDestination.PrintBuffer)
+            if (Option.PrintDownloadedLogoParameters.Memory == MemoryDestination.PrintBuffer)
             {
                 return null;
             }
 
-            Commands[6] = (Option.Destination == MemoryDestination.RAM) ? (byte)0x55 : (byte)0x45;
-            Commands[7] = (byte)Option.Key1;
-            Commands[8] = (byte)Option.Key2;
-            Commands[9] = (Option.IsDoubleWidth ? (byte)2 : (byte)1);
-            Commands[10] = (Option.IsDoubleHeight ? (byte)2 : (byte)1);
+            Commands[6] = (Option.PrintDownloadedLogoParameters.Memory == MemoryDestination.RAM) ? (byte)0x55 : (byte)0x45;
+            Commands[7] = (byte)Option.PrintDownloadedLogoParameters.Key1;
+            Commands[8] = (byte)Option.PrintDownloadedLogoParameters.Key2;
+            Commands[9] = (Option.PrintDownloadedLogoParameters.IsDoubleWidth ? (byte)2 : (byte)1);
+            Commands[10] = (Option.PrintDownloadedLogoParameters.IsDoubleHeight ? (byte)2 : (byte)1);
 
             return Commands;
         }
