@@ -38,6 +38,13 @@ namespace PrinterStandIn
         public readonly List<string> HistoryRecords = new List<string> { "0012" + "00000100" + "0123" + "0250" + "0123" + "0005" + "03" + "01" + "0035" + "0001" };
         public readonly List<int> FailedDots = new List<int> { 100 };
         public byte[] MaintenanceData, HistoricalLog, DotResistances;
+        /// <summary>LAN strings by set address, in the padded text form the LAN page writes.</summary>
+        public readonly Dictionary<byte, string> LanStrings = new Dictionary<byte, string>
+        {
+            [0x60] = "000.000.000.000", [0xF4] = "192.168.000.100", [0xF8] = "255.255.255.000", [0xFC] = "000.000.000.000",
+            [0x78] = "000.000.000.000", [0x7C] = "000.000.000.000", [0x64] = "09100", [0x68] = "03000",
+            [0x70] = "0000000000public", [0x74] = "0000000000public", [0x6C] = "0000000000public", [0xE4] = "root", [0xE8] = "",
+        };
         /// <summary>Logos (key pairs) stored in Flash and RAM, and the logos printed.</summary>
         public readonly List<(byte, byte)> FlashLogos = new List<(byte, byte)>(), RamLogos = new List<(byte, byte)>(), PrintedLogos = new List<(byte, byte)>();
         /// <summary>Firmware versions and downloaded images by file type (0 IPL, 1 main, ...).</summary>
@@ -145,12 +152,38 @@ namespace PrinterStandIn
             (new byte[] { 0x1D, 0x49, 0x40, 0x48 }, (byte[] d, out byte[] r) => Answer(HistoricalLog ?? History(), 4, out r)),
             (new byte[] { 0x1D, 0x49, 0x40, 0x44 }, (byte[] d, out byte[] r) => Answer(DotResistances ?? Dots(), 4, out r)),
             (new byte[] { 0x10, 0x19, 0xF3 }, (byte[] d, out byte[] r) => Answer(Text("_" + MacAddress + "\0"), 3, out r)),
+            (new byte[] { 0x10, 0x19, 0xF7 }, (byte[] d, out byte[] r) => Answer(Text(("_" + LanStrings[0xF4]).PadRight(18, '\0') + "\0"), 3, out r)),
             (new byte[] { 0x1D, 0x49, 0x40, 0x56 }, FirmwareVersionQuery),
             (new byte[] { 0x1D, 0x28, 0x55 }, FirmwareDownload),
             (new byte[] { 0x1D, 0x38, 0x4C }, LogoDefine),
             (new byte[] { 0x1D, 0x28, 0x4C }, LogoFunction),
             (new byte[] { 0x1C, 0x28, 0x45 }, (byte[] d, out byte[] r) => Sized(d, out r)),
+            (new byte[] { 0x1D, 0x49, 0x40 }, LanString),
+            (new byte[] { 0x1D, 0x49, 0x3F }, LanString),
         };
+
+        /// <summary>
+        /// LAN strings, by set address: 1D 49 40|3F (set address + 3) reads one ("_", the text,
+        /// NUL padding to 7, 17, 18 or 19 bytes); 1D 49 40|3F set-address text 00 writes it.
+        /// </summary>
+        private int LanString(byte[] data, out byte[] reply)
+        {
+            reply = null;
+            if (data.Length < 4) return 0;
+            byte address = data[3];
+            if (LanStrings.ContainsKey(address))
+            {
+                int end = Array.IndexOf(data, (byte)0x00, 4);
+                if (end < 0) return 0;
+                LanStrings[address] = Encoding.ASCII.GetString(data, 4, end - 4);
+                return end + 1;
+            }
+            byte setAddress = (byte)(address - 3);
+            if (!LanStrings.TryGetValue(setAddress, out string text)) return 1;
+            int size = setAddress == 0x70 || setAddress == 0x74 || setAddress == 0x6C ? 19 : setAddress == 0x64 || setAddress == 0x68 ? 7 : setAddress == 0xE4 ? 18 : 17;
+            reply = Text(("_" + text).PadRight(size, '\0').Substring(0, size));
+            return 4;
+        }
 
         /// <summary>Whole length of a "pL pH" command at the front of data; 0 while incomplete.</summary>
         private static int Sized(byte[] data, out byte[] reply)

@@ -97,6 +97,29 @@ namespace JaldeRio.ImageDownload
             return option;
         }
 
+        /// <summary>
+        /// Key codes, destination and conversion of a browsed image through AddImageWindow
+        /// </summary>
+        /// <returns>true when the window was left with OK</returns>
+        private bool EditImage(ImageInformation Image, bool IsAddMode)
+        {
+            List<int[]> occupied = mImages.Where(i => i != Image).Select(i => new[] { i.KeyCode1, i.KeyCode2 }).ToList();
+            AddImageWindow window = new AddImageWindow(Image.DownloadLogoParameters, Image.FilePath, occupied, IsAddMode, mBaseWindow.GetSelectedPrinterList().FirstOrDefault(), mZaldefenIf, mLog);
+            window.Owner = mBaseWindow;
+            window.ShowDialog();
+            if (window.Result != MessageBoxResult.OK)
+                return false;
+
+            Image.DownloadLogoParameters = window.LogoParameter;
+            Image.KeyCode1 = (int)window.LogoParameter.Key1;
+            Image.KeyCode2 = (int)window.LogoParameter.Key2;
+            Image.Destination = (int)window.LogoParameter.Memory;
+            Image.Memory = Image.MemoryDestinationList[Math.Min(Image.Destination, 1)];
+            Image.Conversion = (int)window.LogoParameter.Conversion;
+            Image.ConvertedImage = Image.ImageConvertor.GetConvertImage(window.LogoParameter.Conversion, window.LogoParameter.MonoConvTHValue);
+            return true;
+        }
+
         private void Buttons_Click(object sender, RoutedEventArgs e)
         {
             ImageInformation selected = DataGridImageList.SelectedItem as ImageInformation;
@@ -114,24 +137,19 @@ namespace JaldeRio.ImageDownload
             {
                 OpenFileDialog dialog = new OpenFileDialog { Multiselect = true, Filter = "Image files|*.bmp;*.jpg;*.jpeg;*.tif;*.tiff;*.png" };
                 if (dialog.ShowDialog() == true)
+                {
+                    int first = mImages.Count;
                     mLimitation.InspectBrowsedImageFile(dialog.FileNames, mImages);
+                    foreach (ImageInformation image in mImages.Skip(first).ToList())
+                    {
+                        if (!EditImage(image, true))
+                            mImages.Remove(image);
+                    }
+                }
             }
             else if (sender == BtnEdit && selected != null && !selected.IsFromPrinter)
             {
-                List<int[]> occupied = mImages.Where(i => i != selected).Select(i => new[] { i.KeyCode1, i.KeyCode2 }).ToList();
-                AddImageWindow window = new AddImageWindow(selected.DownloadLogoParameters, selected.FilePath, occupied, false, mBaseWindow.GetSelectedPrinterList().FirstOrDefault(), mZaldefenIf, mLog);
-                window.Owner = mBaseWindow;
-                window.ShowDialog();
-                if (window.Result == MessageBoxResult.OK)
-                {
-                    selected.DownloadLogoParameters = window.LogoParameter;
-                    selected.KeyCode1 = (int)window.LogoParameter.Key1;
-                    selected.KeyCode2 = (int)window.LogoParameter.Key2;
-                    selected.Destination = (int)window.LogoParameter.Memory;
-                    selected.Memory = selected.MemoryDestinationList[Math.Min(selected.Destination, 1)];
-                    selected.Conversion = (int)window.LogoParameter.Conversion;
-                    selected.ConvertedImage = selected.ImageConvertor.GetConvertImage(window.LogoParameter.Conversion, window.LogoParameter.MonoConvTHValue);
-                }
+                EditImage(selected, false);
             }
             else if (sender == BtnRemove && selected != null)
             {
