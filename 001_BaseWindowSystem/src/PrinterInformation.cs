@@ -272,7 +272,7 @@ namespace BaseWindowSystem
             return Result;
         }
 
-        private bool CheckIsMainFWMode(ZALDEFENInterface ZaldefenIf)
+        public bool CheckIsMainFWMode(ZALDEFENInterface ZaldefenIf)
         {
             // USB and Windows driver use a 5-byte status request, and other interfaces use a
             // 3-byte one. Only USB expects a 6-byte reply buffer.

@@ -92,15 +92,11 @@ namespace JaldeRio.FirmwareDownload.Printer
         }
 
         /// <summary>
-        /// Any answer to the status request means the main firmware runs (USB and the driver take
-        /// the 5-byte request, the others the real-time one)
+        /// Any answer to the printer's status request means the main firmware runs
         /// </summary>
         public bool CheckIsMainFWMode(PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf)
         {
-            bool isUsb = (PrinterInfo.Interface == PrinterInterface.USB || PrinterInfo.Interface == PrinterInterface.WindowsDriver);
-            byte[] request = isUsb ? new byte[] { 0x17, 0x01, 0x01, 0x00, 0x00 } : new byte[] { 0x10, 0x04, 0x01 };
-            byte[] received = new byte[(PrinterInfo.Interface == PrinterInterface.USB) ? 6 : 1];
-            return ZaldefenIf.RealTimeCommandPort(request, (uint)request.Length, ref received, 1000) > 0;
+            return PrinterInfo.CheckIsMainFWMode(ZaldefenIf);
         }
 
         public bool CheckIsInErrorState(PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf)
