@@ -43,7 +43,7 @@ namespace PrinterUtilities.Tests
             }
         }
 
-        private static (bool, string, InterfaceParameter) Validate(params string[] args)
+        private static (bool, string, InterfaceParameter, ParameterArgument) Validate(params string[] args)
         {
             var console = new ConsoleMode(args);
             var parameter = new ParameterArgument();
@@ -51,28 +51,60 @@ namespace PrinterUtilities.Tests
             object[] call = { args, parameter, error };
             bool ok = (bool)typeof(ConsoleMode).GetMethod("ValidateArguments", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(console, call);
             var ifParameter = (InterfaceParameter)typeof(ConsoleMode).GetField("mInterfaceParameter", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(console);
-            return (ok, (string)call[2], ifParameter);
+            return (ok, (string)call[2], ifParameter, (ParameterArgument)call[1]);
         }
 
         [Fact]
         public void InterfaceArgumentsAreParsedAndABadValueRefused()
         {
-            var (ok, _, serial) = Validate("-S", "com3:115200,8,even,1,xonxoff", "job.xml");
+            var (ok, _, serial, _) = Validate("-S", "com3:115200,8,even,1,xonxoff", "job.xml");
             Assert.True(ok);
             Assert.Equal(new[] { "COM3", "115200", "Even", "XonXoff" }, new[] { serial.Com, serial.BaudRate, serial.Parity, serial.FlowControl });
 
-            var (lanOk, _, lan) = Validate("-L", "10.0.0.5:secret:9101", "job.xml");
+            var (lanOk, _, lan, _) = Validate("-L", "10.0.0.5:secret:9101", "job.xml");
             Assert.True(lanOk);
             Assert.Equal(new[] { "10.0.0.5", "secret", "9101", "3000" }, new[] { lan.IpAddress, lan.AuthPassword, lan.TCP, lan.UDP });
 
-            var (usbOk, _, usb) = Validate("-U", "12345678901", "job.xml");
+            var (usbOk, _, usb, _) = Validate("-U", "12345678901", "job.xml");
             Assert.True(usbOk);
             Assert.Equal("12345678901", usb.PrinterSerialNumber);
 
-            var (badOk, error, _) = Validate("-S", "COM1:4800,8,None,1,None", "job.xml");
+            var (badOk, error, _, _) = Validate("-S", "COM1:4800,8,None,1,None", "job.xml");
             Assert.False(badOk);
             Assert.Equal("Invalid Serial (-S) Baud Rate Parameter Arguments", error);
             Assert.Equal("Found a duplicate of Interface Parameter Arguments", Validate("-U", "-L", "10.0.0.5:pw").Item2);
+
+            // the log folder is read once; what follows it is read as itself
+            var (logOk, _, _, log) = Validate("-L", "10.0.0.5:secret", "-o", "logs", "-s", "job.xml");
+            Assert.True(logOk);
+            Assert.Equal(new[] { "logs", "job.xml" }, new[] { log.LogPath, log.XMLPath });
+            Assert.True(log.IsSilentMode);
+        }
+
+        [Fact]
+        public void ExportedJobTemplatesGetTheLauncherInterface()
+        {
+            var templates = new[] { ("SoldaTix", "resource/configurationcli.xml"), ("CalriTec", "resource/smartmaintenancecli.xml"),
+                                     ("JaldeRio", "firmwaredownload/resource/fwdownloadcli.xml"), ("JaldeRio", "imagedownload/resource/logodownloadcli.xml") };
+            var (_, _, lan, parameter) = Validate("-L", "127.0.0.1:password:19100:13000", "job.xml");
+            foreach (var (program, name) in templates)
+            {
+                string job = Path.GetTempFileName();
+                using (var resources = new System.Resources.ResourceReader(Assembly.Load(program).GetManifestResourceStream(program + ".g.resources")))
+                {
+                    resources.GetResourceData(name, out _, out byte[] data);
+                    // the export windows load the template and set its model
+                    XDocument exported = XDocument.Load(new MemoryStream(data, 4, data.Length - 4));
+                    exported.Root.Attribute("model").Value = "TRST-P1X";
+                    exported.Save(job);
+                }
+
+                new InterfaceParameterXMLParser(job, false, true).UpdateInterfaceXMLFile("TRST-P1X", lan, parameter);
+
+                XElement rewritten = XDocument.Load(job).Root.Element("Interfaces").Element("Interface");
+                Assert.Equal(new[] { "LAN", "127.0.0.1", "19100", "13000", "password" },
+                             new[] { "type", "ip", "tcp", "udp", "authPassword" }.Select(a => (string)rewritten.Attribute(a)));
+            }
         }
 
         [Fact]

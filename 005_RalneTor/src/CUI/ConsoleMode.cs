@@ -432,6 +432,7 @@ namespace RalneTor.CUI
                                 return false;
                             }
                             ParameterArg.LogPath = SubParameter;
+                            FoundOutput = false;
                         }
                         ParameterArg.IsLogOutput = true;
                     }
