@@ -1072,7 +1072,7 @@ namespace SoldaTix
                     return false;
                 }
 
-                XElement mainElt = xmlDoc.Element("PrinterConfiguration");
+                XElement mainElt = xmlDoc.Element("Application").Element("PrinterConfiguration");
                 // The previous import is cleared before validation, so a file that fails later
                 // still leaves the old imported settings emptied while gIsImportedAllSettings
                 // keeps its old value.
@@ -1347,44 +1347,7 @@ namespace SoldaTix
 
                     try
                     {
-                        XmlTextWriter writer = new XmlTextWriter(strFilePath, null);
-                        writer.Formatting = Formatting.Indented;
-                        writer.Indentation = 4;
-                        writer.WriteStartDocument();
-                        writer.WriteStartElement("PrinterConfiguration");
-                        writer.WriteStartAttribute("model");
-                        writer.WriteValue(gPrinterModel);
-                        foreach (String category in gImportedPrinterSettings.Category)
-                        {
-                            writer.WriteStartElement("Category");
-                            writer.WriteStartAttribute("name");
-                            writer.WriteValue(category);
-
-                            foreach (String setting in gImportedPrinterSettings.Setting[category])
-                            {
-                                mSplitTemp = setting.Split(';');
-                                // Password settings are never written to the exported file.
-                                if (string.Compare(mSplitTemp[0].ToLower(), "password", true) == 0)
-                                {
-                                    continue;
-                                }
-                                // Every value except the user name is upper-cased on export, e.g.
-                                // "on" is written as "ON".
-                                if (string.Compare(mSplitTemp[0].ToLower(), "username", true) != 0)
-                                {
-                                    mSplitTemp[1] = mSplitTemp[1].ToUpper();
-                                }
-                                writer.WriteStartElement("Setting");
-                                writer.WriteStartAttribute("name");
-                                writer.WriteValue(mSplitTemp[0]);
-                                writer.WriteStartAttribute("value");
-                                writer.WriteValue(mSplitTemp[1]);
-                                writer.WriteEndElement();
-                            }
-                            writer.WriteEndElement();
-                        }
-                        writer.WriteEndDocument();
-                        writer.Close();
+                        gImportedPrinterSettings.WriteXml(strFilePath, gPrinterModel);
                         MessageBox.Show("Settings Exported Successfully", "Information",
                             MessageBoxButton.OK, MessageBoxImage.Information);
                         // After a successful export all pages are reset to gPrinterModel and

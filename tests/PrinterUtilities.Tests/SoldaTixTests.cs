@@ -11,6 +11,7 @@ using SoldaTix.CUI.Printer;
 using SoldaTix.PrinterConfiguration;
 using ValviRia;
 using Xunit;
+using LanSettingParam = SoldaTix.LanSetup.LanSetupInformation.LanSettingParam;
 
 namespace PrinterUtilities.Tests
 {
@@ -60,15 +61,71 @@ namespace PrinterUtilities.Tests
         {
             var limitation = new SoldaTix.LanSetup.Limitation();
 
-            Assert.Equal("1D4940", limitation.GetHeaderCommand("6360"));
-            Assert.Equal("3031302E3030302E3030302E303031", limitation.AutoZeroPadding("6360", "31302E302E302E31"));
-            Assert.Equal("10.0.0.1", limitation.ConvertReceivedData(System.Text.Encoding.ASCII.GetBytes("_010.000.000.001_")));
-
-            limitation.GetHeaderCommand("6764");
+            Assert.Equal("1D4940", limitation.GetHeaderCommand("6764"));
             Assert.Equal("3039313030", limitation.AutoZeroPadding("6764", "39313030"));
             Assert.Equal("9100", limitation.ConvertReceivedData(System.Text.Encoding.ASCII.GetBytes("_09100_")));
             Assert.True(limitation.IsCurrentValueDecimalFormat("88"));
             Assert.Equal("", limitation.GetHeaderCommand("1234"));
+        }
+
+        [Fact]
+        public void LanSettingsUseTheLanPageAddressesOnThePrinter()
+        {
+            Assembly soldaTix = typeof(PrinterConfigurationLimitation).Assembly;
+            XElement ethernet = XDocument.Load(soldaTix.GetManifestResourceStream("SoldaTix.PrinterConfiguration.XML.PrinterConfig_Clara.xml")).Root
+                .Elements("Category").First(c => c.Attribute("name").Value == "Ethernet");
+            string Address(string name) => ethernet.Elements("Setting").First(s => s.Attribute("name").Value == name).Attribute("address").Value;
+            var clara = new SoldaTix.LanSetup.Printer.ClaraLimitation();
+            foreach (var (name, parameter) in new[] { ("RequestDHCPIPAddress", LanSettingParam.REQUEST_DHCP_IP_ADDRESS),
+                ("FixedIPAddress", LanSettingParam.FIXED_IP_ADDRESS), ("SubnetMask", LanSettingParam.SUBNET_MASK),
+                ("DefaultGateway", LanSettingParam.DEFAULT_GATEWAY), ("TCPPort", LanSettingParam.TCP) })
+            {
+                Assert.Equal(clara.GetCmd(parameter, true).ToString("X2") + clara.GetCmd(parameter, false).ToString("X2"), Address(name).ToUpper());
+            }
+
+            // a new fixed IP, composed as the LAN page sets it, then read back as the page reads it
+            var limitation = new SoldaTix.LanSetup.Limitation();
+            string header = limitation.GetHeaderCommand(Address("FixedIPAddress"));
+            string set = header + limitation.GetSetAddress() + limitation.AutoZeroPadding(Address("FixedIPAddress"),
+                string.Concat("10.0.0.5".Select(c => Convert.ToByte(c).ToString("X")))) + limitation.GetAdditionalData();
+            byte[] get = Convert.FromHexString(header + limitation.GetGetAddress());
+            byte[] received = new byte[limitation.GetTotalResponse()];
+            string before = StandIn.Printer.LanStrings[0xF4];
+            var zaldefenIf = new ZALDEFENInterface();
+            zaldefenIf.InitAsEthernet(StandIn.Address, StandIn.Printer.DataPort, StandIn.Printer.RealTimePort);
+            try
+            {
+                zaldefenIf.OpenPort(1000);
+                zaldefenIf.SendPort(Convert.FromHexString(set), (uint)set.Length / 2, 1000);
+                zaldefenIf.ClosePort();
+                SpinWait.SpinUntil(() => StandIn.Printer.LanStrings[0xF4] != before, 1000);
+                zaldefenIf.Transfer(TransferType.EthernetTcp, get, (uint)get.Length, ref received, 1000);
+            }
+            finally
+            {
+                zaldefenIf.Fini();
+                StandIn.Printer.LanStrings[0xF4] = before;
+            }
+
+            Assert.Equal("F4", limitation.GetSetAddress(), ignoreCase: true);
+            Assert.Equal("10.0.0.5", limitation.ConvertReceivedData(received));
+        }
+
+        [Fact]
+        public void ExportAllWritesTheLayoutThePagesImport()
+        {
+            var settings = new SoldaTix.PrinterSettings();
+            settings.Category.Add("Ethernet");
+            settings.Setting["Ethernet"] = new List<string> { "DHCP;on", "UserName;root", "Password;secret" };
+            string path = Path.GetTempFileName();
+
+            settings.WriteXml(path, "TRST-P1X");
+
+            // Import All and each page's ImportSettingXmlFile read Application/PrinterConfiguration
+            XElement imported = XDocument.Load(path).Element("Application").Element("PrinterConfiguration");
+            Assert.Equal("TRST-P1X", imported.Attribute("model").Value);
+            Assert.Equal("Ethernet", imported.Element("Category").Attribute("name").Value);
+            Assert.Equal(new[] { "DHCP;ON", "UserName;root" }, imported.Descendants("Setting").Select(e => e.Attribute("name").Value + ";" + e.Attribute("value").Value));
         }
 
         [Theory]
@@ -86,7 +143,19 @@ namespace PrinterUtilities.Tests
             {
                 Assert.Contains(address, addresses);
             }
-            Assert.NotNull(soldaTix.GetManifestResourceStream("SoldaTix.EcoSetting.XML." + file.Replace("PrinterConfig", "EcoSetting")));
+            // every value the page can turn a max print speed into is one of its items
+            var speeds = root.Descendants("Setting").First(s => s.Attribute("address").Value == "AA").Elements("Item").Select(i => i.Attribute("value").Value.ToLower()).ToList();
+            foreach (string speed in speeds)
+            {
+                Assert.Contains(new PrinterConfigurationLimitation().ManipulateValue("AA", speed, root.Attribute("model").Value).ToLower(), speeds);
+            }
+
+            // the ECO preview's pictures ship with the program
+            XElement eco = XDocument.Load(soldaTix.GetManifestResourceStream("SoldaTix.EcoSetting.XML." + file.Replace("PrinterConfig", "EcoSetting"))).Root;
+            var shipped = new System.Resources.ResourceReader(soldaTix.GetManifestResourceStream("SoldaTix.g.resources")).Cast<System.Collections.DictionaryEntry>().Select(e => (string)e.Key).ToList();
+            var images = eco.Descendants("Item").SelectMany(i => i.Attribute("image").Value.Split(',')).ToList();
+            Assert.Equal(10, eco.Descendants("Setting").Count());
+            Assert.All(images, image => Assert.Contains("pictures/" + image.ToLower(), shipped));
         }
     
         private const string Job =

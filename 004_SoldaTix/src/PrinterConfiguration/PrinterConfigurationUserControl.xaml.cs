@@ -3161,8 +3161,7 @@ namespace SoldaTix.PrinterConfiguration
         }
 
         /// <summary>
-        /// Dispatches by MenuItem name. There is no "MenuExportAsTextFile" item in the XAML, so
-        /// that branch is unreachable from the menu.
+        /// Dispatches by MenuItem name.
         /// </summary>
         private void MenuItems_Click(object sender, RoutedEventArgs e)
         {
@@ -3282,7 +3281,7 @@ namespace SoldaTix.PrinterConfiguration
                             };
                             ZALDEFENFile.WriteBinary(dialog.FileName, sendData, true);
                         }
-                        if (!mLimitation.IsBottomLogoDisabled && mBottomLogoKeyCode1 != null && mBottomLogoKeyCode2 != null)
+                        if (!mLimitation.IsBottomLogoDisabled && String.Compare(mBottomLogoKeyCode1, "", true) != 0 && String.Compare(mBottomLogoKeyCode2, "", true) != 0)
                         {
                             byte[] sendData =
                             {
@@ -3354,9 +3353,9 @@ namespace SoldaTix.PrinterConfiguration
                                 0x1C, // fs
                                 0x28, // (
                                 0x45, // E
-                                0x06, // pl
+                                0x05, // pl
                                 0x00, // ph
-                                0x3E, // cn
+                                0x3F, // cn
                                 0x02, // fn
                                 byte.Parse(mBottomLogoKeyCode1), // key cord1
                                 byte.Parse(mBottomLogoKeyCode2), // key cord2
