@@ -18,10 +18,12 @@ namespace CalriTec.Information
         }
 
         /// <summary>
-        /// Model, firmware and configuration
+        /// Model, firmware and configuration; null when there is no data
         /// </summary>
         public FlowDocument CreatePrinterConfigurationMessage(PrinterMaintenanceInformation MaintenanceInformation)
         {
+            if (MaintenanceInformation == null)
+                return null;
             FlowDocument document = new FlowDocument();
             AddSection(document, "Printer Information", MaintenanceInformation.ModelInformation);
             AddSection(document, "Firmware Revision", MaintenanceInformation.FirmwareRevision);
@@ -30,10 +32,12 @@ namespace CalriTec.Information
         }
 
         /// <summary>
-        /// Tallies, sensors, cut cycle time and the current status
+        /// Tallies, sensors, cut cycle time and the current status; null when there is no data
         /// </summary>
         public FlowDocument CreateTallyInformationMessage(PrinterMaintenanceInformation MaintenanceInformation)
         {
+            if (MaintenanceInformation == null)
+                return null;
             FlowDocument document = new FlowDocument();
             AddSection(document, "Tally Information", MaintenanceInformation.TallyInformation);
             AddSection(document, "Current Sensor Values", MaintenanceInformation.CurrentSensorValue);
