@@ -47,6 +47,19 @@ namespace PrinterStandIn
         };
         /// <summary>Logos (key pairs) stored in Flash and RAM, and the logos printed.</summary>
         public readonly List<(byte, byte)> FlashLogos = new List<(byte, byte)>(), RamLogos = new List<(byte, byte)>(), PrintedLogos = new List<(byte, byte)>();
+        private readonly Dictionary<(bool, byte, byte), int> mLogoSizes = new Dictionary<(bool, byte, byte), int>();
+        /// <summary>Logo memory of Flash and of RAM (bytes); a stored logo takes its raster's size.</summary>
+        public int MemoryCapacity = 262144;
+        /// <summary>Top logo (keys, alignment, removed lines) and bottom logo (keys, alignment), null when cleared; the top logo's five print triggers.</summary>
+        public byte[] TopLogo, BottomLogo;
+        public byte[] TopLogoTriggers = { 0x31, 0x30, 0x31, 0x31, 0x30 };
+        /// <summary>Images printed from the print buffer; the buffer is not a logo.</summary>
+        public int PrintedImages;
+        private readonly List<byte> mPrintBuffer = new List<byte>();
+        /// <summary>How long the printer stays silent rebooting after a firmware file's end command (ms).</summary>
+        public int RebootTime = 1500;
+        private DateTime mRebootUntil;
+        public bool Rebooting => DateTime.Now < mRebootUntil;
         /// <summary>Firmware versions and downloaded images by file type (0 IPL, 1 main, ...).</summary>
         public readonly Dictionary<byte, string> FirmwareVersions = new Dictionary<byte, string>();
         public readonly Dictionary<byte, byte[]> FirmwareImages = new Dictionary<byte, byte[]>();
@@ -109,15 +122,21 @@ namespace PrinterStandIn
                 int read;
                 while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
                 {
+                    // A rebooting printer takes nothing, and the reboot drops the connection.
+                    if (Rebooting) return;
                     lock (Received) Received.AddRange(buffer.Take(read));
                     pending.AddRange(buffer.Take(read));
                     while (pending.Count > 0)
                     {
-                        int used = Command(pending.ToArray(), out byte[] reply);
+                        int used;
+                        byte[] reply;
+                        // The printer takes one command at a time, whatever connection it comes on.
+                        lock (mListeners) used = Command(pending.ToArray(), out reply);
                         if (used == 0) break;
                         pending.RemoveRange(0, used);
                         if (reply != null) stream.Write(reply, 0, reply.Length);
                     }
+                    if (Rebooting) return;
                 }
             }
         }
@@ -157,7 +176,7 @@ namespace PrinterStandIn
             (new byte[] { 0x1D, 0x28, 0x55 }, FirmwareDownload),
             (new byte[] { 0x1D, 0x38, 0x4C }, LogoDefine),
             (new byte[] { 0x1D, 0x28, 0x4C }, LogoFunction),
-            (new byte[] { 0x1C, 0x28, 0x45 }, (byte[] d, out byte[] r) => Sized(d, out r)),
+            (new byte[] { 0x1C, 0x28, 0x45 }, LogoSetting),
             (new byte[] { 0x1D, 0x49, 0x40 }, LanString),
             (new byte[] { 0x1D, 0x49, 0x3F }, LanString),
         };
@@ -194,33 +213,93 @@ namespace PrinterStandIn
             return data.Length < size ? 0 : size;
         }
 
-        /// <summary>1D 38 4C p1..p4 30 fn a kc1 kc2 ...: a logo defined in Flash (fn 43) or RAM (53).</summary>
+        /// <summary>
+        /// 1D 38 4C p1..p4 30 fn a kc1 kc2 b xL xH yL yH ...: a logo defined in Flash (fn 43) or RAM
+        /// (53), replacing one under the same keys; fn 70 stores a raster in the print buffer.
+        /// </summary>
         private int LogoDefine(byte[] data, out byte[] reply)
         {
             reply = null;
             if (data.Length < 12) return 0;
             int size = 7 + data[3] + (data[4] << 8) + (data[5] << 16) + (data[6] << 24);
             if (data.Length < size) return 0;
-            (data[8] == 0x43 ? FlashLogos : RamLogos).Add((data[10], data[11]));
+            if (data[8] == 0x70)
+            {
+                mPrintBuffer.AddRange(data.Skip(17).Take(size - 17));
+                return size;
+            }
+            var logos = data[8] == 0x43 ? FlashLogos : RamLogos;
+            logos.Remove((data[10], data[11]));
+            logos.Add((data[10], data[11]));
+            mLogoSizes[(data[8] == 0x43, data[10], data[11])] = size - 17;
             return size;
         }
 
         /// <summary>
-        /// 1D 28 4C pL pH 30 fn ...: key list (40 Flash, 50 RAM: 37 70 30, key pairs, 00), delete
-        /// (42/52 kc1 kc2), print (45/55 kc1 kc2 x y); other functions are only taken.
+        /// 1C 28 45 pL pH fn 02 m ...: 3D asks for the top (m 30) or bottom (31) logo or the top
+        /// logo's triggers (32), answered 37 3D 02 m 4B, the setting, 00; 41 m n switches that logo
+        /// on (n 30) or off, kept in settings A8/A9; 3E/3F set the top/bottom logo, 40 the
+        /// triggers; 3C m clears the logo.
+        /// </summary>
+        private int LogoSetting(byte[] data, out byte[] reply)
+        {
+            int size = Sized(data, out reply);
+            if (size < 8) return size;
+            byte m = data[7];
+            switch (data[5])
+            {
+                case 0x3D:
+                    byte[] setting = m == 0x30 ? TopLogo : m == 0x31 ? BottomLogo : TopLogoTriggers;
+                    reply = new byte[] { 0x37, 0x3D, 0x02, m, 0x4B }.Concat(setting ?? new byte[0]).Concat(new byte[] { 0x00 }).ToArray();
+                    break;
+                case 0x41:
+                    lock (Settings) Settings[(byte)(0xA8 + m - 0x30)] = (byte)(data[8] == 0x30 ? 1 : 0);
+                    break;
+                case 0x3C:
+                    if (m == 0x30) TopLogo = null; else BottomLogo = null;
+                    break;
+                case 0x3E:
+                    TopLogo = data.Skip(7).Take(4).ToArray();
+                    break;
+                case 0x3F:
+                    BottomLogo = data.Skip(7).Take(3).ToArray();
+                    break;
+                case 0x40:
+                    TopLogoTriggers = Enumerable.Range(0, 5).Select(i => data[8 + 2 * i]).ToArray();
+                    break;
+            }
+            return size;
+        }
+
+        /// <summary>
+        /// 1D 28 4C pL pH 30 fn ...: memory (00 capacity, 03 Flash left, 04 RAM left: 37 30, the
+        /// bytes in ASCII digits, 00), print buffer print (32), key list (40 Flash, 50 RAM: 37 70
+        /// 30, key pairs in key order, 00), delete (42/52 kc1 kc2), print (45/55 kc1 kc2 x y);
+        /// other functions are only taken.
         /// </summary>
         private int LogoFunction(byte[] data, out byte[] reply)
         {
             int size = Sized(data, out reply);
+            if (size == 7 && (data[6] == 0x00 || data[6] == 0x03 || data[6] == 0x04))
+            {
+                int used = mLogoSizes.Where(l => data[6] != 0x00 && l.Key.Item1 == (data[6] == 0x03)).Sum(l => l.Value);
+                reply = new byte[] { 0x37, 0x30 }.Concat(Text((MemoryCapacity - used).ToString())).Concat(new byte[] { 0x00 }).ToArray();
+            }
+            if (size == 7 && data[6] == 0x32)
+            {
+                PrintedImages++;
+                mPrintBuffer.Clear();
+            }
             if (size == 0 || size < 9) return size;
             var logos = (data[6] & 0x10) != 0 ? RamLogos : FlashLogos;
             switch (data[6] & 0xEF)
             {
                 case 0x40:
-                    reply = new byte[] { 0x37, 0x70, 0x30 }.Concat(logos.SelectMany(k => new[] { k.Item1, k.Item2 })).Concat(new byte[] { 0x00 }).ToArray();
+                    reply = new byte[] { 0x37, 0x70, 0x30 }.Concat(logos.OrderBy(k => k).SelectMany(k => new[] { k.Item1, k.Item2 })).Concat(new byte[] { 0x00 }).ToArray();
                     break;
                 case 0x42:
                     logos.Remove((data[7], data[8]));
+                    mLogoSizes.Remove((logos == FlashLogos, data[7], data[8]));
                     break;
                 case 0x45:
                     PrintedLogos.Add((data[7], data[8]));
@@ -240,7 +319,8 @@ namespace PrinterStandIn
 
         /// <summary>
         /// 1D 28 55 pL pH fn ...: fn 30/33 starts a download (file type), 31 carries a block, 32
-        /// ends it; the image is kept by type and its header's version becomes the firmware's.
+        /// ends it and reboots the printer; the image is kept by type and its header's version
+        /// becomes the firmware's.
         /// </summary>
         private int FirmwareDownload(byte[] data, out byte[] reply)
         {
@@ -259,6 +339,7 @@ namespace PrinterStandIn
                     mFirmwareImage.AddRange(data.Skip(6).Take(size - 6));
                     break;
                 case 0x32:
+                    mRebootUntil = DateTime.Now.AddMilliseconds(RebootTime);
                     FirmwareImages[mFirmwareType] = mFirmwareImage.ToArray();
                     if (mFirmwareImage.Count >= 16)
                         FirmwareVersions[mFirmwareType] = Encoding.ASCII.GetString(mFirmwareImage.ToArray(), 9, 5);
@@ -366,7 +447,7 @@ namespace PrinterStandIn
         /// <summary>Real-time port: the 4 sequence bytes come back before the answer.</summary>
         private byte[] RealTime(byte[] request)
         {
-            if (request.Length < 5) return null;
+            if (request.Length < 5 || Rebooting) return null;
             byte[] command = request.Skip(4).ToArray();
             byte[] answer = Starts(command, 0x10, 0x04, 0x04) ? new[] { PaperStatus } : Starts(command, 0x10, 0x04) ? new[] { Status } : null;
             return answer == null ? null : request.Take(4).Concat(answer).ToArray();

@@ -23,9 +23,6 @@ namespace JaldeRio.ImageDownload
         private ZALDEFENLog mLog;
         private Limitation mLimitation;
         private ObservableCollection<ImageInformation> mImages = new ObservableCollection<ImageInformation>();
-        private TopLogoSettingParameter mTopLogo = new TopLogoSettingParameter();
-        private BottomLogoSettingParameter mBottomLogo = new BottomLogoSettingParameter();
-        private WatermarkSettingParameter mWatermark = new WatermarkSettingParameter();
 
         public ImgDLUserControl()
         {
@@ -85,6 +82,21 @@ namespace JaldeRio.ImageDownload
                 return false;
             }
             return true;
+        }
+
+        /// <summary>
+        /// The logos stored in the printer, with their top and bottom logo settings, in place of
+        /// those read before, and the memory left
+        /// </summary>
+        private void ReadFromPrinter(PrinterInformation Printer)
+        {
+            foreach (ImageInformation image in mImages.Where(i => i.IsFromPrinter).ToList())
+                mImages.Remove(image);
+            mLimitation.RetrieveDownloadedImageList(Printer, mZaldefenIf, mImages);
+            MemoryText.Text = string.Format("Memory left: Flash {0} / {1} bytes, RAM {2} bytes",
+                mLimitation.RetrieveRemainingMemorySize(Printer, mZaldefenIf, MemoryDestination.FlashMemory),
+                mLimitation.RetrieveMemoryCapacity(Printer, mZaldefenIf),
+                mLimitation.RetrieveRemainingMemorySize(Printer, mZaldefenIf, MemoryDestination.RAM));
         }
 
         private ParameterOption OptionOf(ImageInformation Image)
@@ -157,13 +169,7 @@ namespace JaldeRio.ImageDownload
             }
             else if (sender == BtnRead && (printer = SelectedPrinter()) != null)
             {
-                foreach (ImageInformation image in mImages.Where(i => i.IsFromPrinter).ToList())
-                    mImages.Remove(image);
-                mLimitation.RetrieveDownloadedImageList(printer, mZaldefenIf, mImages);
-                MemoryText.Text = string.Format("Memory left: Flash {0} / {1} bytes, RAM {2} bytes",
-                    mLimitation.RetrieveRemainingMemorySize(printer, mZaldefenIf, MemoryDestination.FlashMemory),
-                    mLimitation.RetrieveMemoryCapacity(printer, mZaldefenIf),
-                    mLimitation.RetrieveRemainingMemorySize(printer, mZaldefenIf, MemoryDestination.RAM));
+                ReadFromPrinter(printer);
             }
             else if (sender == BtnDownload && (printer = SelectedPrinter()) != null)
             {
@@ -188,30 +194,56 @@ namespace JaldeRio.ImageDownload
                 if (Send(printer, MethodType.DeleteLogo, null, OptionOf(selected)))
                     mImages.Remove(selected);
             }
+            else if ((sender == SetTopLogoMenu || sender == SetBottomLogoMenu || sender == SetWatermarkMenu) && (selected == null || !selected.IsFromPrinter))
+            {
+                MessageBox.Show(mBaseWindow, "Please select a logo read from the printer", "Information", MessageBoxButton.OK, MessageBoxImage.Information);
+            }
             else if (sender == SetTopLogoMenu && (printer = SelectedPrinter()) != null)
             {
-                SetTopLogoWindow window = new SetTopLogoWindow(mTopLogo) { Owner = mBaseWindow };
+                // the dialog edits the selected logo's own setting, which then names that logo
+                TopLogoSettingParameter parameter = selected.TopLogoSettingParameters;
+                parameter.Key1 = (uint)selected.KeyCode1;
+                parameter.Key2 = (uint)selected.KeyCode2;
+                SetTopLogoWindow window = new SetTopLogoWindow(parameter) { Owner = mBaseWindow };
                 window.ShowDialog();
                 if (window.Result == MessageBoxResult.OK)
-                    Send(printer, MethodType.TopLogoSetting, null, new ParameterOption { TopLogoSettingParameters = window.TopLogoParameter });
+                {
+                    parameter.IsEnable = true;
+                    if (Send(printer, MethodType.TopLogoSetting, null, new ParameterOption { TopLogoSettingParameters = parameter }))
+                        ReadFromPrinter(printer);
+                }
             }
             else if (sender == SetBottomLogoMenu && (printer = SelectedPrinter()) != null)
             {
-                SetBottomLogoWindow window = new SetBottomLogoWindow(mBottomLogo) { Owner = mBaseWindow };
+                BottomLogoSettingParameter parameter = selected.BottomLogoSettingParameters;
+                parameter.Key1 = (uint)selected.KeyCode1;
+                parameter.Key2 = (uint)selected.KeyCode2;
+                SetBottomLogoWindow window = new SetBottomLogoWindow(parameter) { Owner = mBaseWindow };
                 window.ShowDialog();
                 if (window.Result == MessageBoxResult.OK)
-                    Send(printer, MethodType.BottomLogoSetting, null, new ParameterOption { BottomLogoSettingParameters = window.BottomLogoParameter });
+                {
+                    parameter.IsEnable = true;
+                    if (Send(printer, MethodType.BottomLogoSetting, null, new ParameterOption { BottomLogoSettingParameters = parameter }))
+                        ReadFromPrinter(printer);
+                }
             }
             else if (sender == SetWatermarkMenu && (printer = SelectedPrinter()) != null)
             {
-                SetWatermarkWindow window = new SetWatermarkWindow(mWatermark) { Owner = mBaseWindow };
+                WatermarkSettingParameter parameter = selected.WatermarkSettingParameters;
+                parameter.Key1 = (uint)selected.KeyCode1;
+                parameter.Key2 = (uint)selected.KeyCode2;
+                SetWatermarkWindow window = new SetWatermarkWindow(parameter) { Owner = mBaseWindow };
                 window.ShowDialog();
                 if (window.Result == MessageBoxResult.OK)
-                    Send(printer, MethodType.WatermarkOption, null, new ParameterOption { WatermarkSettingParameters = window.WatermarkParameter });
+                {
+                    parameter.IsEnable = true;
+                    Send(printer, MethodType.WatermarkOption, null, new ParameterOption { WatermarkSettingParameters = parameter });
+                }
             }
             else if (sender == ExportXMLMenu)
             {
-                new ConsoleParameterWindow(mImages) { Owner = mBaseWindow }.ShowDialog();
+                // only browsed images have a file to convert for the job
+                new ConsoleParameterWindow(new ObservableCollection<ImageInformation>(mImages.Where(i => !i.IsFromPrinter))) { Owner = mBaseWindow }.ShowDialog();
             }
             Refresh();
         }

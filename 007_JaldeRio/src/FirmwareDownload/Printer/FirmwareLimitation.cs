@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using BaseWindowSystem;
 using EvveNex;
 using ValviRia;
@@ -26,6 +28,9 @@ namespace JaldeRio.FirmwareDownload.Printer
         public static readonly byte[] ErrorStatusCommand = { 0x10, 0x04, 0x02 };
         private const byte gErrorBits = 0x60;
         public const int BlockSize = 4096;
+        /// <summary>How long the printer may take to answer again after a file's end command (ms)</summary>
+        public static int RebootTimeout = 60000;
+        private const int gRebootPollInterval = 1000;
 
         private readonly PrinterType mType;
         protected ZALDEFENLog mLog;
@@ -52,16 +57,21 @@ namespace JaldeRio.FirmwareDownload.Printer
             return 2 + (int)((ZALDEFENFile.Size(FileInfo.FilePath) + BlockSize - 1) / BlockSize);
         }
 
+        /// <summary>
+        /// The last step waits for the printer to come back from the reboot that follows the end
+        /// command, so the next file reaches it
+        /// </summary>
         public void DownloadProcedure(bool IsOnlineDownload, FirmwareInformation FileInfo, PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf, int Step)
         {
             mLog.Trace((uint)FuncNo.DownloadProcedure, Sign.ExtFuncStart, FileInfo.Name + " Step=" + Step);
             byte[] command;
             long size = ZALDEFENFile.Size(FileInfo.FilePath);
+            bool isLastStep = (Step == GetOneTimeCount(IsOnlineDownload, FileInfo, PrinterInfo) - 1);
             if (Step == 0)
             {
                 command = (IsOnlineDownload ? DownloadStartCommand : DownloadIPLStartCommand).Concat(new[] { (byte)FileInfo.FirmwareType, (byte)FileInfo.Sector }).ToArray();
             }
-            else if (Step < GetOneTimeCount(IsOnlineDownload, FileInfo, PrinterInfo) - 1)
+            else if (!isLastStep)
             {
                 int index = (Step - 1) * BlockSize;
                 int length = (int)Math.Min(BlockSize, size - index);
@@ -83,7 +93,28 @@ namespace JaldeRio.FirmwareDownload.Printer
                 mLog.CrtErr((uint)FuncNo.DownloadProcedure, Sign.SignCrtError, "Send failed at step " + Step);
                 throw new Exception("Download failed: " + FileInfo.Name);
             }
+            if (isLastStep)
+                WaitToRebootPrinter(PrinterInfo, ZaldefenIf);
             mLog.Trace((uint)FuncNo.DownloadProcedure, Sign.ExtFuncEnd, "Sent=" + sent);
+        }
+
+        private void WaitToRebootPrinter(PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf)
+        {
+            mLog.Trace((uint)FuncNo.WaitToRebootPrinter, Sign.ExtFuncStart, "Timeout=" + RebootTimeout);
+            Stopwatch watch = Stopwatch.StartNew();
+            bool isAnswered = false;
+            while (!isAnswered && watch.ElapsedMilliseconds < RebootTimeout)
+            {
+                Thread.Sleep(gRebootPollInterval);
+                isAnswered = InitAsXXXOpenPort(PrinterInfo, ZaldefenIf) && CheckIsMainFWMode(PrinterInfo, ZaldefenIf);
+                ZaldefenIf.Fini();
+            }
+            if (!isAnswered)
+            {
+                mLog.CrtErr((uint)FuncNo.WaitToRebootPrinter, Sign.SignCrtError, "No answer after the reboot");
+                throw new Exception("The printer did not answer after the reboot");
+            }
+            mLog.Trace((uint)FuncNo.WaitToRebootPrinter, Sign.ExtFuncEnd, "Waited=" + watch.ElapsedMilliseconds + "[msec]");
         }
 
         public bool InitAsXXXOpenPort(PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf)

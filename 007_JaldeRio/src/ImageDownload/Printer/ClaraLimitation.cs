@@ -333,7 +333,7 @@ namespace JaldeRio.ImageDownload.Printer
         /// </summary>
         private byte[] GetPrintImageCommand(ParameterOption Option, ZALDEFENImageConvertor Convertor)
         {
-            return PrintImage.GetCommand(Option, Temporary => GetDownloadLogoCommand(Temporary, Convertor), GetPrintLogoCommand, GetDeleteLogoCommand);
+            return PrintImage.GetCommand(Option, Temporary => GetDownloadLogoCommand(Temporary, Convertor));
         }
 
 
