@@ -128,6 +128,21 @@ namespace BaseWindowSystem
             ZaldefenIf.Fini();
         }
 
+        /// <summary>
+        /// Sends the TCP port password (1D 54 05 password 00)
+        /// </summary>
+        /// <returns>bytes sent; 0 or less on failure</returns>
+        public int SendTcpAuthentication(ZALDEFENInterface ZaldefenIf, string Password)
+        {
+            List<byte> Command = new List<byte> { 0x1D, 0x54, 0x05 };
+            Command.AddRange(Encoding.ASCII.GetBytes(Password ?? ""));
+            Command.Add(0x00);
+            int Sent = -1;
+            if ((this.InitAsXXXX(ZaldefenIf) >= 0) && (ZaldefenIf.OpenPort(1000) >= 0)) Sent = ZaldefenIf.SendPort(Command.ToArray(), (uint)Command.Count, 1000);
+            ZaldefenIf.Fini();
+            return Sent;
+        }
+
         private PrinterType UpdatePrinterType(ZALDEFENInterface ZaldefenIf)
         {
             // USB takes the model from the product ID with no query to the printer.

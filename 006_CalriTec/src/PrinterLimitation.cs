@@ -26,7 +26,6 @@ namespace CalriTec
         public static readonly byte[] SerialNumberCommand = { 0x1D, 0x49, 0x40, 0x23 };
         public static readonly byte[] PaperStatusCommand = { 0x10, 0x04, 0x04 };
         public static readonly byte[] MacAddressCommand = { 0x10, 0x19, 0xF3 };
-        public static readonly byte[] TcpAuthenticationHeader = { 0x1D, 0x54, 0x05 };
 
         /// <summary>Paper status bits 2 and 3: roll paper near its end</summary>
         private const byte gPaperNearEnd = 0x0C;
@@ -196,12 +195,7 @@ namespace CalriTec
         /// <returns>bytes sent; 0 or less on failure</returns>
         public int TCPAuthentification(PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf, string AuthPassword)
         {
-            byte[] command = TcpAuthenticationHeader.Concat(Encoding.ASCII.GetBytes(AuthPassword ?? "")).Concat(new byte[] { 0x00 }).ToArray();
-            int sent = -1;
-            if ((PrinterInfo.InitAsXXXX(ZaldefenIf) >= 0) && (ZaldefenIf.OpenPort(1000) >= 0))
-                sent = ZaldefenIf.SendPort(command, (uint)command.Length, 1000);
-            ZaldefenIf.Fini();
-            return sent;
+            return PrinterInfo.SendTcpAuthentication(ZaldefenIf, AuthPassword);
         }
 
         /// <summary>

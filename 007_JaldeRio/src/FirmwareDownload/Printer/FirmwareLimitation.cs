@@ -146,12 +146,7 @@ namespace JaldeRio.FirmwareDownload.Printer
         /// <returns>bytes sent; 0 or less on failure</returns>
         public int TCPAuthentification(PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf, string AuthPassword)
         {
-            byte[] command = new byte[] { 0x1D, 0x54, 0x05 }.Concat(Encoding.ASCII.GetBytes(AuthPassword ?? "")).Concat(new byte[] { 0x00 }).ToArray();
-            int sent = -1;
-            if (InitAsXXXOpenPort(PrinterInfo, ZaldefenIf))
-                sent = ZaldefenIf.SendPort(command, (uint)command.Length, 1000);
-            ZaldefenIf.Fini();
-            return sent;
+            return PrinterInfo.SendTcpAuthentication(ZaldefenIf, AuthPassword);
         }
 
         private string Query(PrinterInformation PrinterInfo, ZALDEFENInterface ZaldefenIf, byte[] Command, int Length)
