@@ -72,6 +72,7 @@ namespace PrinterStandIn
         public readonly List<byte> Received = new List<byte>();
 
         private readonly List<IDisposable> mListeners = new List<IDisposable>();
+        private readonly object mCommandLock = new object();
         private bool mStopped;
 
         public void Start()
@@ -131,7 +132,7 @@ namespace PrinterStandIn
                         int used;
                         byte[] reply;
                         // The printer takes one command at a time, whatever connection it comes on.
-                        lock (mListeners) used = Command(pending.ToArray(), out reply);
+                        lock (mCommandLock) used = Command(pending.ToArray(), out reply);
                         if (used == 0) break;
                         pending.RemoveRange(0, used);
                         if (reply != null) stream.Write(reply, 0, reply.Length);
