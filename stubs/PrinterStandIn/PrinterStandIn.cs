@@ -80,7 +80,8 @@ namespace PrinterStandIn
             var tcp = new TcpListener(IPAddress.Loopback, DataPort);
             tcp.Start();
             mListeners.Add(tcp.Server);
-            Run(() => { while (!mStopped) { var client = tcp.AcceptTcpClient(); Run(() => ServeData(client)); } });
+            // The data port serves one host at a time, in the order they connect.
+            Run(() => { while (!mStopped) { var client = tcp.AcceptTcpClient(); try { ServeData(client); } catch (Exception) { } } });
 
             var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, RealTimePort));
             mListeners.Add(udp);
