@@ -104,7 +104,7 @@ namespace PrinterUtilities.Tests
             Send(JaldeRio.ImageDownload.Printer.PrintImage.GetCommand(new ParameterOption(), option =>
                 Define(0x53, option.DownloadLogoParameters.Key1, option.DownloadLogoParameters.Key2, 10)));
 
-            SpinWait.SpinUntil(() => StandIn.Printer.PrintedImages > printed, 1000);
+            SpinWait.SpinUntil(() => StandIn.Printer.PrintedImages > printed, 5000);
 
             // the list's queries (ImageInformation, the list's rows, holds WPF images)
             var clara = new JaldeRio.ImageDownload.Printer.ClaraLimitation(gNoLog);

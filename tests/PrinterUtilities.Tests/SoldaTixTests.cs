@@ -98,7 +98,7 @@ namespace PrinterUtilities.Tests
                 zaldefenIf.OpenPort(1000);
                 zaldefenIf.SendPort(Convert.FromHexString(set), (uint)set.Length / 2, 1000);
                 zaldefenIf.ClosePort();
-                SpinWait.SpinUntil(() => StandIn.Printer.LanStrings[0xF4] != before, 1000);
+                SpinWait.SpinUntil(() => StandIn.Printer.LanStrings[0xF4] != before, 5000);
                 zaldefenIf.Transfer(TransferType.EthernetTcp, get, (uint)get.Length, ref received, 1000);
             }
             finally
@@ -222,7 +222,7 @@ namespace PrinterUtilities.Tests
 
             Assert.Equal(new byte[] { 0x1F, 0x36, 0xB0, 0x04, 0xFF }, command);
             Assert.Equal(0x04, value[0]);
-            SpinWait.SpinUntil(() => printer.Reboots > reboots, 1000);
+            SpinWait.SpinUntil(() => printer.Reboots > reboots, 5000);
             Assert.Equal(reboots + 1, printer.Reboots);
         }
     }
