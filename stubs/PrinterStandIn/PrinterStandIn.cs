@@ -72,7 +72,6 @@ namespace PrinterStandIn
         public readonly List<byte> Received = new List<byte>();
 
         private readonly List<IDisposable> mListeners = new List<IDisposable>();
-        private readonly object mCommandLock = new object();
         private bool mStopped;
 
         public void Start()
@@ -130,10 +129,7 @@ namespace PrinterStandIn
                     pending.AddRange(buffer.Take(read));
                     while (pending.Count > 0)
                     {
-                        int used;
-                        byte[] reply;
-                        // The printer takes one command at a time, whatever connection it comes on.
-                        lock (mCommandLock) used = Command(pending.ToArray(), out reply);
+                        int used = Command(pending.ToArray(), out byte[] reply);
                         if (used == 0) break;
                         pending.RemoveRange(0, used);
                         if (reply != null) stream.Write(reply, 0, reply.Length);
