@@ -745,16 +745,17 @@ namespace BaseWindowSystem.WindowComponents
             LockCommunicationMode(true);
             if (PrtInfo.InitAsXXXX(ZALDEFENInterface) == 0 && ZALDEFENInterface.OpenPort(1000) == 0)
             {
+                IsSent = true;
                 for (int index = 0; index < (Buf.Length + 1023) / 1024; index++)
                 {
                     uint Offset = (uint)(index * 1024);
                     uint Length = (uint)Math.Min(1024, Buf.Length - index * 1024);
                     if (Length != ZALDEFENInterface.SendPort(Buf, Offset, Length, 10000))
                     {
+                        IsSent = false;
                         break;
                     }
                 }
-                IsSent = true;
             }
             // Fini and the unlock run whether or not the port opened, so the lock is always
             // released.
