@@ -111,8 +111,8 @@ namespace BaseWindowSystem.WindowComponents
 				foreach(string settingKey in AllSettings.SettingOrder[sectionKey]) {
 					Dictionary<string, string> settingDict = AllSettings.SettingDict[settingKey];
 					// Navigation needs the section to be on, or switching to be off altogether,
-					// and the setting to lack "readonly" or have it equal to "true".
-					bool settingIsNextWindow = (sectionIsEnable || (IsSectionSwitchEnable == false)) && ((settingDict.ContainsKey("readonly") == false) || settingDict["readonly"].Equals("true"));
+					// and the setting to lack "readonly" or have it not equal to "true".
+					bool settingIsNextWindow = (sectionIsEnable || (IsSectionSwitchEnable == false)) && ((settingDict.ContainsKey("readonly") == false) || !settingDict["readonly"].Equals("true"));
 					// "new" and "current" must both be present; a row counts as changed whenever
 					// the two strings differ.
 					bool settingIsChanged = !settingDict["new"].Equals(settingDict["current"]);
@@ -145,10 +145,9 @@ namespace BaseWindowSystem.WindowComponents
 				List<string> subListArray = new List<string>(Setting["subList"].Split('\n'));
 				itemShowText = "";
 				foreach(string subListKey in subListArray) {
-					// Type 1 is a hex bit mask: an entry is listed when all bits of the new value
-					// are set in it, e.g. entry 3 with new 1 matches since 3 & 1 == 1. A new value
-					// of 0 matches every entry.
-					if((long.Parse(subListKey, System.Globalization.NumberStyles.HexNumber) & long.Parse(Setting["new"], System.Globalization.NumberStyles.HexNumber)) == long.Parse(Setting["new"], System.Globalization.NumberStyles.HexNumber)) {
+					// Type 1 is a hex bit mask: an entry is listed when all bits of the entry
+					// are set in the new value, e.g. entry 1 with new 3 matches since 1 & 3 == 1.
+					if((long.Parse(subListKey, System.Globalization.NumberStyles.HexNumber) & long.Parse(Setting["new"], System.Globalization.NumberStyles.HexNumber)) == long.Parse(subListKey, System.Globalization.NumberStyles.HexNumber)) {
 						itemShowText += ZALDEFENCommon.Msg(this.AllSettings.GetSubListKey(subListKey, Setting["subList"]), TranslateDictionary) + ", ";
 					}
 				}
