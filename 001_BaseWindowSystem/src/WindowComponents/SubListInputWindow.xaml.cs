@@ -214,9 +214,8 @@ namespace BaseWindowSystem.WindowComponents
                     else if (Setting["type"].Equals("3"))
                     {
                         // Type 3 is multiple choice, stored as newline-joined values. An empty
-                        // NewValue splits to one empty entry, and that empty entry is kept in the
-                        // list.
-                        List<string> nv = new List<string>(sectionGroup.NewValue.Split('\n'));
+                        // NewValue gives an empty list.
+                        List<string> nv = (sectionGroup.NewValue.Length > 0) ? new List<string>(sectionGroup.NewValue.Split('\n')) : new List<string>();
                         if (nv.Contains(Value))
                         {
                             nv.Remove(Value);
