@@ -777,7 +777,11 @@ namespace ValviRia
                 mLog.Trace((uint)FuncNo.GetEthernetDeviceList, Sign.Other, ("Returned: " + point.Address.ToString()));
                 // GetEthernetDevice blocks for up to about 300 ms per device and adds to the
                 // shared list from this callback thread.
-                mEthernetDeviceList.Add(GetEthernetDevice(point.Address.ToString()));
+                EthernetDeviceInformation lDevice = GetEthernetDevice(point.Address.ToString());
+                lock (mEthernetDeviceList)
+                {
+                    mEthernetDeviceList.Add(lDevice);
+                }
             }
             catch (Exception)
             {
