@@ -871,7 +871,11 @@ namespace SoldaTix.EcoSetting
         {
             // A failed read counts as "not the same"; a successful read replaces the current
             // values before the comparison.
-            if (!GetPrinterData())
+            bool latch = mCommonFunction.ImportXmlLatch;
+            mCommonFunction.ImportXmlLatch = false;
+            bool isRead = GetPrinterData();
+            mCommonFunction.ImportXmlLatch = latch;
+            if (!isRead)
             {
                 return false;
             }
@@ -1011,15 +1015,17 @@ namespace SoldaTix.EcoSetting
                     List<PrinterInformation> printerList = this.mBaseWindow.GetSelectedPrinterList();
 
                     // On TCP the first 5 seconds allow the printer to take the command, and the
-                    // loop then waits until the printer stops answering ping, taken as the point
-                    // where it restarts.
+                    // loop then waits, at most one second per progress step, until the printer
+                    // stops answering ping, taken as the point where it restarts.
                     if (printerList[0].Interface == PrinterInterface.Ethernet)
                     {
                         System.Threading.Thread.Sleep(5000);
 
-                        while (CommonFunction.PingHost(printerList[0].EthernetInterface.EthernetInformation.IPAddress))
+                        int restartWait = 0;
+                        while (restartWait < 20 + GetTotalModifiedItem() && CommonFunction.PingHost(printerList[0].EthernetInterface.EthernetInformation.IPAddress))
                         {
                             System.Threading.Thread.Sleep(1000);
+                            restartWait++;
                         }
                     }
 
