@@ -73,14 +73,16 @@ namespace SoldaTix.PrinterConfiguration
                     return "TRST-AXX";
                 }
 
-                // the model type is not checked because of known issue that printer replies correct model type but it is not set properly
-                if (Printer.RS232CInterface.Protocol == PrinterProtocol.PRT_POS_X)
+                // apart from PONY, the model type is not checked because of known issue that printer replies correct model type but it is not set properly
+                if (Printer.RS232CInterface.Protocol == PrinterProtocol.PRT_POS_X
+                    && Printer.RS232CInterface.Model != PrinterModelType.PRT_TYPE_PONY)
                 {
                     return "TRST-P1X";
                 }
 
-                // the model type is not checked because of known issue that printer replies correct model type but it is not set properly
-                if (Printer.RS232CInterface.Protocol == PrinterProtocol.PRT_POS_X)
+                // apart from PONY, the model type is not checked because of known issue that printer replies correct model type but it is not set properly
+                if (Printer.RS232CInterface.Protocol == PrinterProtocol.PRT_POS_X
+                    && Printer.RS232CInterface.Model != PrinterModelType.PRT_TYPE_PONY)
                 {
                     return "TRST-P2X";
                 }
@@ -91,7 +93,7 @@ namespace SoldaTix.PrinterConfiguration
                     return "LOP-3X";
                 }
 
-                // Unreachable as well, for the same PRT_POS_X reason.
+                // PONY on PRT_POS_X is excluded from the TRST-P1X and TRST-P2X checks above.
                 if (Printer.RS232CInterface.Protocol == PrinterProtocol.PRT_POS_X
                     && Printer.RS232CInterface.Model == PrinterModelType.PRT_TYPE_PONY)
                 {
@@ -106,14 +108,16 @@ namespace SoldaTix.PrinterConfiguration
                     return "TRST-AXX";
                 }
 
-                // the model type is not checked because of known issue that printer replies correct model type but it is not set properly
-                if (Printer.EthernetInterface.Protocol == PrinterProtocol.PRT_POS_X)
+                // apart from PONY, the model type is not checked because of known issue that printer replies correct model type but it is not set properly
+                if (Printer.EthernetInterface.Protocol == PrinterProtocol.PRT_POS_X
+                    && Printer.EthernetInterface.Model != PrinterModelType.PRT_TYPE_PONY)
                 {
                     return "TRST-P1X";
                 }
 
-                // the model type is not checked because of known issue that printer replies correct model type but it is not set properly
-                if (Printer.EthernetInterface.Protocol == PrinterProtocol.PRT_POS_X)
+                // apart from PONY, the model type is not checked because of known issue that printer replies correct model type but it is not set properly
+                if (Printer.EthernetInterface.Protocol == PrinterProtocol.PRT_POS_X
+                    && Printer.EthernetInterface.Model != PrinterModelType.PRT_TYPE_PONY)
                 {
                     return "TRST-P2X";
                 }
@@ -124,7 +128,7 @@ namespace SoldaTix.PrinterConfiguration
                     return "LOP-3X";
                 }
 
-                // Unreachable: PRT_POS_X already returned "TRST-P1X" above.
+                // PONY on PRT_POS_X is excluded from the TRST-P1X and TRST-P2X checks above.
                 if (Printer.EthernetInterface.Protocol == PrinterProtocol.PRT_POS_X
                     && Printer.EthernetInterface.Model == PrinterModelType.PRT_TYPE_PONY)
                 {
