@@ -8,7 +8,7 @@ namespace SoldaTix.PrinterConfiguration
     /// <summary>
     /// Class containing the main attributes of the printer configuration tab
     /// </summary>
-    public class PrinterConfigurationInformation
+    public partial class PrinterConfigurationInformation
     {
         /// <summary>
         /// Tab categories; NONE is a value of its own and has no entry in the category-allowed
