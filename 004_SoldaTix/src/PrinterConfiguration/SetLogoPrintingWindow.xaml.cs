@@ -263,12 +263,23 @@ namespace SoldaTix.PrinterConfiguration
                 return false;
             }
 
-            // Only emptiness is tested here; the range is enforced as the user types.
+            // Emptiness and the 0 to 255 range are both tested here, since pasted text skips the key-up check.
+            byte removedLines;
             if ((TxtRemovedLines.Text == "") && TxtRemovedLines.IsEnabled)
             {
                 SetErrorMessage("Please fill the empty field");
                 System.Windows.MessageBox.Show(GetErrorMessage(), "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
 
+                TxtRemovedLines.Focus();
+
+                return false;
+            }
+            else if (TxtRemovedLines.IsEnabled && !Byte.TryParse(TxtRemovedLines.Text, out removedLines))
+            {
+                SetErrorMessage("The Removed Lines Value is 0 - 255");
+                System.Windows.MessageBox.Show(GetErrorMessage(), "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+
+                TxtRemovedLines.Text = "";
                 TxtRemovedLines.Focus();
 
                 return false;
