@@ -99,8 +99,8 @@ namespace SoldaTix.SerialSetup
             SetProgressBarVisibility(false);
             // The embedded XML that is loaded next depends on the model picked here or from the
             // selected printer.
-            ComboboxPrinter.SelectedItem = MainMenuUserControl.gPrinterModel;
             LoadComboBoxPrinterModel();
+            ComboboxPrinter.SelectedItem = MainMenuUserControl.gPrinterModel;
             ReadXmlFile(GetEmbeddedXmlPath(GetAndStorePrinterModel()), gCategory);
             // Index 3 of gSubAppModified belongs to this screen; settings imported for all screens
             // are applied only on the first visit, before the flag is set in the else branch.
@@ -655,17 +655,27 @@ namespace SoldaTix.SerialSetup
         }
 
         /// <summary>
-        /// Re-reads the printer and compares the composed command with what was sent, ignoring
-        /// case; a transfer error counts as a mismatch.
+        /// Re-reads the printer and compares the command built from the values read with what was
+        /// sent, ignoring case; a failed read or a transfer error counts as a mismatch.
         /// </summary>
         private bool IsSettingSame(string ModifiedSetting)
         {
-            GetParameter();
+            List<PrinterInformation> readPrinterList = mBaseWindow.GetSelectedPrinterList();
+            if (readPrinterList.Count != 1 || !GetPrinterData(readPrinterList[0], mBaseWindow.ZALDEFENInterface))
+            {
+                return false;
+            }
             if (mTransferError)
             {
                 return false;
             }
-            string Settings = ComposeSettingCommand();
+            string Settings = mBaseSetCommand;
+            foreach (var Setting in mSerialInformation.Setting[gCategory])
+            {
+                string[] readSplit = Setting.Split(';');
+                Settings = Settings + readSplit[1] + readSplit[2];
+            }
+            Settings = Settings + "FF" + "1DFF";
             return string.Compare(ModifiedSetting, Settings, true) == 0 ? true : false;
         }
         /// <summary>
@@ -984,6 +994,7 @@ namespace SoldaTix.SerialSetup
                         else
                         {
                             MessageBox.Show("Settings Configured Unsuccessfully", "Information", MessageBoxButton.OK, MessageBoxImage.Error);
+                            UpdateParameterList(false);
                         }
                     }
                     else
