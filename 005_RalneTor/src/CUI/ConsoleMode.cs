@@ -84,7 +84,9 @@ namespace RalneTor.CUI
             mIsSilentMode = Parameters.IsSilentMode;
             // The job file is read only after the arguments have passed. It supplies the
             // application name and printer model used to pick the tool.
-            if (!ValidateXMLFile(ref Parameters, ref strText))
+            bool IsInfoOnly = String.IsNullOrEmpty(Parameters.XMLPath) && (Parameters.IsShowHelp || Parameters.IsShowErrorCodes)
+                && !(Parameters.IsUSBUpdateSpecified || Parameters.IsSerialUpdateSpecified || Parameters.IsEthernetUpdateSpecified || Parameters.IsLogOutput || Parameters.IsSilentMode);
+            if (!IsInfoOnly && !ValidateXMLFile(ref Parameters, ref strText))
             {
                 mIsLogEnable = Parameters.IsLogOutput;
                 mIsSilentMode = Parameters.IsSilentMode;
@@ -227,7 +229,7 @@ namespace RalneTor.CUI
                 // the working directory below. The path is expected to start with a separator.
                 startInfo.FileName = "." + AppPath;
                 startInfo.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
-                startInfo.Arguments = WorkingDirectorypath + Path.GetFileName(Parameter.XMLPath);
+                startInfo.Arguments = "\"" + WorkingDirectorypath + Path.GetFileName(Parameter.XMLPath) + "\"";
 
                 System.Console.ForegroundColor = System.ConsoleColor.Red;
                 // Ctrl+C and the console Close button are disabled while the tool runs, so the
@@ -842,7 +844,11 @@ namespace RalneTor.CUI
 
         private static void DisableIntervention()
         {
-            System.Console.TreatControlCAsInput = true;
+            try
+            {
+                System.Console.TreatControlCAsInput = true;
+            }
+            catch (IOException) { }
 
             DeleteMenu(GetSystemMenu(GetConsoleWindow(), false), SC_CLOSE, MF_BYCOMMAND);
         }
@@ -853,14 +859,19 @@ namespace RalneTor.CUI
             // the Close item. The DeleteMenu call that follows works on the handle that call
             // returns.
             DeleteMenu(GetSystemMenu(GetConsoleWindow(), true), SC_CLOSE, MF_BYCOMMAND);
-            System.Console.TreatControlCAsInput = false;
-
-            // Any keys pressed while Ctrl+C was being treated as input are drained here, so they
-            // do not reach the parent shell after the launcher exits.
-            while (System.Console.KeyAvailable)
+            try
             {
-                System.Console.ReadKey();
+                System.Console.TreatControlCAsInput = false;
+
+                // Any keys pressed while Ctrl+C was being treated as input are drained here, so
+                // they do not reach the parent shell after the launcher exits.
+                while (System.Console.KeyAvailable)
+                {
+                    System.Console.ReadKey();
+                }
             }
+            catch (IOException) { }
+            catch (InvalidOperationException) { }
         }
 
         private void SetAttributesNormal(string Path)
