@@ -232,11 +232,11 @@ namespace CalriTec.HistoricalErrorLog
         // <returns></returns>
         private bool IsAllErrorCategoriesUnchecked()
         {
-            // This counts as "unchecked" when no category is fully checked, so partly checked
-            // categories count as unchecked. An empty category list gives true.
+            // This counts as "unchecked" only when no category is fully or partly checked. An
+            // empty category list gives true.
             foreach (var ErrorCategory in mErrorCategories)
             {
-                if (IsFilterCheckBoxChecked(ErrorCategory.Name) == true){
+                if (IsFilterCheckBoxChecked(ErrorCategory.Name) != false){
                     return false;
                 }
             }
