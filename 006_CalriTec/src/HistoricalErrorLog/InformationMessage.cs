@@ -37,6 +37,7 @@ namespace CalriTec.HistoricalErrorLog
 
                 if (log.ErrorCodeInformation != null)
                 {
+                    para = new Paragraph();
                     para.Inlines.Add(new Bold(new Run("Error Status :\n")));
                     para.Inlines.Add(new Run(log.ErrorCodeInformation));
                     Info.Blocks.Add(para);
