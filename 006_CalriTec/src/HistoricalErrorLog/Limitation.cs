@@ -750,6 +750,10 @@ namespace CalriTec.HistoricalErrorLog
             {                
                 List<ErrorGroup> errorGroups = ListHistoricalLogInformation(xmlPath, PrinterInfo.Type, currentData);
                 ErrorLogInformation.ErrorLog tempLog = ConvertHistoricalLogInformation(PrinterInfo.Type, errorGroups);
+                if (tempLog == null)
+                {
+                    continue;
+                }
                 tempLog.ReceiptLength = GetReceiptLengthTally(PrinterInfo.Type, currentData);
                 // The raw buffer is stored only inside the loop, so it is not updated when the log
                 // holds no records.
@@ -834,6 +838,10 @@ namespace CalriTec.HistoricalErrorLog
             {
                 List<ErrorGroup> errorGroups = ListHistoricalLogInformation(xmlPath, Printertype, currentData);
                 ErrorLogInformation.ErrorLog tempLog = ConvertHistoricalLogInformation(Printertype, errorGroups);
+                if (tempLog == null)
+                {
+                    continue;
+                }
                 tempLog.ReceiptLength = GetReceiptLengthTally(Printertype, currentData);
                 RawHistoricalLogData = rawHistoricalLogData;
                 // Only the import path stamps the printer type on each entry. The live-printer
