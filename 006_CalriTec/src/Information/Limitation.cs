@@ -1148,8 +1148,9 @@ namespace CalriTec.Information
                 return null;
 
             // ConvertMaintenanceInformation builds a new object, so the Printer value set at the
-            // start is replaced. Unlike the import path, Printer is not set again.
+            // start is replaced. As in the import path, Printer is set again.
             resultMaintenanceInformation = ConvertMaintenanceInformation(PrinterInfo.Type, group);
+            resultMaintenanceInformation.Printer = PrinterInfo.Type;
 
             List<byte[]> listOfQR2Data = GetListOfErrorLogData(QR2Data, mData.ErrorLogSize);
 
