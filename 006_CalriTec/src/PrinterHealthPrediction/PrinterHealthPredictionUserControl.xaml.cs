@@ -420,6 +420,11 @@ namespace CalriTec.PrinterHealthPrediction
                     for (int i = 0; i < 4; i++)
                     {
                         var ReadableData = mInformationMessage.CreateHealthCheckInfoMessage(mMaintenanceInformation, mCurrentPrinterType, i);
+                        if (ReadableData == null)
+                        {
+                            if (i == 0) { new System.IO.FileStream(name, System.IO.FileMode.Create).Close(); }
+                            continue;
+                        }
                         TextRange ReadableDataRange = new TextRange(ReadableData.ContentStart, ReadableData.ContentEnd);
                         System.IO.FileStream fileStream;
                         fileStream = (i == 0) ? new System.IO.FileStream(name, System.IO.FileMode.Create) : new System.IO.FileStream(name, System.IO.FileMode.Append);
