@@ -362,7 +362,7 @@ namespace JaldeRio.ImageDownload
 				KeyCodeInformationLabel.Visibility = Visibility.Hidden;
 				OkButton.IsEnabled = true;
 				// Empty text skips the clash check, because Convert.ToInt16 would throw on it.
-				if(c.Text == String.Empty)
+				if(this.Key1ComboBox.Text == String.Empty || this.Key2ComboBox.Text == String.Empty)
 				{
 					return;
 				}
@@ -424,7 +424,7 @@ namespace JaldeRio.ImageDownload
 
 				KeyCodeInformationLabel.Visibility = Visibility.Hidden;
 				OkButton.IsEnabled = true;
-				if (c.Text == String.Empty)
+				if (this.Key1ComboBox.Text == String.Empty || this.Key2ComboBox.Text == String.Empty)
 				{
 					return;
 				}
