@@ -468,9 +468,11 @@ namespace SoldaTix.LanSetup
             int converageCount = 0;
             string printerCurrentSetting;
             var currentSelectedPrinter = mBaseWindow.GetSelectedPrinterList();
+            bool latch = mCommonFunction.ImportXmlLatch;
+            mCommonFunction.ImportXmlLatch = false;
             while (true)
             {
-                if (GetPrinterData() == false) { return false; }
+                if (GetPrinterData() == false) { mCommonFunction.ImportXmlLatch = latch; return false; }
                 printerCurrentSetting = ComposeSettingCommand();
                 if (string.Compare(ModifiedSetting, printerCurrentSetting, true) == 0 ||
                     converageCount > 5 ||
@@ -478,6 +480,7 @@ namespace SoldaTix.LanSetup
                 converageCount++;
                 Thread.Sleep(1000);
             }
+            mCommonFunction.ImportXmlLatch = latch;
             return string.Compare(ModifiedSetting, printerCurrentSetting, true) == 0 ? true : false;
         }
 
