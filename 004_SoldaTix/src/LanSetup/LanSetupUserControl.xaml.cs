@@ -682,9 +682,11 @@ namespace SoldaTix.LanSetup
                     if (currentSelectedPrinter[0].Interface == PrinterInterface.Ethernet)
                     {
                         Thread.Sleep(5000);
-                        while (CommonFunction.PingHost(currentSelectedPrinter[0].EthernetInterface.EthernetInformation.IPAddress) == true)
+                        int restartWait = 0;
+                        while (restartWait < 30 + GetTotalModifiedItem() && CommonFunction.PingHost(currentSelectedPrinter[0].EthernetInterface.EthernetInformation.IPAddress) == true)
                         {
                             Thread.Sleep(1000);
+                            restartWait++;
                         }
                         currentSelectedPrinter[0].EthernetInterface.TCPNumber = Convert.ToInt32(GetStoredParameter("TCP"));
                         currentSelectedPrinter[0].EthernetInterface.UDPNumber = Convert.ToInt32(GetStoredParameter("UDP"));

@@ -1586,15 +1586,17 @@ namespace SoldaTix.PrinterConfiguration
 
                     List<PrinterInformation> tempPrinterList = mBaseWindow.GetSelectedPrinterList();
 
-                    // The appended 1DFF reboots the Ethernet printer, so this waits until ping
-                    // fails (the printer goes down) before counting steps. It is skipped when logo
-                    // changes defer the reboot.
+                    // The appended 1DFF reboots the Ethernet printer, so this waits, at most one
+                    // second per progress step, until ping fails (the printer goes down) before
+                    // counting steps. It is skipped when logo changes defer the reboot.
                     if (tempPrinterList[0].Interface == PrinterInterface.Ethernet && !mLimitation.IsSetTopOrBottomLogoEnableChanged)
                     {
                         Thread.Sleep(5000);
-                        while (CommonFunction.PingHost(tempPrinterList[0].EthernetInterface.EthernetInformation.IPAddress))
+                        int restartWait = 0;
+                        while (restartWait < 20 + totalModifiedItem && CommonFunction.PingHost(tempPrinterList[0].EthernetInterface.EthernetInformation.IPAddress))
                         {
                             Thread.Sleep(1000);
+                            restartWait++;
                         }
                     }
 

@@ -821,14 +821,17 @@ namespace SoldaTix.SerialSetup
                         SerialProgressBar.Value = 0;
                     });
                     List<PrinterInformation> printerList2 = mBaseWindow.GetSelectedPrinterList();
-                    // On Ethernet, after 5 s, waiting continues while the printer still answers
-                    // ping, that is, until it goes away to apply the settings.
+                    // On Ethernet, after 5 s, waiting continues, at most one second per progress
+                    // step, while the printer still answers ping, that is, until it goes away to
+                    // apply the settings.
                     if (printerList2[0].Interface == PrinterInterface.Ethernet)
                     {
                         Thread.Sleep(5000);
-                        while (CommonFunction.PingHost(printerList2[0].EthernetInterface.EthernetInformation.IPAddress))
+                        int restartWait = 0;
+                        while (restartWait < 20 + TotalModified && CommonFunction.PingHost(printerList2[0].EthernetInterface.EthernetInformation.IPAddress))
                         {
                             Thread.Sleep(1000);
+                            restartWait++;
                         }
                     }
                     // A serial tick takes about 770 ms (400 + 370), other non-Ethernet ticks 400
