@@ -319,17 +319,17 @@ namespace ValviRia
         /// コントローラーとデバイス通信用インターフェースを初期化する
         /// </summary>
         /// <param name="IpAddress">IPアドレス</param>
-        /// <param name="UDPNumber">UDPポート番号</param>
         /// <param name="TCPNumber">TCPポート番号</param>
+        /// <param name="UDPNumber">UDPポート番号</param>
         /// <returns></returns>
-        public int InitAsEthernet(string IpAddress, int UDPNumber, int TCPNumber)
+        public int InitAsEthernet(string IpAddress, int TCPNumber, int UDPNumber)
         {
 
-            mLog.Trace((uint)FuncNo.InitAsEthernet, Sign.ExtFuncStart, string.Format("IP={0}, TCP={1}, UDP={2}", IpAddress, UDPNumber, TCPNumber));
+            mLog.Trace((uint)FuncNo.InitAsEthernet, Sign.ExtFuncStart, string.Format("IP={0}, TCP={1}, UDP={2}", IpAddress, TCPNumber, UDPNumber));
 
             mIpAddress = IpAddress;
-            mTCP = UDPNumber;
-            mUDP = TCPNumber;
+            mTCP = TCPNumber;
+            mUDP = UDPNumber;
 
             mLog.Trace((uint)FuncNo.InitAsEthernet, Sign.ExtFuncEnd, string.Format("Ret={0}", ZaldefenIfRet.NoError));
             return (int)ZaldefenIfRet.NoError;
