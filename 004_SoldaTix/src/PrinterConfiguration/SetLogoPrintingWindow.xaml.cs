@@ -263,8 +263,8 @@ namespace SoldaTix.PrinterConfiguration
                 return false;
             }
 
-            // Emptiness and the 0 to 255 range are both tested here, since pasted text skips the key-up check.
-            byte removedLines;
+            // Emptiness and the 0 to 255 range are both tested here, since pasted text skips the
+            // key-up check.
             if ((TxtRemovedLines.Text == "") && TxtRemovedLines.IsEnabled)
             {
                 SetErrorMessage("Please fill the empty field");
@@ -274,7 +274,7 @@ namespace SoldaTix.PrinterConfiguration
 
                 return false;
             }
-            else if (TxtRemovedLines.IsEnabled && !Byte.TryParse(TxtRemovedLines.Text, out removedLines))
+            else if (TxtRemovedLines.IsEnabled && !Byte.TryParse(TxtRemovedLines.Text, out _))
             {
                 SetErrorMessage("The Removed Lines Value is 0 - 255");
                 System.Windows.MessageBox.Show(GetErrorMessage(), "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
