@@ -343,6 +343,18 @@ namespace SoldaTix
             return pingable;
         }
 
+        /// <summary>
+        /// Waits while the host still answers ping, taken as the printer not yet restarting, for
+        /// at most MaxSeconds seconds.
+        /// </summary>
+        public static void WaitWhilePingAnswered(string nameOrAddress, int MaxSeconds)
+        {
+            for (int second = 0; second < MaxSeconds && PingHost(nameOrAddress); second++)
+            {
+                Thread.Sleep(1000);
+            }
+        }
+
         public static Boolean IsNeedTakeCareDhcpModeInRebootCase(BaseWindow BaseWindowParam)
         {
             ZALDEFENInterface ZALDEFENInterfaceParam = BaseWindowParam.ZALDEFENInterface;

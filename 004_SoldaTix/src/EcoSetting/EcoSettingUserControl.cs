@@ -1021,12 +1021,7 @@ namespace SoldaTix.EcoSetting
                     {
                         System.Threading.Thread.Sleep(5000);
 
-                        int restartWait = 0;
-                        while (restartWait < 20 + GetTotalModifiedItem() && CommonFunction.PingHost(printerList[0].EthernetInterface.EthernetInformation.IPAddress))
-                        {
-                            System.Threading.Thread.Sleep(1000);
-                            restartWait++;
-                        }
+                        CommonFunction.WaitWhilePingAnswered(printerList[0].EthernetInterface.EthernetInformation.IPAddress, 20 + GetTotalModifiedItem());
                     }
 
                     // The loop bound is evaluated again on every pass; the values do not change

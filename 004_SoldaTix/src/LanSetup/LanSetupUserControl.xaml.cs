@@ -682,12 +682,7 @@ namespace SoldaTix.LanSetup
                     if (currentSelectedPrinter[0].Interface == PrinterInterface.Ethernet)
                     {
                         Thread.Sleep(5000);
-                        int restartWait = 0;
-                        while (restartWait < 30 + GetTotalModifiedItem() && CommonFunction.PingHost(currentSelectedPrinter[0].EthernetInterface.EthernetInformation.IPAddress) == true)
-                        {
-                            Thread.Sleep(1000);
-                            restartWait++;
-                        }
+                        CommonFunction.WaitWhilePingAnswered(currentSelectedPrinter[0].EthernetInterface.EthernetInformation.IPAddress, 30 + GetTotalModifiedItem());
                         currentSelectedPrinter[0].EthernetInterface.TCPNumber = Convert.ToInt32(GetStoredParameter("TCP"));
                         currentSelectedPrinter[0].EthernetInterface.UDPNumber = Convert.ToInt32(GetStoredParameter("UDP"));
                     }

@@ -1592,12 +1592,7 @@ namespace SoldaTix.PrinterConfiguration
                     if (tempPrinterList[0].Interface == PrinterInterface.Ethernet && !mLimitation.IsSetTopOrBottomLogoEnableChanged)
                     {
                         Thread.Sleep(5000);
-                        int restartWait = 0;
-                        while (restartWait < 20 + totalModifiedItem && CommonFunction.PingHost(tempPrinterList[0].EthernetInterface.EthernetInformation.IPAddress))
-                        {
-                            Thread.Sleep(1000);
-                            restartWait++;
-                        }
+                        CommonFunction.WaitWhilePingAnswered(tempPrinterList[0].EthernetInterface.EthernetInformation.IPAddress, 20 + totalModifiedItem);
                     }
 
                     for (int i = 0; i < 20 + totalModifiedItem; i++)

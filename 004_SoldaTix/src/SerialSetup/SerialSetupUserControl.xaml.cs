@@ -827,12 +827,7 @@ namespace SoldaTix.SerialSetup
                     if (printerList2[0].Interface == PrinterInterface.Ethernet)
                     {
                         Thread.Sleep(5000);
-                        int restartWait = 0;
-                        while (restartWait < 20 + TotalModified && CommonFunction.PingHost(printerList2[0].EthernetInterface.EthernetInformation.IPAddress))
-                        {
-                            Thread.Sleep(1000);
-                            restartWait++;
-                        }
+                        CommonFunction.WaitWhilePingAnswered(printerList2[0].EthernetInterface.EthernetInformation.IPAddress, 20 + TotalModified);
                     }
                     // A serial tick takes about 770 ms (400 + 370), other non-Ethernet ticks 400
                     // ms; an Ethernet tick takes 1100 ms while the printer does not answer ping
