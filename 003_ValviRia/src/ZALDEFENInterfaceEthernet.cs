@@ -710,8 +710,11 @@ namespace ValviRia
             }
 
             // Runs on every path after the type check, including a failed open, so sockets never
-            // outlive the call.
-            ClosePort();
+            // outlive the call; only the caller's own open port, which made the open fail, stays.
+            if (lRet != (int)ZaldefenIfRet.AlreadyOpenPort)
+            {
+                ClosePort();
+            }
 
             string lResult = (Transfer == TransferType.EthernetTcp)
                 ? string.Format("Ret={0}, SentSize={1}, ReceivedSize={2}", lRet, lSentSize, lReceivedSize)

@@ -347,8 +347,12 @@ namespace ValviRia
                 lRet = SendPort(SendData, SendSize, Timeout);
             }
 
-            // Always closes after the send, so each Transfer opens, appends and releases the file.
-            ClosePort();
+            // Closes after the send, so each Transfer opens, appends and releases the file;
+            // only a stream the caller opened, which made the open fail, stays.
+            if (lRet != (int)ZaldefenIfRet.AlreadyOpenPort)
+            {
+                ClosePort();
+            }
 
             mLog.Trace((uint)FuncNo.Transfer, Sign.ExtFuncEnd, string.Format("SentSize={0}, ReceivedSize={1}", lRet, 0));
             // Returns the bytes written, or the negative code from OpenPort or SendPort.

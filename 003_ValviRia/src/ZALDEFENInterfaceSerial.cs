@@ -236,8 +236,8 @@ namespace ValviRia
                     // have already gone out.
                     this.mSerialPort.Write(SendData, (int)(wLoopCnt * wUnitSize), (int)wSize);
                 }
-                // Drops any bytes still queued in the output buffer after the last Write.
-                this.mSerialPort.DiscardOutBuffer();
+                // The bytes still queued in the output buffer after the last Write go out first.
+                this.WaitUntilSent(Timeout);
 
                 this.mLog.Trace(918, Sign.ExtFuncEnd, string.Format("Ret={0}", SendSize));
                 // A SendSize above int.MaxValue would be cast to a negative value here and read as
@@ -248,6 +248,23 @@ namespace ValviRia
             {
                 this.mLog.CrtErr(918, Sign.SignCrtError, string.Format("SendPort Error: {0}", e.Message));
                 return (int)ZaldefenIfRet.InternalError;
+            }
+        }
+
+        /// <summary>
+        /// Waits until the bytes still queued in the output buffer have gone out. Past the timeout
+        /// it throws, as a Write does, so the send is reported as failed.
+        /// </summary>
+        private void WaitUntilSent(uint Timeout)
+        {
+            System.Diagnostics.Stopwatch wWatch = System.Diagnostics.Stopwatch.StartNew();
+            while (0 < this.mSerialPort.BytesToWrite)
+            {
+                if (Timeout < wWatch.ElapsedMilliseconds)
+                {
+                    throw new TimeoutException("The output buffer was not sent in time");
+                }
+                System.Threading.Thread.Sleep(1);
             }
         }
 
@@ -282,7 +299,7 @@ namespace ValviRia
                     this.mLog.Info(918, Sign.Other, string.Format("<{0:D4}>: Sending {1} / {2}", wLoopCnt, (wLoopCnt * wUnitSize) + wSize, SendSize));
                     this.mSerialPort.Write(SendData, (int)(SendIndex + (wLoopCnt * wUnitSize)), (int)wSize);
                 }
-                this.mSerialPort.DiscardOutBuffer();
+                this.WaitUntilSent(Timeout);
 
                 this.mLog.Trace(918, Sign.ExtFuncEnd, string.Format("Ret={0}", SendSize));
                 return (int)SendSize;
@@ -365,9 +382,9 @@ namespace ValviRia
         #region ZALDEFEN Interface Level
 
         /// <summary>
-        /// Opens, sends, receives once and then always closes, even if opening failed. Only
-        /// SerialAll is accepted. If the open or send fails, the return is 0 instead of the error
-        /// code.
+        /// Opens, sends, receives once and then closes, even if opening failed, but leaves a port
+        /// the caller opened. Only SerialAll is accepted. If the open or send fails, its error code
+        /// is returned.
         /// </summary>
         public int Transfer(TransferType Transfer, byte[] SendData, uint SendSize, ref byte[] ReceiveData, uint Timeout)
         {
@@ -383,9 +400,10 @@ namespace ValviRia
             int wSentSize = 0;
             int wReceivedSize = 0;
 
-            // An already open port makes OpenPort fail, so the exchange is skipped but the port is
-            // still closed below.
-            if (this.OpenPort(Timeout) == (int)ZaldefenIfRet.NoError)
+            // An already open port makes OpenPort fail, so the exchange is skipped and that port,
+            // the caller's, is left open.
+            int wOpenRet = this.OpenPort(Timeout);
+            if (wOpenRet == (int)ZaldefenIfRet.NoError)
             {
                 wSentSize = this.SendPort(SendData, SendSize, Timeout);
                 if (0 <= wSentSize)
@@ -393,10 +411,13 @@ namespace ValviRia
                     wReceivedSize = this.ReceivePort(ref ReceiveData, Timeout);
                 }
             }
-            this.ClosePort();
+            if (wOpenRet != (int)ZaldefenIfRet.AlreadyOpenPort)
+            {
+                this.ClosePort();
+            }
 
             this.mLog.Trace(915, Sign.ExtFuncEnd, string.Format("SentSize={0}, ReceivedSize={1}", wSentSize, wReceivedSize));
-            return wReceivedSize;
+            return (wOpenRet != (int)ZaldefenIfRet.NoError) ? wOpenRet : ((wSentSize < 0) ? wSentSize : wReceivedSize);
         }
         #endregion
 

@@ -124,6 +124,9 @@ namespace ValviRia
         [DllImport("kernel32.dll", SetLastError = true)]
         static extern IntPtr CreateEvent(IntPtr lpEventAttributes, bool bManualReset, bool bInitialState, string lpName);
 
+        [DllImport("Kernel32", SetLastError = true)]
+        private static extern bool CancelIo(IntPtr hFile);
+
         private const uint GENERIC_READ = 0x80000000;
         private const uint GENERIC_WRITE = 0x40000000;
         private const uint FILE_FLAG_OVERLAPPED = 0x40000000;
@@ -389,6 +392,8 @@ namespace ValviRia
             if (mUsbPort.ToInt64() == INVALID_HANDLE_VALUE)
             {
                 mLog.CrtErr((uint)FuncNo.Open, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, CreateFile Error", Marshal.GetLastWin32Error()));
+                // Back to the zero handle that means closed.
+                mUsbPort = IntPtr.Zero;
                 return (int)ZaldefenIfRet.InternalError;
             }
 
@@ -466,39 +471,52 @@ namespace ValviRia
                 //非同期IO用の設定をおこなう
                 NativeOverlapped wOverlapped = new NativeOverlapped();
 
+                // Pinned until the I/O has ended, so that no garbage collection moves the array.
+                GCHandle wPinned = GCHandle.Alloc(SendData, GCHandleType.Pinned);
                 // The event is manual-reset and starts unsignaled, so WaitForSingleObject returns
                 // only once the overlapped write completes or the timeout expires.
                 wOverlapped.EventHandle = CreateEvent(IntPtr.Zero, true, false, null);
-                WriteFile(mUsbPort, SendData, SendSize, ref wBytesTransffered, ref wOverlapped);
-                // The last error is read immediately after WriteFile, before any other P/Invoke
-                // can overwrite it. ERROR_IO_PENDING means the write is still in flight, and
-                // ERROR_SUCCESS is accepted as well. Any other code is a failure.
-                int ResultCode = Marshal.GetLastWin32Error();
-                if (ResultCode != ERROR_IO_PENDING && ResultCode != ERROR_SUCCESS)
+                try
                 {
-                    mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, WriteFile Error", ResultCode));
-                    return (int)ZaldefenIfRet.InternalError;
-                }
-                // Timeout is in milliseconds. 0xFFFFFFFF (INFINITE) waits with no limit.
-                UInt32 r = WaitForSingleObject(wOverlapped.EventHandle, Timeout);
+                    WriteFile(mUsbPort, SendData, SendSize, ref wBytesTransffered, ref wOverlapped);
+                    // The last error is read immediately after WriteFile, before any other P/Invoke
+                    // can overwrite it. ERROR_IO_PENDING means the write is still in flight, and
+                    // ERROR_SUCCESS is accepted as well. Any other code is a failure.
+                    int ResultCode = Marshal.GetLastWin32Error();
+                    if (ResultCode != ERROR_IO_PENDING && ResultCode != ERROR_SUCCESS)
+                    {
+                        mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, WriteFile Error", ResultCode));
+                        return (int)ZaldefenIfRet.InternalError;
+                    }
+                    // Timeout is in milliseconds. 0xFFFFFFFF (INFINITE) waits with no limit.
+                    UInt32 r = WaitForSingleObject(wOverlapped.EventHandle, Timeout);
 
-                //通信が終わらなく指定した時間が経過した時
-                if (r == WAIT_TIMEOUT)
-                {
-                    mLog.GenErr((uint)FuncNo.Send, Sign.SignGenError, "WriteFile Timeout");
-                    return (int)ZaldefenIfRet.TimeoutError;
+                    //通信が終わらなく指定した時間が経過した時
+                    if (r == WAIT_TIMEOUT)
+                    {
+                        // The I/O is cancelled and waited out before the buffer and wOverlapped go.
+                        CancelIo(mUsbPort);
+                        GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, true);
+                        mLog.GenErr((uint)FuncNo.Send, Sign.SignGenError, "WriteFile Timeout");
+                        return (int)ZaldefenIfRet.TimeoutError;
+                    }
+                    // bWait is false because the wait above has already returned. The call only
+                    // fetches the completion status and the transferred byte count.
+                    if (GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, false) == false)
+                    {
+                        ResultCode = Marshal.GetLastWin32Error();
+                        mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
+                        return (int)ZaldefenIfRet.InternalError;
+                    }
+                    mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncEnd, String.Format("Ret={0}", wBytesTransffered));
+                    // Returns the number of bytes actually written, which can be less than SendSize.
+                    return (int)wBytesTransffered;
                 }
-                // bWait is false because the wait above has already returned. The call only
-                // fetches the completion status and the transferred byte count.
-                if (GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, false) == false)
+                finally
                 {
-                    ResultCode = Marshal.GetLastWin32Error();
-                    mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
-                    return (int)ZaldefenIfRet.InternalError;
+                    CloseHandle(wOverlapped.EventHandle);
+                    wPinned.Free();
                 }
-                mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncEnd, String.Format("Ret={0}", wBytesTransffered));
-                // Returns the number of bytes actually written, which can be less than SendSize.
-                return (int)wBytesTransffered;
             }
 
             // Reached for every mUsbType except Printer. Only the printer class has a transfer
@@ -556,34 +574,47 @@ namespace ValviRia
                 //非同期IO用の設定をおこなう
                 NativeOverlapped wOverlapped = new NativeOverlapped();
 
+                // Pinned until the I/O has ended, so that no garbage collection moves the array.
+                GCHandle wPinned = GCHandle.Alloc(SendDataOffset, GCHandleType.Pinned);
                 // Manual-reset, initially unsignaled event. The wait below depends on it being
                 // signaled only at completion.
                 wOverlapped.EventHandle = CreateEvent(IntPtr.Zero, true, false, null);
-                // Writes from the copied slice, not from SendData, so the offset has already been
-                // applied.
-                WriteFile(mUsbPort, SendDataOffset, SendSize, ref wBytesTransffered, ref wOverlapped);
-                int ResultCode = Marshal.GetLastWin32Error();
-                if (ResultCode != ERROR_IO_PENDING && ResultCode != ERROR_SUCCESS)
+                try
                 {
-                    mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, WriteFile Error", ResultCode));
-                    return (int)ZaldefenIfRet.InternalError;
-                }
-                UInt32 r = WaitForSingleObject(wOverlapped.EventHandle, Timeout);
+                    // Writes from the copied slice, not from SendData, so the offset has already been
+                    // applied.
+                    WriteFile(mUsbPort, SendDataOffset, SendSize, ref wBytesTransffered, ref wOverlapped);
+                    int ResultCode = Marshal.GetLastWin32Error();
+                    if (ResultCode != ERROR_IO_PENDING && ResultCode != ERROR_SUCCESS)
+                    {
+                        mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, WriteFile Error", ResultCode));
+                        return (int)ZaldefenIfRet.InternalError;
+                    }
+                    UInt32 r = WaitForSingleObject(wOverlapped.EventHandle, Timeout);
 
-                //通信が終わらなく指定した時間が経過した時
-                if (r == WAIT_TIMEOUT)
-                {
-                    mLog.GenErr((uint)FuncNo.Send, Sign.SignGenError, "WriteFile Timeout");
-                    return (int)ZaldefenIfRet.TimeoutError;
+                    //通信が終わらなく指定した時間が経過した時
+                    if (r == WAIT_TIMEOUT)
+                    {
+                        // The I/O is cancelled and waited out before the buffer and wOverlapped go.
+                        CancelIo(mUsbPort);
+                        GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, true);
+                        mLog.GenErr((uint)FuncNo.Send, Sign.SignGenError, "WriteFile Timeout");
+                        return (int)ZaldefenIfRet.TimeoutError;
+                    }
+                    if (GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, false) == false)
+                    {
+                        ResultCode = Marshal.GetLastWin32Error();
+                        mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
+                        return (int)ZaldefenIfRet.InternalError;
+                    }
+                    mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncEnd, String.Format("Ret={0}", wBytesTransffered));
+                    return (int)wBytesTransffered;
                 }
-                if (GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, false) == false)
+                finally
                 {
-                    ResultCode = Marshal.GetLastWin32Error();
-                    mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
-                    return (int)ZaldefenIfRet.InternalError;
+                    CloseHandle(wOverlapped.EventHandle);
+                    wPinned.Free();
                 }
-                mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncEnd, String.Format("Ret={0}", wBytesTransffered));
-                return (int)wBytesTransffered;
             }
 
             mLog.Warning((uint)FuncNo.Send, Sign.Other, "Currently, Printer Class supported");
@@ -624,36 +655,49 @@ namespace ValviRia
                 //非同期IO用の設定をおこなう
                 NativeOverlapped wOverlapped = new NativeOverlapped();
 
+                // Pinned until the I/O has ended, so that no garbage collection moves the array.
+                GCHandle wPinned = GCHandle.Alloc(ReceiveData, GCHandleType.Pinned);
                 // Manual-reset, initially unsignaled event. The read is complete only when it
                 // becomes signaled.
                 wOverlapped.EventHandle = CreateEvent(IntPtr.Zero, true, false, null);
-                // Reads up to the full length of ReceiveData. The count actually received comes
-                // from GetOverlappedResult.
-                ReadFile(mUsbPort, ReceiveData, (UInt32)ReceiveSize, ref wBytesTransffered, ref wOverlapped);
-                int ResultCode = Marshal.GetLastWin32Error();
-                if (ResultCode != ERROR_IO_PENDING && ResultCode != ERROR_SUCCESS)
+                try
                 {
-                    mLog.CrtErr((uint)FuncNo.Receive, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, ReadFile Error", ResultCode));
-                    return (int)ZaldefenIfRet.InternalError;
-                }
-                UInt32 r = WaitForSingleObject(wOverlapped.EventHandle, Timeout);
+                    // Reads up to the full length of ReceiveData. The count actually received comes
+                    // from GetOverlappedResult.
+                    ReadFile(mUsbPort, ReceiveData, (UInt32)ReceiveSize, ref wBytesTransffered, ref wOverlapped);
+                    int ResultCode = Marshal.GetLastWin32Error();
+                    if (ResultCode != ERROR_IO_PENDING && ResultCode != ERROR_SUCCESS)
+                    {
+                        mLog.CrtErr((uint)FuncNo.Receive, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, ReadFile Error", ResultCode));
+                        return (int)ZaldefenIfRet.InternalError;
+                    }
+                    UInt32 r = WaitForSingleObject(wOverlapped.EventHandle, Timeout);
 
-                //通信が終わらなく指定した時間が経過した時
-                if (r == WAIT_TIMEOUT)
-                {
-                    mLog.GenErr((uint)FuncNo.Receive, Sign.SignGenError, "ReadFile Timeout");
-                    return (int)ZaldefenIfRet.TimeoutError;
+                    //通信が終わらなく指定した時間が経過した時
+                    if (r == WAIT_TIMEOUT)
+                    {
+                        // The I/O is cancelled and waited out before the buffer and wOverlapped go.
+                        CancelIo(mUsbPort);
+                        GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, true);
+                        mLog.GenErr((uint)FuncNo.Receive, Sign.SignGenError, "ReadFile Timeout");
+                        return (int)ZaldefenIfRet.TimeoutError;
+                    }
+                    if (GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, false) == false)
+                    {
+                        ResultCode = Marshal.GetLastWin32Error();
+                        mLog.CrtErr((uint)FuncNo.Receive, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
+                        return (int)ZaldefenIfRet.InternalError;
+                    }
+                    mLog.Trace((uint)FuncNo.Receive, Sign.ExtFuncEnd, String.Format("Ret={0}", wBytesTransffered));
+                    // The return value can be less than the buffer length. Bytes past it are left as
+                    // they were.
+                    return (int)wBytesTransffered;
                 }
-                if (GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, false) == false)
+                finally
                 {
-                    ResultCode = Marshal.GetLastWin32Error();
-                    mLog.CrtErr((uint)FuncNo.Receive, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
-                    return (int)ZaldefenIfRet.InternalError;
+                    CloseHandle(wOverlapped.EventHandle);
+                    wPinned.Free();
                 }
-                mLog.Trace((uint)FuncNo.Receive, Sign.ExtFuncEnd, String.Format("Ret={0}", wBytesTransffered));
-                // The return value can be less than the buffer length. Bytes past it are left as
-                // they were.
-                return (int)wBytesTransffered;
             }
             
             mLog.Warning((uint)FuncNo.Receive, Sign.Other, "Currently, Printer Class supported");
@@ -692,42 +736,55 @@ namespace ValviRia
                 //非同期IO用の設定をおこなう
                 NativeOverlapped wOverlapped = new NativeOverlapped();
 
+                // Pinned until the I/O has ended, so that no garbage collection moves the array.
+                GCHandle wPinned = GCHandle.Alloc(ReturnData, GCHandleType.Pinned);
                 // Manual-reset event used to wait for the overlapped DeviceIoControl.
                 wOverlapped.EventHandle = CreateEvent(IntPtr.Zero, true, false, null);
-                // A non-empty ReturnData selects the vendor GET IOCTL and reads into it. An empty
-                // or null one selects SET, with no output buffer.
-                if (ReturnSize > 0)
+                try
                 {
-                    DeviceIoControl(mUsbPort, IOCTL_USBPRINT_VENDOR_GET_COMMAND, RequestData, (int)RequestSize, ReturnData, (int)ReturnSize, ref wBytesTransffered, ref wOverlapped);
-                }
-                else
-                {
-                    DeviceIoControl(mUsbPort, IOCTL_USBPRINT_VENDOR_SET_COMMAND, RequestData, (int)RequestSize, null, 0, ref wBytesTransffered, ref wOverlapped);
-                }
-                // Read right after DeviceIoControl so the error belongs to that call. Pending and
-                // success are both allowed to continue to the wait.
-                int ResultCode = Marshal.GetLastWin32Error();
-                if (ResultCode != ERROR_IO_PENDING && ResultCode != ERROR_SUCCESS)
-                {
-                    mLog.CrtErr((uint)FuncNo.RealTimeCommand, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, DeviceIoControl Error", ResultCode));
-                    return (int)ZaldefenIfRet.InternalError;
-                }
-                UInt32 r = WaitForSingleObject(wOverlapped.EventHandle, Timeout);
+                    // A non-empty ReturnData selects the vendor GET IOCTL and reads into it. An empty
+                    // or null one selects SET, with no output buffer.
+                    if (ReturnSize > 0)
+                    {
+                        DeviceIoControl(mUsbPort, IOCTL_USBPRINT_VENDOR_GET_COMMAND, RequestData, (int)RequestSize, ReturnData, (int)ReturnSize, ref wBytesTransffered, ref wOverlapped);
+                    }
+                    else
+                    {
+                        DeviceIoControl(mUsbPort, IOCTL_USBPRINT_VENDOR_SET_COMMAND, RequestData, (int)RequestSize, null, 0, ref wBytesTransffered, ref wOverlapped);
+                    }
+                    // Read right after DeviceIoControl so the error belongs to that call. Pending and
+                    // success are both allowed to continue to the wait.
+                    int ResultCode = Marshal.GetLastWin32Error();
+                    if (ResultCode != ERROR_IO_PENDING && ResultCode != ERROR_SUCCESS)
+                    {
+                        mLog.CrtErr((uint)FuncNo.RealTimeCommand, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, DeviceIoControl Error", ResultCode));
+                        return (int)ZaldefenIfRet.InternalError;
+                    }
+                    UInt32 r = WaitForSingleObject(wOverlapped.EventHandle, Timeout);
 
-                //通信が終わらなく指定した時間が経過した時
-                if (r == WAIT_TIMEOUT)
-                {
-                    mLog.GenErr((uint)FuncNo.RealTimeCommand, Sign.SignGenError, "DeviceIoControl Timeout");
-                    return (int)ZaldefenIfRet.TimeoutError;
+                    //通信が終わらなく指定した時間が経過した時
+                    if (r == WAIT_TIMEOUT)
+                    {
+                        // The I/O is cancelled and waited out before the buffer and wOverlapped go.
+                        CancelIo(mUsbPort);
+                        GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, true);
+                        mLog.GenErr((uint)FuncNo.RealTimeCommand, Sign.SignGenError, "DeviceIoControl Timeout");
+                        return (int)ZaldefenIfRet.TimeoutError;
+                    }
+                    if (GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, false) == false)
+                    {
+                        ResultCode = Marshal.GetLastWin32Error();
+                        mLog.CrtErr((uint)FuncNo.RealTimeCommand, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
+                        return (int)ZaldefenIfRet.InternalError;
+                    }
+                    mLog.Trace((uint)FuncNo.RealTimeCommand, Sign.ExtFuncEnd, String.Format("Ret={0}", wBytesTransffered));
+                    return (int)wBytesTransffered;
                 }
-                if (GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, false) == false)
+                finally
                 {
-                    ResultCode = Marshal.GetLastWin32Error();
-                    mLog.CrtErr((uint)FuncNo.RealTimeCommand, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
-                    return (int)ZaldefenIfRet.InternalError;
+                    CloseHandle(wOverlapped.EventHandle);
+                    wPinned.Free();
                 }
-                mLog.Trace((uint)FuncNo.RealTimeCommand, Sign.ExtFuncEnd, String.Format("Ret={0}", wBytesTransffered));
-                return (int)wBytesTransffered;
             }
 
             mLog.Warning((uint)FuncNo.RealTimeCommand, Sign.Other, "Currently, Printer Class supported");
@@ -787,7 +844,11 @@ namespace ValviRia
             //--------------------------------------
             // クローズ
             //--------------------------------------
-            ClosePort();
+            // A port the caller opened, which made OpenPort fail, stays open.
+            if (Ret != (int)ZaldefenIfRet.AlreadyOpenPort)
+            {
+                ClosePort();
+            }
             //--------------------------------------
             // 戻り値を返却する。
             //--------------------------------------

@@ -429,15 +429,16 @@ namespace ValviRia
             }
 
             int iRet = (int)ZaldefenIfRet.NoError;
+            int iOpenRet = (int)ZaldefenIfRet.NoError;
             UInt32 iRecvLen = (UInt32)iReceiveLength;
 
             // One-time types open and close the port around the call, so they fail with
-            // AlreadyOpenPort if a manual open is still active.
+            // AlreadyOpenPort if a manual open is still active, and leave that handle open.
             if ((Transfer == TransferType.WindowsDriverForOneTime) ||
                 (Transfer == TransferType.WindowsDriverForOneTimeCtrl))
             {
                 // Port open
-                iRet = OpenPort(Timeout);
+                iRet = iOpenRet = OpenPort(Timeout);
             }
             else
             {
@@ -450,8 +451,8 @@ namespace ValviRia
 
             if (iRet == (int)ZaldefenIfRet.NoError)
             {
-                // Only the non-Ctrl types use TPPITxRx, so the raw driver result is compared with
-                // NoError; both use 0 for success.
+                // Only the non-Ctrl types use TPPITxRx. A driver error becomes ServiceProblem, as
+                // in SendPort, so that it can't be read as a received byte count.
                 if ((Transfer == TransferType.WindowsDriverForManual) ||
                     (Transfer == TransferType.WindowsDriverForOneTime))
                 {
@@ -463,11 +464,15 @@ namespace ValviRia
                         ReceiveData, 
                         Timeout);
                     mLog.Trace((uint)FuncNo.Transfer, Sign.Other, $"TPPITxRx: {ConvertApiResultToString(iRet)}");
+                    if (iRet != (int)WpdApiReturns.DRV_SUCCESS)
+                    {
+                        iRet = (int)ZaldefenIfRet.ServiceProblem;
+                    }
                 }
             }
 
             // Ctrl types go through RealTimeCommandPort, which returns a byte count on success.
-            // Its count is not written to iRecvLen.
+            // iRecvLen is cleared first, so that count (0 included) is what is returned.
             if (iRet == (int)ZaldefenIfRet.NoError)
             {
                 if ((Transfer == TransferType.WindowsDriverForManualCtrl) ||
@@ -475,14 +480,16 @@ namespace ValviRia
                 {
                     // After this call, iRet can be a positive length, so the return expression
                     // below passes that length through unchanged.
+                    iRecvLen = 0;
                     iRet = RealTimeCommandPort(SendData, SendSize, ref ReceiveData, Timeout);
                 }
             }
 
             // For one-time types the port is closed even when the open or the transfer failed;
-            // ClosePort does nothing if no handle was obtained.
-            if ((Transfer == TransferType.WindowsDriverForOneTime) ||
-                (Transfer == TransferType.WindowsDriverForOneTimeCtrl))
+            // ClosePort does nothing if no handle was obtained. A handle the caller opened stays.
+            if (((Transfer == TransferType.WindowsDriverForOneTime) ||
+                (Transfer == TransferType.WindowsDriverForOneTimeCtrl)) &&
+                (iOpenRet != (int)ZaldefenIfRet.AlreadyOpenPort))
             {
                 // Port close
                 ClosePort();

@@ -25,6 +25,8 @@ namespace PrinterUtilities.Tests
 
             Assert.Equal(0, zaldefenIf.InitAsEthernet(StandIn.Address, printer.DataPort, printer.RealTimePort));
             Assert.Equal(0, zaldefenIf.OpenPort(1000));
+            // a one-time transfer fails on the open port and leaves it open
+            Assert.Equal((int)ZaldefenIfRet.AlreadyOpenPort, zaldefenIf.Transfer(TransferType.EthernetTcp, new byte[] { 0x1D, 0x49, 0x01 }, 3, ref reply, 1000));
             Assert.Equal(3, zaldefenIf.SendPort(new byte[] { 0x1D, 0x49, 0x01 }, 3, 1000));
             Assert.Equal(1, zaldefenIf.ReceivePort(ref reply, 1000));
             zaldefenIf.Fini();
@@ -48,6 +50,19 @@ namespace PrinterUtilities.Tests
         }
 
         [Fact]
+        public void SerialTransferReportsAPortThatDoesNotOpen()
+        {
+            var zaldefenIf = new ZALDEFENInterface();
+            byte[] reply = new byte[1];
+
+            zaldefenIf.InitAsSerial("COM99", BaudRate.B9600, DataBits.Bit8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One, System.IO.Ports.Handshake.None);
+            int result = zaldefenIf.Transfer(TransferType.SerialAll, new byte[] { 0x1D, 0x49, 0x01 }, 3, ref reply, 200);
+            zaldefenIf.Fini();
+
+            Assert.Equal((int)ZaldefenIfRet.InternalError, result);
+        }
+
+        [Fact]
         public void FileInterfaceWritesBinaryAndHexText()
         {
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -62,7 +77,10 @@ namespace PrinterUtilities.Tests
             Assert.Equal(21, zaldefenIf.Transfer(TransferType.FileAll, data, 21, ref none, 100));
             zaldefenIf.Fini();
             zaldefenIf.InitAsFile(Path.Combine(folder, "out.txt"), FileFormat.Text);
-            zaldefenIf.Transfer(TransferType.FileAll, data, 21, ref none, 100);
+            zaldefenIf.OpenPort(100);
+            // a one-time transfer fails on the open file and leaves it open
+            Assert.Equal((int)ZaldefenIfRet.AlreadyOpenPort, zaldefenIf.Transfer(TransferType.FileAll, data, 21, ref none, 100));
+            zaldefenIf.SendPort(data, 21, 100);
             zaldefenIf.Fini();
 
             Assert.Equal(data, File.ReadAllBytes(Path.Combine(folder, "out.bin")));

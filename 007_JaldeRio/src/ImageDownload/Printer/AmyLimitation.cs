@@ -417,7 +417,9 @@ namespace JaldeRio.ImageDownload.Printer
             if (PrinterInfo.Interface == PrinterInterface.USB)
             {
                 byte[] _Received = new byte[25];
-                // The USB reply is limited to 25 bytes.
+                // Transfer opens and closes the port itself, so the port the caller opened is
+                // closed first. The USB reply is limited to 25 bytes.
+                ZaldefenIf.ClosePort();
                 ZaldefenIf.Transfer(TransferType.UsbBulk, Command, (uint)Command.Length, ref _Received, 300);
                 // The USB reply is taken up to and including its first zero byte. If no zero
                 // arrives, FindIndex gives -1 and the result is an empty list.

@@ -474,6 +474,9 @@ namespace JaldeRio.ImageDownload.Printer
             if (PrinterInfo.Interface == PrinterInterface.USB)
             {
                 byte[] ReceiveBuf = new byte[25];
+                // Transfer opens and closes the port itself, so the port the caller opened is
+                // closed first.
+                ZaldefenIf.ClosePort();
                 ZaldefenIf.Transfer(TransferType.UsbBulk, Command, (uint)Command.Length, ref ReceiveBuf, 300);
                 // With no 0x00 in the buffer FindIndex gives -1, so one byte is copied. A zero at
                 // the last index fits exactly.
