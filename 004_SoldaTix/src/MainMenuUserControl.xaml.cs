@@ -1073,16 +1073,14 @@ namespace SoldaTix
                 }
 
                 XElement mainElt = xmlDoc.Element("Application").Element("PrinterConfiguration");
-                // The previous import is cleared before validation, so a file that fails later
-                // still leaves the old imported settings emptied while gIsImportedAllSettings
-                // keeps its old value.
-                gImportedPrinterSettings.Category.Clear();
-                gImportedPrinterSettings.Setting.Clear();
-                gImportedPrinterSettings.Item.Clear();
+                // The file is read into its own settings, model and category list, which replace
+                // the imported ones only once every check below has passed, so a rejected file
+                // leaves an earlier import and the model as they were.
+                PrinterSettings importedSettings = new PrinterSettings();
                 string strCategory = "";
                 string strSetting = "";
                 string strValue = "";
-                gPrinterModel = mainElt.Attribute("model").Value.ToString();
+                string strModel = mainElt.Attribute("model").Value.ToString();
 
                 List<PrinterInformation> printerList = mBaseWindow.GetSelectedPrinterList();
                 // The model is compared with the printer only when exactly one printer is selected
@@ -1092,7 +1090,7 @@ namespace SoldaTix
                 {
                     if (printerList[0].Type == PrinterType.Clara)
                     {
-                        if (string.Compare(gPrinterModel, CommonFunction.PrinterModel1, true) != 0)
+                        if (string.Compare(strModel, CommonFunction.PrinterModel1, true) != 0)
                         {
                             MessageBox.Show("Different printer model between XML and selected printer",
                                 "Information", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -1101,7 +1099,7 @@ namespace SoldaTix
                     }
                     else if (printerList[0].Type == PrinterType.Amy)
                     {
-                        if (string.Compare(gPrinterModel, CommonFunction.PrinterModel2, true) != 0)
+                        if (string.Compare(strModel, CommonFunction.PrinterModel2, true) != 0)
                         {
                             MessageBox.Show("Different printer model between XML and selected printer",
                                 "Information", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -1116,7 +1114,7 @@ namespace SoldaTix
                     }
                 }
 
-                if (!(mCommonFunction.IsPrinterModelAllowed(gPrinterModel)))
+                if (!(mCommonFunction.IsPrinterModelAllowed(strModel)))
                 {
                     MessageBox.Show("Unknown printer model",
                         "Information", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -1124,20 +1122,20 @@ namespace SoldaTix
                 }
 
                 bool isProper = false;
-                gCategoryList = "";
+                string strCategoryList = "";
                 foreach (XElement category in mainElt.Elements("Category"))
                 {
                     isProper = true;
                     strCategory = category.Attribute("name").Value.ToString();
-                    gCategoryList += strCategory + ";";
-                    gImportedPrinterSettings.Category.Add(strCategory);
-                    gImportedPrinterSettings.Setting.Add(strCategory, new List<String>());
+                    strCategoryList += strCategory + ";";
+                    importedSettings.Category.Add(strCategory);
+                    importedSettings.Setting.Add(strCategory, new List<String>());
                     foreach (XElement setting in category.Elements("Setting"))
                     {
                         strSetting = setting.Attribute("name").Value.ToString();
                         strValue = setting.Attribute("value").Value.ToString();
 
-                        gImportedPrinterSettings.Setting[strCategory].Add(strSetting + ";" + strValue);
+                        importedSettings.Setting[strCategory].Add(strSetting + ";" + strValue);
                     }
                 }
 
@@ -1149,17 +1147,21 @@ namespace SoldaTix
 
                 // All five categories must be present and each name must be one of them, compared
                 // without case, e.g. "Software;Hardware;Eco;Ethernet;RS232C;" passes.
-                if (!CategoryNameChecking(gCategoryList))
+                if (!CategoryNameChecking(strCategoryList))
                 {
                     MessageBox.Show("XML file incorrect format", "Information", MessageBoxButton.OK, MessageBoxImage.Error);
                     return false;
                 }
 
-                if (!XmlAllCategoriesChecking(gCategoryList.ToLower()))
+                if (!XmlAllCategoriesChecking(strCategoryList.ToLower()))
                 {
                     MessageBox.Show("XML file incorrect format", "Information", MessageBoxButton.OK, MessageBoxImage.Error);
                     return false;
                 }
+
+                gImportedPrinterSettings = importedSettings;
+                gPrinterModel = strModel;
+                gCategoryList = strCategoryList;
 
                 MessageBox.Show("Settings Imported Successfully", "Information", MessageBoxButton.OK, MessageBoxImage.Information);
 

@@ -66,6 +66,11 @@ namespace PrinterUtilities.Tests
             Assert.Equal("9100", limitation.ConvertReceivedData(System.Text.Encoding.ASCII.GetBytes("_09100_")));
             Assert.True(limitation.IsCurrentValueDecimalFormat("88"));
             Assert.Equal("", limitation.GetHeaderCommand("1234"));
+            // an address whose blocks need no padding, and one whose last block does
+            string Hex(string text) => string.Concat(text.Select(c => Convert.ToByte(c).ToString("X")));
+            Assert.Equal(Hex("192.168.100.200"), limitation.AutoZeroPadding("F7F4", Hex("192.168.100.200")));
+            Assert.Equal(Hex("192.168.100.010"), limitation.AutoZeroPadding("F7F4", Hex("192.168.100.10")));
+            Assert.Equal(0x60, new SoldaTix.LanSetup.Printer.VegasLimitation().GetCmd(LanSettingParam.REQUEST_DHCP_IP_ADDRESS, false));
         }
 
         [Fact]

@@ -902,6 +902,9 @@ namespace SoldaTix.LanSetup
                                         foreach (string Setting in mLanSetupInfo.Setting[Category])
                                         {
                                             mSplitTemp = Setting.Split(';');
+                                            // A setting with a four-character address isn't read
+                                            // back with this one-byte query: it keeps its value.
+                                            if (mSplitTemp[1].Length != 2) { DummyArr[Total] = Setting; Total++; continue; }
                                             string CheckCommand = mBaseGetCommand + mSplitTemp[1];
                                             byte Func = byte.Parse(CheckCommand.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
                                             byte A1 = byte.Parse(CheckCommand.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);

@@ -152,10 +152,10 @@ namespace SoldaTix.LanSetup
                     // its four blocks.
                     IpAddr = Data.Replace("2E", ".");
 
-                    // Only strings shorter than 24 characters are rebuilt with every block padded
-                    // to three bytes. For example, "31302E302E302E31" becomes
-                    // "3031302E3030302E3030302E303031".
-                    if (IpAddr.Length < 24) {
+                    // Strings of up to 27 characters (four blocks of at most three bytes and three
+                    // dots) are rebuilt with every block padded to three bytes. For example,
+                    // "31302E302E302E31" becomes "3031302E3030302E3030302E303031".
+                    if (IpAddr.Length <= 27) {
                         string[] SplitIp = IpAddr.Split('.');
                         IpAddr = "";
                         foreach (string Block in SplitIp) {

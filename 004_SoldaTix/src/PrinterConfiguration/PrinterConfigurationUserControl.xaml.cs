@@ -1266,11 +1266,13 @@ namespace SoldaTix.PrinterConfiguration
         }
 
         /// <summary>
-        /// Software is the default page, so NONE shows only the Software category.
+        /// Software is the default page, so NONE shows only the Software category, as SOFTWARE
+        /// does.
         /// </summary>
         private bool IsPageContentAllowed(String category)
         {
-            if (mPrinterConfigInfo.CurrentCategorypage == PrinterConfigurationInformation.Categorypage.NONE)
+            if ((mPrinterConfigInfo.CurrentCategorypage == PrinterConfigurationInformation.Categorypage.NONE)
+                || (mPrinterConfigInfo.CurrentCategorypage == PrinterConfigurationInformation.Categorypage.SOFTWARE))
             {
                 if (category.CompareTo("Software") != 0)
                 {
@@ -2121,7 +2123,8 @@ namespace SoldaTix.PrinterConfiguration
 
         private string GetCategoryPage()
         {
-            if (mPrinterConfigInfo.CurrentCategorypage == PrinterConfigurationInformation.Categorypage.NONE)
+            if ((mPrinterConfigInfo.CurrentCategorypage == PrinterConfigurationInformation.Categorypage.NONE)
+                || (mPrinterConfigInfo.CurrentCategorypage == PrinterConfigurationInformation.Categorypage.SOFTWARE))
             {
                 return "Software";
             }
@@ -3032,7 +3035,6 @@ namespace SoldaTix.PrinterConfiguration
                             mBottomLogoKeyCode1 = "";
                             mBottomLogoKeyCode2 = "";
                             mBottomLogoJustification = "";
-                            mTopLogoRemovedLine = "";
                             mSplitTemp[4] = "00";
                         }
                     }

@@ -101,11 +101,13 @@ namespace SoldaTix.LanSetup.Printer
                     else
                         //0xF4
                         return 244;
-                // This model returns 0x63 for the DHCP address whatever IsGetCmdType is; the other
-                // models return 0x60 when writing.
                 case LanSetupInformation.LanSettingParam.REQUEST_DHCP_IP_ADDRESS:
+                    if (IsGetCmdType)
                         //0x63
                         return 99;
+                    else
+                        //0x60
+                        return 96;
                 case LanSetupInformation.LanSettingParam.SUBNET_MASK:
                         if (IsGetCmdType)
                             //0xFB
