@@ -567,58 +567,9 @@ namespace ValviRia
                 return (int)ZaldefenIfRet.InternalError;
             }
 
-            if( mUsbType == UsbType.Printer )
-            {
-                UInt32 wBytesTransffered = 0;
-
-                //非同期IO用の設定をおこなう
-                NativeOverlapped wOverlapped = new NativeOverlapped();
-
-                // Pinned until the I/O has ended, so that no garbage collection moves the array.
-                GCHandle wPinned = GCHandle.Alloc(SendDataOffset, GCHandleType.Pinned);
-                // Manual-reset, initially unsignaled event. The wait below depends on it being
-                // signaled only at completion.
-                wOverlapped.EventHandle = CreateEvent(IntPtr.Zero, true, false, null);
-                try
-                {
-                    // Writes from the copied slice, not from SendData, so the offset has already been
-                    // applied.
-                    WriteFile(mUsbPort, SendDataOffset, SendSize, ref wBytesTransffered, ref wOverlapped);
-                    int ResultCode = Marshal.GetLastWin32Error();
-                    if (ResultCode != ERROR_IO_PENDING && ResultCode != ERROR_SUCCESS)
-                    {
-                        mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, WriteFile Error", ResultCode));
-                        return (int)ZaldefenIfRet.InternalError;
-                    }
-                    UInt32 r = WaitForSingleObject(wOverlapped.EventHandle, Timeout);
-
-                    //通信が終わらなく指定した時間が経過した時
-                    if (r == WAIT_TIMEOUT)
-                    {
-                        // The I/O is cancelled and waited out before the buffer and wOverlapped go.
-                        CancelIo(mUsbPort);
-                        GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, true);
-                        mLog.GenErr((uint)FuncNo.Send, Sign.SignGenError, "WriteFile Timeout");
-                        return (int)ZaldefenIfRet.TimeoutError;
-                    }
-                    if (GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, false) == false)
-                    {
-                        ResultCode = Marshal.GetLastWin32Error();
-                        mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
-                        return (int)ZaldefenIfRet.InternalError;
-                    }
-                    mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncEnd, String.Format("Ret={0}", wBytesTransffered));
-                    return (int)wBytesTransffered;
-                }
-                finally
-                {
-                    CloseHandle(wOverlapped.EventHandle);
-                    wPinned.Free();
-                }
-            }
-
-            mLog.Warning((uint)FuncNo.Send, Sign.Other, "Currently, Printer Class supported");
-            return (int)ZaldefenIfRet.UnsupportMethod;
+            // The copied slice goes out through the other SendPort, so both overloads share one
+            // overlapped write.
+            return SendPort(SendDataOffset, SendSize, Timeout);
         }
         
         /// <summary>
