@@ -698,7 +698,7 @@ namespace ValviRia
                 if (Transfer == TransferType.EthernetTcp)
                 {
                     lSentSize = SendPort(SendData, SendSize, Timeout);
-                    if (lRet >= (int)ZaldefenIfRet.NoError)
+                    if (lSentSize >= (int)ZaldefenIfRet.NoError)
                     {
                         lReceivedSize = ReceivePort(ref ReceiveData, Timeout);
                     }
@@ -721,11 +721,12 @@ namespace ValviRia
                 : string.Format("Ret={0}", lRet);
             mLog.Trace((uint)FuncNo.Transfer, Sign.ExtFuncEnd, lResult);
 
-            // When either TCP count is nonzero, the TCP receive count is returned even if it is a
-            // negative error code. UDP results come back through lRet.
+            // A failed TCP send returns its error code. Otherwise, when either TCP count is nonzero,
+            // the TCP receive count is returned even if it is a negative error code. UDP results
+            // come back through lRet.
             if ((lSentSize != 0) || (lReceivedSize != 0))
             {
-                return lReceivedSize;
+                return (lSentSize < 0) ? lSentSize : lReceivedSize;
             }
             return lRet;
 

@@ -782,7 +782,7 @@ namespace ValviRia
                     //--------------------------------------
                     // 受信
                     //--------------------------------------
-                    if (Ret >= (int)ZaldefenIfRet.NoError)
+                    if (SendRet >= (int)ZaldefenIfRet.NoError)
                     {
                         RcvRet = ReceivePort(ref ReceiveData, Timeout);
                     }
@@ -807,13 +807,13 @@ namespace ValviRia
                 ? String.Format("Ret={0}, SentSize={1}, ReceivedSize={2}", Ret, SendRet, RcvRet)
                 : String.Format("Ret={0}", Ret);
             mLog.Trace((uint)FuncNo.Transfer, Sign.ExtFuncEnd, LogMessage);
-            // When either the send or the receive count is non-zero, the receive count is returned
-            // and Ret is dropped. Example: SendRet=10, RcvRet=0 returns 0. Otherwise Ret is
-            // returned, which in the control path is RealTimeCommandPort's byte count or error
-            // code.
+            // A failed send returns its error code. Otherwise, when either the send or the receive
+            // count is non-zero, the receive count is returned and Ret is dropped. Example:
+            // SendRet=10, RcvRet=0 returns 0. Otherwise Ret is returned, which in the control path
+            // is RealTimeCommandPort's byte count or error code.
             if (SendRet != 0 || RcvRet != 0)
             {
-                return RcvRet;
+                return (SendRet < 0) ? SendRet : RcvRet;
             }
             return Ret;
         }

@@ -24,6 +24,9 @@ namespace PrinterUtilities.Tests
             byte[] reply = new byte[1];
 
             Assert.Equal(0, zaldefenIf.InitAsEthernet(StandIn.Address, printer.DataPort, printer.RealTimePort));
+            // a send that fails (size past the data) gives its error, not the receive's result
+            byte[] noReply = null;
+            Assert.Equal((int)ZaldefenIfRet.InternalError, zaldefenIf.Transfer(TransferType.EthernetTcp, new byte[] { 0x1D, 0x49, 0x01 }, 4, ref noReply, 1000));
             Assert.Equal(0, zaldefenIf.OpenPort(1000));
             // a one-time transfer fails on the open port and leaves it open
             Assert.Equal((int)ZaldefenIfRet.AlreadyOpenPort, zaldefenIf.Transfer(TransferType.EthernetTcp, new byte[] { 0x1D, 0x49, 0x01 }, 3, ref reply, 1000));

@@ -1997,7 +1997,7 @@ namespace SoldaTix.PrinterConfiguration
                     try
                     {
                         // After a receive timeout the remaining settings are not queried, and
-                        // dataArray stays at its zero default.
+                        // they keep the values they had, as does a setting whose read failed.
                         if (!IsFatalError)
                         {
                             if (mPrinterConfigInfo.GetTransferType(PrinterInfo) == TransferType.SerialAll)
@@ -2046,10 +2046,13 @@ namespace SoldaTix.PrinterConfiguration
                         ZaldefenIf.Fini();
                     }
 
-                    mSplitTemp[2] = ByteArrayToString(dataArray);
-                    if (!mCommonFunction.ImportXmlLatch)
+                    if (!IsFatalError && status >= 0)
                     {
-                        mSplitTemp[4] = ByteArrayToString(dataArray);
+                        mSplitTemp[2] = ByteArrayToString(dataArray);
+                        if (!mCommonFunction.ImportXmlLatch)
+                        {
+                            mSplitTemp[4] = ByteArrayToString(dataArray);
+                        }
                     }
 
                     temp[flagColumn] = string.Join(";", mSplitTemp);
