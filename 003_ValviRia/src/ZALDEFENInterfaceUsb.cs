@@ -479,38 +479,8 @@ namespace ValviRia
                 try
                 {
                     WriteFile(mUsbPort, SendData, SendSize, ref wBytesTransffered, ref wOverlapped);
-                    // The last error is read immediately after WriteFile, before any other P/Invoke
-                    // can overwrite it. ERROR_IO_PENDING means the write is still in flight, and
-                    // ERROR_SUCCESS is accepted as well. Any other code is a failure.
-                    int ResultCode = Marshal.GetLastWin32Error();
-                    if (ResultCode != ERROR_IO_PENDING && ResultCode != ERROR_SUCCESS)
-                    {
-                        mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, WriteFile Error", ResultCode));
-                        return (int)ZaldefenIfRet.InternalError;
-                    }
-                    // Timeout is in milliseconds. 0xFFFFFFFF (INFINITE) waits with no limit.
-                    UInt32 r = WaitForSingleObject(wOverlapped.EventHandle, Timeout);
-
-                    //通信が終わらなく指定した時間が経過した時
-                    if (r == WAIT_TIMEOUT)
-                    {
-                        // The I/O is cancelled and waited out before the buffer and wOverlapped go.
-                        CancelIo(mUsbPort);
-                        GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, true);
-                        mLog.GenErr((uint)FuncNo.Send, Sign.SignGenError, "WriteFile Timeout");
-                        return (int)ZaldefenIfRet.TimeoutError;
-                    }
-                    // bWait is false because the wait above has already returned. The call only
-                    // fetches the completion status and the transferred byte count.
-                    if (GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, false) == false)
-                    {
-                        ResultCode = Marshal.GetLastWin32Error();
-                        mLog.CrtErr((uint)FuncNo.Send, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
-                        return (int)ZaldefenIfRet.InternalError;
-                    }
-                    mLog.Trace((uint)FuncNo.Send, Sign.ExtFuncEnd, String.Format("Ret={0}", wBytesTransffered));
                     // Returns the number of bytes actually written, which can be less than SendSize.
-                    return (int)wBytesTransffered;
+                    return WaitForOverlapped(FuncNo.Send, "WriteFile", ref wOverlapped, Timeout);
                 }
                 finally
                 {
@@ -616,33 +586,9 @@ namespace ValviRia
                     // Reads up to the full length of ReceiveData. The count actually received comes
                     // from GetOverlappedResult.
                     ReadFile(mUsbPort, ReceiveData, (UInt32)ReceiveSize, ref wBytesTransffered, ref wOverlapped);
-                    int ResultCode = Marshal.GetLastWin32Error();
-                    if (ResultCode != ERROR_IO_PENDING && ResultCode != ERROR_SUCCESS)
-                    {
-                        mLog.CrtErr((uint)FuncNo.Receive, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, ReadFile Error", ResultCode));
-                        return (int)ZaldefenIfRet.InternalError;
-                    }
-                    UInt32 r = WaitForSingleObject(wOverlapped.EventHandle, Timeout);
-
-                    //通信が終わらなく指定した時間が経過した時
-                    if (r == WAIT_TIMEOUT)
-                    {
-                        // The I/O is cancelled and waited out before the buffer and wOverlapped go.
-                        CancelIo(mUsbPort);
-                        GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, true);
-                        mLog.GenErr((uint)FuncNo.Receive, Sign.SignGenError, "ReadFile Timeout");
-                        return (int)ZaldefenIfRet.TimeoutError;
-                    }
-                    if (GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, false) == false)
-                    {
-                        ResultCode = Marshal.GetLastWin32Error();
-                        mLog.CrtErr((uint)FuncNo.Receive, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
-                        return (int)ZaldefenIfRet.InternalError;
-                    }
-                    mLog.Trace((uint)FuncNo.Receive, Sign.ExtFuncEnd, String.Format("Ret={0}", wBytesTransffered));
                     // The return value can be less than the buffer length. Bytes past it are left as
                     // they were.
-                    return (int)wBytesTransffered;
+                    return WaitForOverlapped(FuncNo.Receive, "ReadFile", ref wOverlapped, Timeout);
                 }
                 finally
                 {
@@ -703,33 +649,7 @@ namespace ValviRia
                     {
                         DeviceIoControl(mUsbPort, IOCTL_USBPRINT_VENDOR_SET_COMMAND, RequestData, (int)RequestSize, null, 0, ref wBytesTransffered, ref wOverlapped);
                     }
-                    // Read right after DeviceIoControl so the error belongs to that call. Pending and
-                    // success are both allowed to continue to the wait.
-                    int ResultCode = Marshal.GetLastWin32Error();
-                    if (ResultCode != ERROR_IO_PENDING && ResultCode != ERROR_SUCCESS)
-                    {
-                        mLog.CrtErr((uint)FuncNo.RealTimeCommand, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, DeviceIoControl Error", ResultCode));
-                        return (int)ZaldefenIfRet.InternalError;
-                    }
-                    UInt32 r = WaitForSingleObject(wOverlapped.EventHandle, Timeout);
-
-                    //通信が終わらなく指定した時間が経過した時
-                    if (r == WAIT_TIMEOUT)
-                    {
-                        // The I/O is cancelled and waited out before the buffer and wOverlapped go.
-                        CancelIo(mUsbPort);
-                        GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, true);
-                        mLog.GenErr((uint)FuncNo.RealTimeCommand, Sign.SignGenError, "DeviceIoControl Timeout");
-                        return (int)ZaldefenIfRet.TimeoutError;
-                    }
-                    if (GetOverlappedResult(mUsbPort, ref wOverlapped, out wBytesTransffered, false) == false)
-                    {
-                        ResultCode = Marshal.GetLastWin32Error();
-                        mLog.CrtErr((uint)FuncNo.RealTimeCommand, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
-                        return (int)ZaldefenIfRet.InternalError;
-                    }
-                    mLog.Trace((uint)FuncNo.RealTimeCommand, Sign.ExtFuncEnd, String.Format("Ret={0}", wBytesTransffered));
-                    return (int)wBytesTransffered;
+                    return WaitForOverlapped(FuncNo.RealTimeCommand, "DeviceIoControl", ref wOverlapped, Timeout);
                 }
                 finally
                 {
@@ -821,6 +741,46 @@ namespace ValviRia
         //----------------------------------------------------------
         // ここから下はプライベートメソッド
         //----------------------------------------------------------
+        /// <summary>
+        /// Waits out the overlapped I/O that ApiName (WriteFile, ReadFile or DeviceIoControl) has
+        /// just started, and returns the bytes transferred or an error code. Called right after
+        /// that call, before any other P/Invoke can overwrite the last error. On a timeout the I/O
+        /// is cancelled and waited out before the caller frees the buffer and the event.
+        /// </summary>
+        private int WaitForOverlapped(FuncNo Func, string ApiName, ref NativeOverlapped Overlapped, uint Timeout)
+        {
+            UInt32 wBytesTransffered = 0;
+            // ERROR_IO_PENDING means the I/O is still in flight, and ERROR_SUCCESS is accepted as
+            // well. Any other code is a failure.
+            int ResultCode = Marshal.GetLastWin32Error();
+            if (ResultCode != ERROR_IO_PENDING && ResultCode != ERROR_SUCCESS)
+            {
+                mLog.CrtErr((uint)Func, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, {1} Error", ResultCode, ApiName));
+                return (int)ZaldefenIfRet.InternalError;
+            }
+            // Timeout is in milliseconds. 0xFFFFFFFF (INFINITE) waits with no limit.
+            UInt32 r = WaitForSingleObject(Overlapped.EventHandle, Timeout);
+
+            //通信が終わらなく指定した時間が経過した時
+            if (r == WAIT_TIMEOUT)
+            {
+                CancelIo(mUsbPort);
+                GetOverlappedResult(mUsbPort, ref Overlapped, out wBytesTransffered, true);
+                mLog.GenErr((uint)Func, Sign.SignGenError, ApiName + " Timeout");
+                return (int)ZaldefenIfRet.TimeoutError;
+            }
+            // bWait is false because the wait above has already returned. The call only fetches
+            // the completion status and the transferred byte count.
+            if (GetOverlappedResult(mUsbPort, ref Overlapped, out wBytesTransffered, false) == false)
+            {
+                ResultCode = Marshal.GetLastWin32Error();
+                mLog.CrtErr((uint)Func, Sign.SignCrtError, String.Format("Ret=0x{0:X8}, GetOverlappedResult Error", ResultCode));
+                return (int)ZaldefenIfRet.InternalError;
+            }
+            mLog.Trace((uint)Func, Sign.ExtFuncEnd, String.Format("Ret={0}", wBytesTransffered));
+            return (int)wBytesTransffered;
+        }
+
         /// <summary>
         /// USBデバイスに関する情報を取得する
         /// </summary>
